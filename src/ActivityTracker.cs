@@ -1,0 +1,36 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Reloads the game when it resumes after staying paused for more than MinutesToReload.
+/// </summary>
+public class ActivityTracker : MonoBehaviour
+{
+
+    DateTime _pauseDateTime;
+
+    public float MinutesToReload = 20f;
+
+    void OnApplicationPause(bool pauseStatus)
+    {
+        if (pauseStatus)
+        {
+            this._pauseDateTime = DateTime.Now;
+        }
+        else
+        {
+            // On a resume with no earlier pause, _pauseDateTime is default(DateTime), so the span
+            // is huge and a reload happens.
+            TimeSpan span = DateTime.Now - this._pauseDateTime;
+            if (span.TotalMinutes > MinutesToReload)
+            {
+                Reloader reloader = FindObjectOfType<Reloader>();
+                if (reloader == null)
+                {
+                    return;
+                }
+                reloader.Reload();
+            }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using Localization;
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+
+/// <summary>
+/// Shows the daily reward for each day.
+/// </summary>
+public partial class DailyPopup : Popup
+{
+    /// <summary>
+    /// Static and read in OnShowComplete, so it must be set before the popup is shown.
+    /// </summary>
+    public static int day;
+    public Text rewardCaption;
+    public DailyItem[] items;
+    public int[] rewards;
+
+    public override void Show(bool showBlackout)
+    {
+        base.Show(showBlackout);
+
+        SoundManager.PlaySound(SoundClip.Notification);
+        // If rewards has fewer entries than items, the remaining items keep their previous text
+        // and an error is logged.
+        for (int i = 0; i < items.Length; ++i)
+        {
+            if (i >= rewards.Length)
+            {
+                Debug.LogError("Not all the daily rewards are set");
+                break;
+            }
+            items[i].title.text = rewards[i].ToString() + " " + LocalizationManager.Instance.GetLocalizedString("coins");
+            // Day numbers are 1-based: items[0] shows day 1.
+            items[i].caption.text = LocalizationManager.Instance.GetLocalizedString("day") + " " + (i + 1).ToString();
+        }
+    }
+
+    protected override void OnShowComplete()
+    {
+        // Does not call base.OnShowComplete, so any base show-complete behaviour is skipped here.
+        UpdateDay(day);
+        FindObjectOfType<AddSoundToButtons>().AddSoundToAllButtons(this.gameObject);
+    }
+
+}
