@@ -27,6 +27,13 @@ namespace UnityEngine
 		/// <summary>Runs one command and the second of game time after it; false on quit.</summary>
 		public bool Execute(string line)
 		{
+			bool go = true;
+			Engine.RunInEngine(() => go = ExecuteCommand(line));
+			return go;
+		}
+
+		bool ExecuteCommand(string line)
+		{
 			line = line.Trim();
 			if (line.Length == 0 || line.StartsWith("#")) return true;
 			output.WriteLine("> " + line);

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -49,7 +50,7 @@ namespace UnityEngine
 		{
 			roots.Clear(); behaviours.Clear(); awoken.Clear(); live.Clear(); pendingStart.Clear();
 			coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); scenes.Clear(); prefabs.Clear();
-			FrameHooks.Clear();
+			FrameHooks.Clear(); laterQueue.Clear();
 			sceneToLoad = null; buildingPrefab = false; deferMessages = false;
 			time = 0; levelLoadTime = 0; frameCount = 0; quitRequested = false; loadedScene = -1;
 			Random.InitState(0);
@@ -83,7 +84,7 @@ namespace UnityEngine
 		{
 			if (!scenes.ContainsKey(index)) throw new ArgumentException("Scene " + index + " is not registered.");
 			if (inFrame) sceneToLoad = index;
-			else DoLoadScene(index);
+			else RunInEngine(() => DoLoadScene(index));
 		}
 
 		static void DoLoadScene(int index)
@@ -107,8 +108,11 @@ namespace UnityEngine
 
 		static bool inFrame;
 
-		/// <summary>Runs one frame: Start, Update, Invoke, coroutines, LateUpdate, the hooks, end of frame, Destroy.</summary>
-		public static void Frame()
+		/// <summary>Runs one frame: Start, Update, Invoke, coroutines, LateUpdate, the hooks, task
+		/// continuations, end of frame, Destroy.</summary>
+		public static void Frame() { RunInEngine(FrameBody); }
+
+		static void FrameBody()
 		{
 			inFrame = true;
 			try
@@ -124,6 +128,10 @@ namespace UnityEngine
 				foreach (var mb in behaviours.ToArray())
 					if (live.Contains(mb)) Call(mb, "LateUpdate");
 				foreach (var hook in FrameHooks.ToArray()) Guard(hook);
+				var later = laterQueue.ToArray();
+				laterQueue.Clear();
+				foreach (var action in later) Guard(action);
+				scheduler.Drain();
 				RunCoroutines(true);
 				RunDestroyQueue();
 				PlayerPrefs.Flush();
@@ -133,7 +141,7 @@ namespace UnityEngine
 			{
 				int index = sceneToLoad.Value;
 				sceneToLoad = null;
-				DoLoadScene(index);
+				RunInEngine(() => DoLoadScene(index));
 			}
 		}
 
@@ -143,6 +151,40 @@ namespace UnityEngine
 			int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
 			for (int i = 0; i < frames && !quitRequested; i++) Frame();
 		}
+
+		// ---- tasks: game code runs inside a task on the frame scheduler, so the continuations it
+		// registers (ContinueWith) are queued there and run in the frame loop, on this thread ----
+
+		sealed class FrameScheduler : TaskScheduler
+		{
+			readonly Queue<Task> queue = new Queue<Task>();
+			protected override void QueueTask(Task task) { lock (queue) queue.Enqueue(task); }
+			protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) { return TryExecuteTask(task); }
+			protected override IEnumerable<Task> GetScheduledTasks() { lock (queue) return queue.ToArray(); }
+			internal void Drain()
+			{
+				while (true)
+				{
+					Task next;
+					lock (queue) { if (queue.Count == 0) return; next = queue.Dequeue(); }
+					TryExecuteTask(next);
+				}
+			}
+		}
+		static readonly FrameScheduler scheduler = new FrameScheduler();
+		static readonly List<Action> laterQueue = new List<Action>();
+
+		/// <summary>Runs the action in the engine's context: continuations of tasks it starts run in the frame loop.</summary>
+		public static void RunInEngine(Action action)
+		{
+			if (TaskScheduler.Current == scheduler) { action(); return; }
+			var task = new Task(action);
+			task.RunSynchronously(scheduler);
+			if (task.IsFaulted) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(task.Exception.InnerException).Throw();
+		}
+
+		/// <summary>Runs the action in the next frame, after LateUpdate: where the stand-ins complete their tasks.</summary>
+		public static void Later(Action action) { laterQueue.Add(action); }
 
 		static void RunStarts()
 		{
