@@ -133,6 +133,12 @@ namespace UnityEngine
 		public static bool multiTouchEnabled { get; set; }
 	}
 
+	public class UnityException : Exception
+	{
+		public UnityException() { }
+		public UnityException(string message) : base(message) { }
+	}
+
 	public enum LogType { Error, Assert, Warning, Log, Exception }
 
 	public static class Debug
@@ -314,7 +320,7 @@ namespace UnityEngine
 	// ---- attributes ----
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
 	[AttributeUsage(AttributeTargets.Field)]

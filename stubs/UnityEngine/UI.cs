@@ -91,6 +91,7 @@ namespace UnityEngine.EventSystems
 		public int clickCount { get; set; } = 1;
 		public InputButton button { get; set; }
 		public bool eligibleForClick { get; set; } = true;
+		public bool dragging { get; set; }
 	}
 
 	public class UIBehaviour : MonoBehaviour
@@ -135,13 +136,14 @@ namespace UnityEngine.UI
 {
 	public abstract class Graphic : UIBehaviour
 	{
-		static Material defaultGraphicMaterial;
+		static Material s_DefaultUI;
 		[SerializeField] protected Material m_Material;
 		[SerializeField] Color m_Color = Color.white;
 		[SerializeField] bool m_RaycastTarget = true;
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; } }
-		public virtual Material defaultMaterial { get { return defaultGraphicMaterial ?? (defaultGraphicMaterial = new Material((Shader)null) { name = "Default UI Material" }); } }
+		public static Material defaultGraphicMaterial { get { return s_DefaultUI ?? (s_DefaultUI = new Material((Shader)null) { name = "Default UI Material" }); } }
+		public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
 		public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
