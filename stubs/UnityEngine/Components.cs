@@ -59,7 +59,8 @@ namespace UnityEngine
 		public float depth { get { return m_Depth; } set { m_Depth = value; } }
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public int cullingMask { get; set; } = -1;
-		public float aspect { get { return (float)pixelWidth / pixelHeight; } }
+		float? m_Aspect;
+		public float aspect { get { return m_Aspect ?? (float)pixelWidth / pixelHeight; } set { m_Aspect = value; } }
 		public int pixelWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
 		public int pixelHeight { get { return m_TargetTexture != null ? m_TargetTexture.height : Screen.height; } }
 		public static Camera main { get { foreach (var g in GameObject.FindGameObjectsWithTag("MainCamera")) { var c = g.GetComponent<Camera>(); if (c != null) return c; } return FindObjectOfType<Camera>(); } }

@@ -48,6 +48,11 @@ namespace UnityEngine
 		/// <summary>Empties the world, the clock and the registries; the next run starts afresh.</summary>
 		public static void Reset()
 		{
+			foreach (var g in AllSceneObjects().ToArray())
+			{
+				g.destroyed = true;
+				foreach (var c in g.components) c.destroyed = true;
+			}
 			roots.Clear(); behaviours.Clear(); awoken.Clear(); live.Clear(); pendingStart.Clear();
 			coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); scenes.Clear(); prefabs.Clear();
 			FrameHooks.Clear(); laterQueue.Clear();
