@@ -46,6 +46,12 @@ namespace UnityEngine
 		public void SetPixel(int x, int y, Color color) { if (InRange(x, y)) pixels[y * width + x] = color; }
 		public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
 		public void SetPixels32(Color32[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
+		public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
+		{
+			for (int j = 0; j < blockHeight; j++)
+				for (int i = 0; i < blockWidth; i++)
+					if (InRange(x + i, y + j) && j * blockWidth + i < colors.Length) pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
+		}
 		bool InRange(int x, int y) { return x >= 0 && y >= 0 && x < width && y < height; }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
