@@ -530,7 +530,7 @@ namespace UnityEngine
 					continue;
 				}
 				object y = top.Current;
-				if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
+				if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
 				if (y is WaitForSeconds w) w.until = time + w.seconds;
 				if (y is WaitForSecondsRealtime wr) wr.until = time + wr.seconds;
 				if (y is Coroutine c && c.done) continue;
