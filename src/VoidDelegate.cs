@@ -1,0 +1,4 @@
+/// <summary>
+/// A callback without arguments or result.
+/// </summary>
+public delegate void VoidDelegate();
