@@ -243,6 +243,20 @@ public class BotsManager : Singleton<BotsManager>
 	}
 	
 	/// <summary>
+	/// Waits for the bot pool, then ends with the bot's ParseObject as its last Current (null for an
+	/// unknown id), so a caller that yields on it reads the bot from Current.
+	/// </summary>
+	public IEnumerator LoadBot(string botId)
+	{
+		while (!BotsAreLoaded)
+		{
+			yield return null;
+		}
+		
+		yield return Bots.Find(b => b.ObjectId == botId);
+	}
+	
+	/// <summary>
 	/// Loads remote limits, restores saved bots and challenges, fills the pool with new bots, then
 	/// schedules today's challenges from bots. BotsAreLoaded becomes true only at the very end.
 	/// </summary>

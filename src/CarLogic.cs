@@ -188,6 +188,99 @@ public partial class CarLogic : MonoBehaviour
 		SelectCar (selectedCar, useSnow, true, false, true, true);
 	}
 
+	/// <summary>
+	/// Shows vehicleId with the sprites, animation frames and scale of its database entry. A vehicle
+	/// with a shadow sprite flies: it gets a FlyImage copy of CarImage under flyTarget, which follows
+	/// CarImage and draws above the map, and it hovers when hover is set. A vehicle still in
+	/// recovery is shown broken (the player's car from the user data, others from brokenVehicles),
+	/// unless a pending challenge is to break it on screen later.
+	/// </summary>
+	public void SelectCar(string vehicleId, bool useSnow, bool isPlayerCar, bool pending, bool animate = true, bool hover = true)
+	{
+		selectedCar = vehicleId;
+		this.useSnow = useSnow;
+		VehicleEntry e = SelectedEntry;
+
+		carSprites = new Sprite[] { e.imageDown, e.imageUp };
+		snowCarSprites = new Sprite[] { e.imageSnowDown, e.imageSnowUp };
+		shadowSprites = new Sprite[] { e.imageShadowDown, e.imageShadowUp };
+		imageDownAnimation = e.imageDownAnimations ?? new Sprite[0];
+		imageUpAnimation = e.imageUpAnimations ?? new Sprite[0];
+		shadowDownAnimation = e.shadowDownAnimations ?? new Sprite[0];
+		shadowUpAnimation = e.shadowUpAnimations ?? new Sprite[0];
+		imageDownSnowAnimation = new Sprite[0];
+		imageUpSnowAnimation = new Sprite[0];
+
+		scaleFactor = e.scaleFactor > 0 ? e.scaleFactor : 1f;
+		_scale = scaleFactor;
+		CarImage.rectTransform.localScale = new Vector3(scaleFactor, scaleFactor, 1f);
+
+		// Update sees the recovery time and fires TimerExpired when it passes; -1 keeps a vehicle
+		// in working order from ever firing it.
+		List<ParseUserData.BrokenVehicle> broken = isPlayerCar ? ParseManager.user.GetBrokenVehicles() : brokenVehicles;
+		ParseUserData.BrokenVehicle brokenVehicle = pending || broken == null ? null : broken.Find(v => v.VehicleId == vehicleId && v.RecoveryTime > ParseUserData.Now());
+		_isBroken = brokenVehicle != null;
+		_timerEnd = _isBroken ? brokenVehicle.RecoveryTime : DateTime.MinValue;
+		_timer = _isBroken ? (float)(_timerEnd - ParseUserData.Now()).TotalSeconds : -1;
+
+		var animator = CarImage.GetComponent<Animator>();
+		if (animator != null)
+		{
+			animator.SetBool("Burning", _isBroken);
+		}
+		if (ExplosionAnimator != null)
+		{
+			ExplosionAnimator.SetBool("Firing", _isBroken);
+		}
+		if (avatar != null && avatar.IsUserAvatar)
+		{
+			avatar.Timer.gameObject.SetActive(_isBroken);
+		}
+
+		if (IsAircraft && FlyImage == null)
+		{
+			FlyImage = Instantiate(CarImage, flyTarget != null ? flyTarget : transform.parent);
+			FlyImage.name = "FlyImage";
+			FlyImage.gameObject.AddComponent<TargetFollower>().target = CarImage.rectTransform;
+			_flyFlamesSetter = FlyImage.GetComponentInChildren<CarFlamesSetter>();
+		}
+		else if (!IsAircraft && FlyImage != null)
+		{
+			// Destroy takes effect at the end of the frame, after SetMarker below has moved the
+			// marker out of the flying copy.
+			Destroy(FlyImage.gameObject);
+			FlyImage = null;
+			_flyFlamesSetter = null;
+		}
+
+		if (avatar != null)
+		{
+			SetMarker(avatar);
+		}
+
+		StopCoroutine("AnimateVehicle");
+		isAnimating = false;
+		if (animate)
+		{
+			TryAnimate();
+		}
+
+		if (FlyImage != null && hover && !_isBroken)
+		{
+			StartHovering();
+		}
+		else if (finishCell != null)
+		{
+			StopHovering();
+		}
+
+		// Sprites, flip and marker side are set last, over the positions set above.
+		if (finishCell != null)
+		{
+			ChangeCarSpite(finishCell.carDirection);
+		}
+	}
+
 	private float _timer = -1;
 
 	public System.Action<int> HoveringAnimationLoopComplete = delegate { };
@@ -395,6 +488,68 @@ public partial class CarLogic : MonoBehaviour
 			FlyImage.enabled = false;
 		}
 		CarImage.enabled = true;
+	}
+
+	private const float HoverTime = 1f;
+
+	/// <summary>
+	/// A flying vehicle in working order is drawn by its FlyImage and bobs in HoverLoop until
+	/// StopHovering.
+	/// </summary>
+	public void StartHovering()
+	{
+		if (FlyImage == null || _isBroken)
+		{
+			return;
+		}
+
+		isHovering = true;
+		CarImage.enabled = false;
+		FlyImage.enabled = true;
+		HoverLoop();
+	}
+
+	/// <summary>
+	/// The vehicle lands on its cell; SetNotHovering kills the hovering tweens, so no further loop
+	/// is reported.
+	/// </summary>
+	public void StopHovering()
+	{
+		isHovering = false;
+		SetNotHovering();
+	}
+
+	/// <summary>
+	/// One loop lifts the vehicle and its marker by the hover distance and lowers them again while
+	/// the shadow shrinks and grows back, then reports LoopCounter (0..3) and starts the next loop
+	/// while hovering. The hovering car keeps the cell's lift that SetNotHovering takes away.
+	/// </summary>
+	private void HoverLoop()
+	{
+		VehicleEntry e = SelectedEntry;
+		float carOffsetMulti = selectedCar == "a_hotairballoon" ? 0.4f : 0.1f;
+		Vector2 lift = new Vector2(0f, e.hoverDistance * _scale);
+
+		CarImage.rectTransform.DOKill(false);
+		markerPosition.DOKill(false);
+		shadowImage.rectTransform.DOKill(false);
+
+		CarImage.rectTransform.anchoredPosition = new Vector2(CarImage.rectTransform.anchoredPosition.x, e.carOffset.y * carOffsetMulti * _scale);
+		// The marker keeps its x, whose sign ChangeCarSpite sets for the direction.
+		markerPosition.localPosition = new Vector3(markerPosition.localPosition.x, CarImage.rectTransform.anchoredPosition.y + e.markerOffset.y * _scale, 0f);
+		shadowImage.rectTransform.localScale = new Vector3(e.shadowScale, e.shadowScale, 1f);
+
+		markerPosition.DOLocalMove(markerPosition.localPosition + (Vector3)lift, HoverTime).SetEase(Ease.InOutSine).SetLoops(2, LoopType.Yoyo);
+		shadowImage.rectTransform.DOScale(new Vector3(e.shadowScale * 0.9f, e.shadowScale * 0.9f, 1f), HoverTime).SetEase(Ease.InOutSine).SetLoops(2, LoopType.Yoyo);
+		CarImage.rectTransform.DOAnchorPos(CarImage.rectTransform.anchoredPosition + lift, HoverTime).SetEase(Ease.InOutSine).SetLoops(2, LoopType.Yoyo).OnComplete(() =>
+		{
+			HoveringAnimationLoopComplete(LoopCounter);
+			LoopCounter++;
+			if (isHovering)
+			{
+				HoverLoop();
+			}
+		});
 	}
 
 	private bool _overlapping;

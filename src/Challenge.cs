@@ -16,7 +16,9 @@ public class Challenge : ParseObject
 		OpponentSuccess  = 4,
 		OpponentFail     = 5,
 		Canceled         = 6,
-		ReadyToDelete    = 7
+		ReadyToDelete    = 7,
+		// A bot that outlasts the challenge; it has no backend string, so it is stored as "none".
+		Timeout          = 8
 	}
 
 	/// <summary>

@@ -43,4 +43,30 @@ public partial class DailyPopup : Popup
         FindObjectOfType<AddSoundToButtons>().AddSoundToAllButtons(this.gameObject);
     }
 
+    /// <summary>
+    /// Items before day (0-based) are dimmed as collected and today's item pulses. Today's reward
+    /// is shown in rewardCaption and given as pending coins, which the manager releases once the
+    /// last popup has closed.
+    /// </summary>
+    public void UpdateDay(int day)
+    {
+        for (int i = 0; i < items.Length; ++i)
+        {
+            float alpha = i < day ? 0.5f : 1f;
+            items[i].title.color = new Color(items[i].title.color.r, items[i].title.color.g, items[i].title.color.b, alpha);
+            items[i].caption.color = new Color(items[i].caption.color.r, items[i].caption.color.g, items[i].caption.color.b, alpha);
+        }
+
+        if (day < items.Length)
+        {
+            items[day].title.transform.DOScale(1.2f, 0.3f).SetLoops(2, LoopType.Yoyo);
+        }
+
+        if (day < rewards.Length)
+        {
+            rewardCaption.text = rewards[day].ToString() + " " + LocalizationManager.Instance.GetLocalizedString("coins");
+            StoreController.GiveCoinsPending(rewards[day]);
+        }
+    }
+
 }

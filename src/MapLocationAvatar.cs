@@ -81,7 +81,7 @@ public class MapLocationAvatar : MonoBehaviour
         }
     }
 
-	public void Bounce(float distance, float time)
+	public void Bounce(float distance = 10f, float time = 0.5f)
 	{
 		Transform extra = transform.FindChild("ExtraMarkers");
 		Transform root = transform.FindChild("MarkerRoot/Frame");

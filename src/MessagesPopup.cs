@@ -1,4 +1,5 @@
 using System;
+using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
@@ -298,6 +299,17 @@ public partial class MessagesPopup : ListPopup
             isBirthday = false;
             ShowBalloons();
         }
+    }
+
+    /// <summary>
+    /// The birthday balloons fade in from transparent and rise from the bottom anchor to the top
+    /// one.
+    /// </summary>
+    protected void ShowBalloons()
+    {
+        balloons.rectTransform.position = balloonsBot.position;
+        balloons.DOColor(Color.white, 0.5f);
+        balloons.rectTransform.DOMove(balloonsTop.position, 3f).SetEase(Ease.OutSine);
     }
 
     protected void ClearMessages()

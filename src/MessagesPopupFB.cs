@@ -311,6 +311,17 @@ public partial class MessagesPopupFB : GridPopup
         }       
     }
 
+    /// <summary>
+    /// The birthday balloons fade in from transparent and rise from the bottom anchor to the top
+    /// one.
+    /// </summary>
+    protected void ShowBalloons()
+    {
+        balloons.rectTransform.position = balloonsBot.position;
+        balloons.DOColor(Color.white, 0.5f);
+        balloons.rectTransform.DOMove(balloonsTop.position, 3f).SetEase(Ease.OutSine);
+    }
+
     protected void ClearMessages()
     {
         GridItem[] items = list.gameObject.GetComponentsInChildren<GridItem>();

@@ -11,6 +11,10 @@ public class ParseManager : MonoBehaviour
 {
 
   public const int nrOfQuestions = 1998;
+  /// <summary>
+  /// The class whose rows are the players (ChallengeMaster looks opponents up in it).
+  /// </summary>
+  public const string USERS_CLASS_NAME = "PlayerData";
   private const int _wrongRange = 3;
   public static VoidDelegate onQuestionsPoolUpdated;
   private static ParseManager _instance;
@@ -44,6 +48,8 @@ public class ParseManager : MonoBehaviour
       // Keeps this object alive across scene loads so the cached reference stays valid.
       DontDestroyOnLoad(_instance.gameObject);
       instance.isStopped = false;
+      // Challenges the server answers arrive as Challenge objects once the subclass is registered.
+      ParseObject.RegisterSubclass<Challenge>();
     }
   }
 

@@ -147,7 +147,7 @@ public class ParseUserData : MonoBehaviour
 		SetData(deviceNameId, deviceName);
 		SaveUserData();
 	}
-	public void SetGameData(int level, int coins, int hints, int donuts, int lives, bool saveImmediately = true)
+	public void SetGameData(int level, int coins = -1, int hints = -1, int donuts = -1, int lives = -1, bool saveImmediately = true)
 	{
 		//Level is the player's highest level. When he goes back a level, he goes back the same amount in coins and hints, but the level stays the same
 		if (GetData<int>(levelId) < level)
@@ -189,7 +189,7 @@ public class ParseUserData : MonoBehaviour
 		SetData(answeredQuestionsId, answered);
 		SaveUserData();			
 	}
-	public void SetSocailData(bool didLogin, bool didLike, bool didFeed, bool didFollow, bool didTweet, bool didLikeAS, bool didFollowAS, bool didInstaSM, bool didInstaAS)
+	public void SetSocailData(bool didLogin, bool didLike, bool didFeed = false, bool didFollow = false, bool didTweet = false, bool didLikeAS = false, bool didFollowAS = false, bool didInstaSM = false, bool didInstaAS = false)
 	{
 		SetSocialAction(didLoginId, didLogin);
 		SetSocialAction(didLikeId, didLike);
@@ -258,6 +258,27 @@ public class ParseUserData : MonoBehaviour
 	{
 		SetData(lastBirthdayId, birthdayRewardDate);
 		SaveUserData();
+	}
+	/// <summary>
+	/// True when serverToday has the month and day of playerBirthdate (Facebook's "MM/DD/YYYY" or
+	/// "MM/DD") and lastBirthday shows no reward in serverToday's year. birthday is this year's
+	/// birthday, or next year's once it has passed; MinValue when no birth date is known.
+	/// </summary>
+	public bool IsBirthdayToday(DateTime serverToday, out DateTime birthday)
+	{
+		birthday = DateTime.MinValue;
+		DateTime birthDate;
+		if (!DateTime.TryParseExact(GetData<string>(birthdayId), new string[] { "M/d/yyyy", "M/d" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out birthDate))
+		{
+			return false;
+		}
+		// A 29 February birthday falls on 1 March in other years.
+		birthday = new DateTime(serverToday.Year, 1, 1).AddMonths(birthDate.Month - 1).AddDays(birthDate.Day - 1);
+		if (birthday < serverToday.Date)
+		{
+			birthday = new DateTime(serverToday.Year + 1, 1, 1).AddMonths(birthDate.Month - 1).AddDays(birthDate.Day - 1);
+		}
+		return birthday == serverToday.Date && GetData<DateTime>(lastBirthdayId).Year != serverToday.Year;
 	}
 	public void SetVehicles(string vehicles)
 	{

@@ -23,6 +23,6 @@ public class PlaySoundOnEnable : MonoBehaviour {
 		if (SoundManager.IsSoundPlaying (Clip) == true) {
 			return;
 		}
-		SoundManager.PlaySound (Clip, forceFadein: true, volume:0.2f);
+		SoundManager.PlaySound (Clip, fade: true, volume:0.2f);
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -43,6 +44,71 @@ public partial class Popup : MonoBehaviour
 
 	private void Awake()
 	{
+	}
+
+	/// <summary>
+	/// The splash shows its popups without a manager, always with the blackout.
+	/// </summary>
+	public void Show()
+	{
+		Show(true);
+	}
+
+	/// <summary>
+	/// Activates the popup and grows root from zero to customScale when fixScale is set, otherwise
+	/// to the manager's scale times the layout's popup scale (1 when no scale was given). The
+	/// blackout fades in when asked. OnShowComplete runs when the tween ends, in a later frame.
+	/// </summary>
+	public virtual void Show(bool showBlackout)
+	{
+		gameObject.SetActive(true);
+
+		LayoutManager layouts = FindObjectOfType<LayoutManager>();
+		float time = layouts != null ? layouts.popupShowTime : 0.45f;
+		float targetScale = fixScale ? customScale : scale * (layouts != null ? layouts.popupScale : 1f);
+		if (targetScale <= 0f)
+		{
+			targetScale = 1f;
+		}
+
+		if (showBlackout)
+		{
+			if (blackout == null)
+			{
+				CreateBlackout();
+			}
+			blackout.enabled = true;
+			blackout.DOKill();
+			blackout.DOFade(layouts != null ? layouts.blackoutFadePercentage : 0.65f, time);
+		}
+
+		// A hide still running is killed, so its OnHideComplete never follows this show.
+		root.DOKill();
+		root.localScale = Vector3.zero;
+		root.DOScale(targetScale, time).SetEase(Ease.OutBack).OnComplete(OnShowComplete);
+	}
+
+	/// <summary>
+	/// Shrinks root to zero and fades the blackout out; then the popup object is deactivated and
+	/// OnHideComplete runs, in a later frame, never inside this call. A show still running is
+	/// killed, so its OnShowComplete never follows.
+	/// </summary>
+	public virtual void Hide()
+	{
+		const float time = 0.3f;
+
+		root.DOKill();
+		root.DOScale(0f, time).SetEase(Ease.InBack).OnComplete(() =>
+		{
+			gameObject.SetActive(false);
+			OnHideComplete();
+		});
+
+		if (blackout != null && blackout.enabled)
+		{
+			blackout.DOKill();
+			blackout.DOFade(0f, time);
+		}
 	}
 
 	protected virtual void OnPopupHidden()

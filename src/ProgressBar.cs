@@ -8,6 +8,11 @@ public class ProgressBar : MonoBehaviour
     public Text ProgressText;
     public float Duration;
 
+    public void ShowProgress(float newValue, float previousValue)
+    {
+        ShowProgress(newValue, previousValue, () => { }, 0f);
+    }
+
     public void ShowProgress(float newValue, float previousValue, System.Action onComplete)
     {
         ShowProgress(newValue, previousValue, onComplete, 0f);

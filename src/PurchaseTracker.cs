@@ -132,6 +132,20 @@ public class PurchaseTracker :MonoBehaviour {
 		
 		return items.ToString();
 	}
+	/// <summary>
+	/// Self-check of the stored format: a sample purchase written and read back must keep its price
+	/// and title. The purchase list is left untouched; a mismatch is only logged.
+	/// </summary>
+	static public void Test() {
+		PurchaseStat sample = new PurchaseStat(4.99, "USD", "2000 Coins");
+		PurchaseStat readBack = new PurchaseStat();
+		readBack.DeserializePurchase(sample.SerializePurchase());
+		
+		if (readBack.Price != sample.Price || readBack.Title != sample.Title) {
+			Debug.LogError("PurchaseTracker.Test() - purchase format does not read back: " + sample.SerializePurchase());
+		}
+	}
+	
 	#region Load
 	/// <summary>
 	/// Init returns early until user data is loaded, so this waits frame by frame before calling

@@ -15,7 +15,9 @@ public class Question : MonoBehaviour {
     public const string fnPicture = "picture";
     public const string fnAnswer = "word";
 
-    public enum QuestionType {ImageQuestion, TextQuestion}
+    // BinaryImage and Icon name image questions where statistics and snapshots test for them; the
+    // aliases come after ImageQuestion so its ToString stays "ImageQuestion".
+    public enum QuestionType {ImageQuestion, TextQuestion, BinaryImage = ImageQuestion, Icon = ImageQuestion}
     public QuestionType type;
     public string id { get; private set; }
     public string answer { get; private set; }

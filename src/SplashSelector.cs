@@ -406,6 +406,48 @@ public partial class SplashSelector : MonoBehaviour
 			});
 	}
 	
+	/// <summary>
+	/// The clouds fade in first, then the title grows in over them.
+	/// </summary>
+	void ShowTitle(float delay)
+	{
+		foreach (Image image in cloudImages)
+		{
+			image.DOFade (1.0f, cloudShowTime).SetDelay (delay);
+		}
+		titleImage.transform.DOScale (1.0f, titleShowTime).SetDelay (delay + cloudShowTime).SetEase (Ease.OutBack);
+	}
+
+	/// <summary>
+	/// The login group is made live again (a running HideLogin is stopped) and its buttons grow in
+	/// with the caption.
+	/// </summary>
+	void ShowLogin(float delay)
+	{
+		didShowLogin = true;
+		loginButton.DOKill ();
+		login.gameObject.SetActive (true);
+		login.interactable = true;
+		login.blocksRaycasts = true;
+		loginButton.DOScale (1.0f, loginShowTime).SetDelay (delay).SetEase (Ease.OutBack);
+		guestButton.DOScale (1.0f, loginShowTime).SetDelay (delay).SetEase (Ease.OutBack);
+		caption.DOFade (1.0f, loginShowTime).SetDelay (delay);
+	}
+
+	/// <summary>
+	/// The buttons stop taking taps at once and shrink away; the login group closes once they are
+	/// gone.
+	/// </summary>
+	void HideLogin(float delay)
+	{
+		login.interactable = false;
+		caption.DOFade (0, loginShowTime).SetDelay (delay);
+		guestButton.DOScale (0, loginShowTime).SetDelay (delay);
+		loginButton.DOScale (0, loginShowTime).SetDelay (delay).OnComplete (delegate {
+			login.gameObject.SetActive (false);
+		});
+	}
+	
 	IEnumerator Waiting()
 	{
 		while(!ParseManager.user.isDataLoaded)
