@@ -15,17 +15,26 @@ namespace Parse.Core.Internal
 {
 	internal static class Codec
 	{
-		/// <summary>Runs the request in the next frame; its task then completes or faults.</summary>
+		static readonly object gate = new object();
+
+		/// <summary>Runs the request in the next frame; its task then completes or faults. A request
+		/// from a thread that game code started (which waits for it) is answered at once instead.</summary>
 		internal static Task<T> Later<T>(Func<T> request)
 		{
 			var tcs = new TaskCompletionSource<T>();
-			Engine.Later(() =>
+			Action run = () =>
 			{
 				T result;
-				try { result = request(); }
+				try { lock (gate) result = request(); }
 				catch (Exception e) { tcs.SetException(e); return; }
 				tcs.SetResult(result);
-			});
+			};
+			if (Engine.IsMainThread) Engine.Later(run);
+			else
+			{
+				Engine.AddWorker();
+				run();
+			}
 			return tcs.Task;
 		}
 

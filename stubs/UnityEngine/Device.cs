@@ -91,7 +91,8 @@ namespace UnityEngine
 			Engine.Guard(() => field.TypeText(text));
 		}
 
-		/// <summary>The active objects under each root Canvas, indented, with their texts and controls.</summary>
+		/// <summary>The active objects under each root Canvas, indented, with their texts and controls;
+		/// what the player can't see (a CanvasGroup faded out, a zero scale) is left out.</summary>
 		public static string Screen()
 		{
 			var sb = new StringBuilder();
@@ -110,6 +111,8 @@ namespace UnityEngine
 			sb.Append(' ', depth * 2).Append(g.name);
 			var text = g.GetComponent<Text>();
 			if (text != null && text.enabled) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+			var image = g.GetComponent<Image>();
+			if (image != null && image.enabled && image.sprite != null) sb.Append(" (picture ").Append(image.sprite.name).Append(')');
 			var input = g.GetComponent<InputField>();
 			if (input != null) sb.Append(" [input \"").Append(input.text).Append("\"]");
 			var toggle = g.GetComponent<Toggle>();
@@ -121,7 +124,13 @@ namespace UnityEngine
 			}
 			sb.Append('\n');
 			foreach (Transform child in t)
-				if (child.gameObject.activeSelf) Describe(child, depth + 1, sb);
+				if (child.gameObject.activeSelf && Visible(child)) Describe(child, depth + 1, sb);
+		}
+
+		static bool Visible(Transform t)
+		{
+			var group = t.GetComponent<CanvasGroup>();
+			return (group == null || group.alpha > 0f) && t.localScale.x != 0f && t.localScale.y != 0f;
 		}
 	}
 }

@@ -56,6 +56,7 @@ namespace UnityEngine
 			roots.Clear(); behaviours.Clear(); awoken.Clear(); live.Clear(); pendingStart.Clear();
 			coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); scenes.Clear(); prefabs.Clear();
 			FrameHooks.Clear(); laterQueue.Clear();
+			mainThread = Environment.CurrentManagedThreadId;
 			sceneToLoad = null; buildingPrefab = false; deferMessages = false;
 			time = 0; levelLoadTime = 0; frameCount = 0; quitRequested = false; loadedScene = -1;
 			Random.InitState(0);
@@ -119,6 +120,7 @@ namespace UnityEngine
 
 		static void FrameBody()
 		{
+			WaitForWorkers();
 			inFrame = true;
 			try
 			{
@@ -133,8 +135,8 @@ namespace UnityEngine
 				foreach (var mb in behaviours.ToArray())
 					if (live.Contains(mb)) Call(mb, "LateUpdate");
 				foreach (var hook in FrameHooks.ToArray()) Guard(hook);
-				var later = laterQueue.ToArray();
-				laterQueue.Clear();
+				Action[] later;
+				lock (laterQueue) { later = laterQueue.ToArray(); laterQueue.Clear(); }
 				foreach (var action in later) Guard(action);
 				scheduler.Drain();
 				RunCoroutines(true);
@@ -189,7 +191,31 @@ namespace UnityEngine
 		}
 
 		/// <summary>Runs the action in the next frame, after LateUpdate: where the stand-ins complete their tasks.</summary>
-		public static void Later(Action action) { laterQueue.Add(action); }
+		public static void Later(Action action) { lock (laterQueue) laterQueue.Add(action); }
+
+		// ---- threads that game code starts (a download thread) ----
+
+		static int mainThread = Environment.CurrentManagedThreadId;
+		static readonly List<System.Threading.Thread> workers = new List<System.Threading.Thread>();
+
+		public static bool IsMainThread { get { return Environment.CurrentManagedThreadId == mainThread; } }
+
+		/// <summary>A stand-in called from a thread that game code started registers it here: each
+		/// frame then begins once that thread has finished or sleeps, so runs repeat.</summary>
+		public static void AddWorker()
+		{
+			lock (workers) if (!workers.Contains(System.Threading.Thread.CurrentThread)) workers.Add(System.Threading.Thread.CurrentThread);
+		}
+
+		static void WaitForWorkers()
+		{
+			System.Threading.Thread[] list;
+			lock (workers) { workers.RemoveAll(t => !t.IsAlive); list = workers.ToArray(); }
+			var until = DateTime.UtcNow.AddSeconds(10);
+			foreach (var t in list)
+				while (t.IsAlive && (t.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0 && DateTime.UtcNow < until)
+					System.Threading.Thread.Sleep(1);
+		}
 
 		static void RunStarts()
 		{

@@ -42,6 +42,14 @@ namespace UnityEngine.Events
 				if (!c.persistent) continue;
 				var d = c.call;
 				if (d.Target is Object o && map.TryGetValue(o, out var mapped)) d = Delegate.CreateDelegate(d.GetType(), mapped, d.Method);
+				else if (d.Target != null && d.Target.GetType().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false))
+				{
+					// A lambda of the inspector's: its captured objects are pointed at the copies too.
+					var closure = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(d.Target, null);
+					foreach (var f in closure.GetType().GetFields())
+						if (f.GetValue(closure) is Object captured && map.TryGetValue(captured, out var m)) f.SetValue(closure, m);
+					d = Delegate.CreateDelegate(d.GetType(), closure, d.Method);
+				}
 				copy.calls.Add((d, true));
 			}
 			return copy;

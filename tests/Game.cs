@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+/// <summary>
+/// Plays the game through its start program, as a player does on the console device: each run
+/// starts it afresh on this game's GAME_DATA folder and types the commands; later runs are the
+/// player coming back.
+/// </summary>
+public sealed class Game : IDisposable
+{
+	public readonly string Data = Directory.CreateTempSubdirectory("game-test-").FullName;
+
+	/// <summary>Runs the commands, then quit; returns what the program printed.</summary>
+	public string Run(params string[] commands)
+	{
+		var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			WorkingDirectory = AppContext.BaseDirectory,
+		};
+		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Start.dll"));
+		start.Environment["GAME_DATA"] = Data;
+		using (var process = Process.Start(start))
+		{
+			var error = process.StandardError.ReadToEndAsync();
+			var output = process.StandardOutput.ReadToEndAsync();
+			foreach (var command in commands.Append("quit")) process.StandardInput.WriteLine(command);
+			process.StandardInput.Close();
+			Assert.True(process.WaitForExit(120000), "the game did not end");
+			Assert.True(process.ExitCode == 0, "the game failed: " + error.Result + output.Result);
+			Assert.DoesNotContain("Exception:", output.Result);
+			return output.Result;
+		}
+	}
+
+	/// <summary>The last screen printed in the output.</summary>
+	public static string LastScreen(string output)
+	{
+		int at = output.LastIndexOf("> screen\n", StringComparison.Ordinal);
+		Assert.True(at >= 0, "no screen in the output");
+		string rest = output.Substring(at + "> screen\n".Length);
+		int end = rest.IndexOf("\n> ", StringComparison.Ordinal);
+		return end < 0 ? rest : rest.Substring(0, end + 1);
+	}
+
+	/// <summary>The server's stored rows of a class.</summary>
+	public JsonArray Rows(string className)
+	{
+		var store = JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "server.json")));
+		return store[className] as JsonArray ?? new JsonArray();
+	}
+
+	public JsonNode Prefs() { return JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "playerprefs.json"))); }
+
+	public void Dispose() { Directory.Delete(Data, true); }
+}
