@@ -1,4 +1,5 @@
 using PopupType = Popup.PopupType;
+using System.Collections.Generic;
 using Localization;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,6 +23,27 @@ public static class Popups
 		Ui.Fill(popup);
 		go.SetActive(false);
 		return popup;
+	}
+
+	/// <summary>The prefab of a popup, for PopupManager.popupsData.</summary>
+	public static PopupData Prefab<T>(string name, PopupType type, string title, System.Action<T, Transform> build = null) where T : Popup
+	{
+		return Data(type, Engine.BuildPrefab(() => Create(null, name, type, title, build).gameObject));
+	}
+
+	public static PopupData Data(PopupType type, GameObject prefab) { return new PopupData { name = type.ToString(), type = type, prefab = prefab }; }
+
+	/// <summary>PopupManager.popupsData: one prefab for each PopupType.</summary>
+	public static PopupData[] Game()
+	{
+		var all = new List<PopupData>
+		{
+			Data(PopupType.Connecting, Engine.BuildPrefab(() => Connection(null).gameObject)),
+			Data(PopupType.Oops, Engine.BuildPrefab(() => ConfirmPopup(null).gameObject)),
+		};
+		all.AddRange(ShopPopups.All());
+		all.AddRange(ChallengePopups.All());
+		return all.ToArray();
 	}
 
 	public static Button Close(Popup popup) { return Ui.Button(popup.root, "CloseButton", "Close", popup.OnCloseButtonPressed, "close"); }
