@@ -22,6 +22,7 @@ namespace UnityEngine
 			string line;
 			while (!Engine.quitRequested && (line = input.ReadLine()) != null)
 				if (!Execute(line)) break;
+			Engine.Shutdown();
 		}
 
 		/// <summary>Runs one command and the second of game time after it; false on quit.</summary>
@@ -43,8 +44,18 @@ namespace UnityEngine
 			{
 				case "quit":
 					Engine.quitRequested = true;
-					PlayerPrefs.Save();
 					return false;
+				case "pause":
+					float away;
+					if (!float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out away))
+					{
+						output.WriteLine("pause: give the seconds");
+						return true;
+					}
+					Engine.Pause(true);
+					Clock.Advance(away);
+					Engine.Pause(false);
+					break;
 				case "wait":
 					float seconds;
 					if (!float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
@@ -61,7 +72,7 @@ namespace UnityEngine
 					break;
 				case "screen": output.Write(Screen()); return true;
 				default:
-					output.WriteLine("unknown command: " + parts[0] + " (tap NAME, type NAME TEXT, wait SECONDS, screen, quit)");
+					output.WriteLine("unknown command: " + parts[0] + " (tap NAME, type NAME TEXT, wait SECONDS, pause SECONDS, screen, quit)");
 					return true;
 			}
 			Engine.Run(1f);

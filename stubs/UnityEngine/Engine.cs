@@ -61,6 +61,7 @@ namespace UnityEngine
 			time = 0; levelLoadTime = 0; frameCount = 0; quitRequested = false; loadedScene = -1;
 			Random.InitState(0);
 			PlayerPrefs.Reload();
+			Clock.Start();
 			OnReset?.Invoke();
 		}
 
@@ -150,6 +151,13 @@ namespace UnityEngine
 				sceneToLoad = null;
 				RunInEngine(() => DoLoadScene(index));
 			}
+		}
+
+		/// <summary>Saves what the phone keeps when the game ends: PlayerPrefs and the clock.</summary>
+		public static void Shutdown()
+		{
+			PlayerPrefs.Save();
+			Clock.Save();
 		}
 
 		/// <summary>Runs frames for that much game time.</summary>
