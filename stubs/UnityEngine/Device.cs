@@ -79,11 +79,21 @@ namespace UnityEngine
 			return !Engine.quitRequested;
 		}
 
-		/// <summary>Presses the active object named so, or at the path A/B/NAME: pointer down, up and click.</summary>
+		/// <summary>The active object named so, or at the path A/B/NAME: the last one (drawn on top),
+		/// or with NAME#N the Nth in hierarchy order (rows of a list share a name).</summary>
+		static GameObject Target(string name)
+		{
+			int hash = name.LastIndexOf('#');
+			if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n))
+				return Engine.FindAll(name.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
+			return Engine.Find(name);
+		}
+
+		/// <summary>Presses the target object: pointer down, up and click.</summary>
 		public void Tap(string name)
 		{
-			var target = Engine.Find(name);
-			if (target == null) { output.WriteLine("tap: no active object named " + name); return; }
+			var target = Target(name);
+			if (target == null) { output.WriteLine("tap: no active object " + name); return; }
 			var selectable = target.GetComponent<Selectable>();
 			if (selectable != null && !selectable.IsInteractable()) { output.WriteLine("tap: " + name + " is not interactable"); return; }
 			var data = new PointerEventData { pointerPress = target, rawPointerPress = target, position = target.transform.position };
@@ -95,7 +105,7 @@ namespace UnityEngine
 		/// <summary>Types into the active InputField named so: its text, onValueChanged, then onEndEdit.</summary>
 		public void Type(string name, string text)
 		{
-			var target = Engine.Find(name);
+			var target = Target(name);
 			var field = target == null ? null : target.GetComponent<InputField>();
 			if (field == null) { output.WriteLine("type: no active input field named " + name); return; }
 			if (!field.IsInteractable()) { output.WriteLine("type: " + name + " is not interactable"); return; }

@@ -476,10 +476,12 @@ namespace UnityEngine
 		}
 
 		/// <summary>The active object named so, or at the path A/B/C; the last one found wins, as it is drawn on top.</summary>
-		public static GameObject Find(string path)
+		public static GameObject Find(string path) { return FindAll(path).LastOrDefault(); }
+
+		/// <summary>Every active object at that path, in hierarchy order.</summary>
+		public static IEnumerable<GameObject> FindAll(string path)
 		{
 			var parts = path.TrimStart('/').Split('/');
-			GameObject found = null;
 			foreach (var g in AllSceneObjects())
 			{
 				if (!g.activeInHierarchy || g.name != parts[parts.Length - 1]) continue;
@@ -490,9 +492,8 @@ namespace UnityEngine
 					t = t.parentValue;
 					ok = !ReferenceEquals(t, null) && t.go.name == parts[i];
 				}
-				if (ok && (!path.StartsWith("/") || ReferenceEquals(t.parentValue, null))) found = g;
+				if (ok && (!path.StartsWith("/") || ReferenceEquals(t.parentValue, null))) yield return g;
 			}
-			return found;
 		}
 
 		// ---- coroutines and Invoke ----
