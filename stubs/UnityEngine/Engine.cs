@@ -736,6 +736,14 @@ namespace UnityEngine
 			return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType;
 		}
 
+		/// <summary>A serialized class's object, as the engine makes it: with its parameterless
+		/// constructor when it has one, else without running a constructor.</summary>
+		internal static object NewSerialized(Type t)
+		{
+			return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+		}
+
 		static object CopyValue(object value, Type type, Dictionary<object, object> map)
 		{
 			if (value == null) return null;
@@ -756,7 +764,7 @@ namespace UnityEngine
 			}
 			if (value is Events.UnityEventBase ev) return ev.CloneFor(map);
 			if (t.IsValueType && t.Namespace == "UnityEngine") return value;
-			var obj = t.IsValueType ? value : Activator.CreateInstance(t, true);
+			var obj = t.IsValueType ? value : NewSerialized(t);
 			foreach (var f in AllFields(t))
 				if (!f.IsInitOnly && IsSerialized(f)) f.SetValue(obj, CopyValue(f.GetValue(value), f.FieldType, map));
 			return obj;

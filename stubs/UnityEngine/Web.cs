@@ -24,7 +24,7 @@ namespace UnityEngine
 		public static object FromJson(string json, Type type)
 		{
 			if (string.IsNullOrEmpty(json)) return null;
-			var obj = Activator.CreateInstance(type, true);
+			var obj = Engine.NewSerialized(type);
 			Fill(obj, JsonNode.Parse(json));
 			return obj;
 		}
@@ -82,7 +82,7 @@ namespace UnityEngine
 				foreach (var item in (JsonArray)node) list.Add(Read(item, type.GetGenericArguments()[0], null));
 				return list;
 			}
-			var obj = existing ?? Activator.CreateInstance(type, true);
+			var obj = existing ?? Engine.NewSerialized(type);
 			Fill(obj, node);
 			return obj;
 		}
