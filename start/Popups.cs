@@ -25,10 +25,17 @@ public static class Popups
 		return popup;
 	}
 
-	/// <summary>The prefab of a popup, for PopupManager.popupsData.</summary>
-	public static PopupData Prefab<T>(string name, PopupType type, string title, System.Action<T, Transform> build = null) where T : Popup
+	/// <summary>The prefab of a popup, for PopupManager.popupsData: saved active, so a copy wakes
+	/// when PopupManager instantiates it.</summary>
+	public static PopupData Prefab<T>(string name, PopupType type, string title, System.Action<T, Transform> build = null, System.Action<T> afterFill = null) where T : Popup
 	{
-		return Data(type, Engine.BuildPrefab(() => Create(null, name, type, title, build).gameObject));
+		return Data(type, Engine.BuildPrefab(() =>
+		{
+			var popup = Create(null, name, type, title, build);
+			afterFill?.Invoke(popup);
+			popup.gameObject.SetActive(true);
+			return popup.gameObject;
+		}));
 	}
 
 	public static PopupData Data(PopupType type, GameObject prefab) { return new PopupData { name = type.ToString(), type = type, prefab = prefab }; }
@@ -38,12 +45,18 @@ public static class Popups
 	{
 		var all = new List<PopupData>
 		{
-			Data(PopupType.Connecting, Engine.BuildPrefab(() => Connection(null).gameObject)),
-			Data(PopupType.Oops, Engine.BuildPrefab(() => ConfirmPopup(null).gameObject)),
+			Data(PopupType.Connecting, Engine.BuildPrefab(() => Active(Connection(null)))),
+			Data(PopupType.Oops, Engine.BuildPrefab(() => Active(ConfirmPopup(null)))),
 		};
 		all.AddRange(ShopPopups.All());
 		all.AddRange(ChallengePopups.All());
 		return all.ToArray();
+	}
+
+	static GameObject Active(Popup popup)
+	{
+		popup.gameObject.SetActive(true);
+		return popup.gameObject;
 	}
 
 	public static Button Close(Popup popup) { return Ui.Button(popup.root, "CloseButton", "Close", popup.OnCloseButtonPressed, "close"); }
