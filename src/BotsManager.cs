@@ -348,7 +348,7 @@ public class BotsManager : Singleton<BotsManager>
 		// sessions start with different names.
 		for (int i = 0; i < botsToAdd; i++)
 		{
-			nameIds.Add(_nameStartId + i);
+			nameIds.Add((_nameStartId + i) % allNames.Length);
 		}
 		
 		_nameStartId += botsToAdd;

@@ -228,8 +228,7 @@ public class PlayAsGuestPopup : Popup
             return false;
         }
         
-        // Lengths 1 to 3 fail, so the minimum is 4 characters even though the message says 3.
-        if (nickname.Length < 4)
+        if (nickname.Length < 3)
         {
             NicknameValidationError(1);
             return false;

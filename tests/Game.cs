@@ -14,6 +14,16 @@ public sealed class Game : IDisposable
 {
 	public readonly string Data = Directory.CreateTempSubdirectory("game-test-").FullName;
 
+	/// <summary>A first launch as a guest, up to the guest form with a country and an avatar chosen.</summary>
+	public static readonly string[] GuestForm =
+	{
+		"wait 6", "tap GuestButton", "wait 2", "tap FlagItem(Clone)#3", "tap PlayAsGuestFlagsPopup/Root/ConfirmButton",
+		"tap MaleAvatar", "tap AvatarItem(Clone)#2", "tap PlayAsGuestAvatarsPopup/Root/ConfirmButton",
+	};
+
+	/// <summary>The guest named Tester signs up and the game shows the map.</summary>
+	public static readonly string[] NewGuest = GuestForm.Concat(new[] { "type NicknameInput Tester", "tap PlayAsGuestPopup/Root/Buttons/ConfirmButton", "wait 20" }).ToArray();
+
 	/// <summary>Runs the commands, then quit; returns what the program printed.</summary>
 	public string Run(params string[] commands)
 	{
@@ -53,7 +63,7 @@ public sealed class Game : IDisposable
 	public JsonArray Rows(string className)
 	{
 		var store = JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "server.json")));
-		return store[className] as JsonArray ?? new JsonArray();
+		return store["classes"][className] as JsonArray ?? new JsonArray();
 	}
 
 	public JsonNode Prefs() { return JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "playerprefs.json"))); }
