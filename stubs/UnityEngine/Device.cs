@@ -46,24 +46,20 @@ namespace UnityEngine
 					Engine.quitRequested = true;
 					return false;
 				case "pause":
-					float away;
-					if (!float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out away))
-					{
-						output.WriteLine("pause: give the seconds");
-						return true;
-					}
-					Engine.Pause(true);
-					Clock.Advance(away);
-					Engine.Pause(false);
-					break;
 				case "wait":
 					float seconds;
 					if (!float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
 					{
-						output.WriteLine("wait: give the seconds");
+						output.WriteLine(parts[0] + ": give the seconds");
 						return true;
 					}
-					Engine.Run(seconds);
+					if (parts[0] == "wait") Engine.Run(seconds);
+					else
+					{
+						Engine.Pause(true);
+						Clock.Advance(seconds);
+						Engine.Pause(false);
+					}
 					break;
 				case "tap": Tap(arg); break;
 				case "type":
