@@ -286,8 +286,8 @@ namespace QuestionFactory
                 ReportLayout.Question.id,
                 authorId,
                 commentText);
-            ReportMaster.SubmitReport();
             MessageLayout.Show();
+            ReportMaster.SubmitReport();
         }
     }
 }
