@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -13,6 +15,9 @@ using Xunit;
 public sealed class Game : IDisposable
 {
 	public readonly string Data = Directory.CreateTempSubdirectory("game-test-").FullName;
+
+	/// <summary>Settings (environment variables) for this game's runs, beside GAME_DATA.</summary>
+	public readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
 
 	/// <summary>A first launch as a guest, up to the guest form with a country and an avatar chosen.</summary>
 	public static readonly string[] GuestForm =
@@ -36,6 +41,7 @@ public sealed class Game : IDisposable
 		};
 		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Start.dll"));
 		start.Environment["GAME_DATA"] = Data;
+		foreach (var setting in Settings) start.Environment[setting.Key] = setting.Value;
 		using (var process = Process.Start(start))
 		{
 			var error = process.StandardError.ReadToEndAsync();
@@ -44,7 +50,8 @@ public sealed class Game : IDisposable
 			process.StandardInput.Close();
 			Assert.True(process.WaitForExit(120000), "the game did not end");
 			Assert.True(process.ExitCode == 0, "the game failed: " + error.Result + output.Result);
-			Assert.DoesNotContain("Exception:", output.Result);
+			// What an unreachable server (GAME_SERVER_UNREACHABLE) faults, the game logs.
+			Assert.DoesNotContain("Exception:", Regex.Replace(output.Result, @"Exception: .*The server could not be reached\.", ""));
 			return output.Result;
 		}
 	}

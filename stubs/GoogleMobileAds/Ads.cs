@@ -2,7 +2,7 @@
 // network. Every ad loads at once (OnAdLoaded in the next frame, IsLoaded true from then on);
 // showing an interstitial fires OnAdOpening and then OnAdClosed in later frames and uses it up;
 // showing a rewarded video fires OnAdOpening, OnAdRewarded, then OnAdClosed, one frame apart.
-// Nothing is drawn: a banner's Show and Hide change nothing that can be seen.
+// Nothing is drawn: each ad prints a line ("Ad: ...") when it shows and when it goes away.
 using System;
 using UnityEngine;
 
@@ -56,8 +56,9 @@ namespace GoogleMobileAds.Api
 			Engine.Later(() =>
 			{
 				if (destroyed) return;
+				Debug.Log("Ad: interstitial shown");
 				OnAdOpening?.Invoke(this, EventArgs.Empty);
-				Engine.Later(() => { if (!destroyed) OnAdClosed?.Invoke(this, EventArgs.Empty); });
+				Engine.Later(() => { if (!destroyed) { Debug.Log("Ad: interstitial closed"); OnAdClosed?.Invoke(this, EventArgs.Empty); } });
 			});
 		}
 
@@ -66,6 +67,7 @@ namespace GoogleMobileAds.Api
 
 	public class BannerView
 	{
+		bool loaded, hidden, shown;
 
 		public event EventHandler<EventArgs> OnAdLoaded;
 		public event EventHandler<EventArgs> OnAdOpening;
@@ -74,19 +76,37 @@ namespace GoogleMobileAds.Api
 
 		public BannerView(string adUnitId, AdSize adSize, AdPosition position) { }
 
-		/// <summary>A banner shows itself once loaded.</summary>
-		public void LoadAd(AdRequest request) { Engine.Later(() => OnAdLoaded?.Invoke(this, EventArgs.Empty)); }
-		public void Show() { }
-		public void Hide() { }
+		/// <summary>A banner shows itself once loaded, unless it was hidden before.</summary>
+		public void LoadAd(AdRequest request)
+		{
+			Engine.Later(() =>
+			{
+				loaded = true;
+				Display(!hidden);
+				OnAdLoaded?.Invoke(this, EventArgs.Empty);
+			});
+		}
+
+		public void Show() { hidden = false; Display(loaded); }
+		public void Hide() { hidden = true; Display(false); }
+
+		void Display(bool show)
+		{
+			if (show != shown) Debug.Log(show ? "Ad: banner shown" : "Ad: banner hidden");
+			shown = show;
+		}
 	}
 
 	public class NativeExpressAdView
 	{
+		bool shown;
+
 		public NativeExpressAdView(string adUnitId, AdSize adSize, int x, int y) { }
 
-		public void LoadAd(AdRequest request) { }
-		public void Show() { }
-		public void Hide() { }
+		/// <summary>Shows at once (loaded).</summary>
+		public void LoadAd(AdRequest request) { Show(); }
+		public void Show() { if (!shown) Debug.Log("Ad: native banner shown"); shown = true; }
+		public void Hide() { if (shown) Debug.Log("Ad: native banner hidden"); shown = false; }
 	}
 
 	public class RewardBasedVideoAd
@@ -137,11 +157,12 @@ namespace GoogleMobileAds.Api
 			loaded = false;
 			Engine.Later(() =>
 			{
+				Debug.Log("Ad: rewarded video shown");
 				OnAdOpening?.Invoke(this, EventArgs.Empty);
 				Engine.Later(() =>
 				{
 					OnAdRewarded?.Invoke(this, EventArgs.Empty);
-					Engine.Later(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
+					Engine.Later(() => { Debug.Log("Ad: rewarded video closed"); OnAdClosed?.Invoke(this, EventArgs.Empty); });
 				});
 			});
 		}

@@ -1,6 +1,7 @@
 // Stand-in for the Parse SDK's internals (namespace Parse.Core.Internal): the wire encoding of values
 // (Parse REST: Date, Pointer, File, Object), the conversions behind Get<T>/TryGetValue<T>, and the way
-// every request completes: in a later frame of the engine, never inside the call.
+// every request completes: in a later frame of the engine, never inside the call (or faults, with the
+// GAME_SERVER_UNREACHABLE setting).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,6 +18,11 @@ namespace Parse.Core.Internal
 	{
 		static readonly object gate = new object();
 
+		/// <summary>The GAME_SERVER_UNREACHABLE setting: the seconds of game time from which the server
+		/// can't be reached; every request then faults, as with no network.</summary>
+		static readonly float unreachableFrom = float.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_UNREACHABLE"),
+			NumberStyles.Float, CultureInfo.InvariantCulture, out float from) ? from : float.PositiveInfinity;
+
 		/// <summary>Runs the request in the next frame; its task then completes or faults. A request
 		/// from a thread that game code started (which waits for it) is answered at once instead.</summary>
 		internal static Task<T> Later<T>(Func<T> request)
@@ -25,7 +31,11 @@ namespace Parse.Core.Internal
 			Action run = () =>
 			{
 				T result;
-				try { lock (gate) result = request(); }
+				try
+				{
+					if (Time.realtimeSinceStartup >= unreachableFrom) throw new System.Net.Http.HttpRequestException("The server could not be reached.");
+					lock (gate) result = request();
+				}
 				catch (Exception e) { tcs.SetException(e); return; }
 				tcs.SetResult(result);
 			};
