@@ -207,7 +207,9 @@ public class FacebookController : MonoBehaviour
 
         Debug.Log("Soomlogin canceled");
 
-        controller.OnLoginResult(false);
+        // On the splash there is no game controller yet.
+        if (controller != null)
+            controller.OnLoginResult(false);
     }
 
     void OnSoomlaFacebookSocialAction(Provider provider, SocialActionType actionType, string payload)
@@ -680,9 +682,9 @@ public class FacebookController : MonoBehaviour
                 return instance.friends[friendId].image;
             else
             {
-                // A friend without an image gets a sprite chosen per friend id from the vehicle
-                // sprites.
-                return VehicleDatabase.instance.VehicleSpritesHolder.GetSpriteByIndex(VehicleDatabase.instance.GetGuestAvatarForFriend(friendId));
+                // A friend without an image gets the guest avatar of their player data (or a
+                // random one).
+                return VehicleDatabase.instance.GuestAvatarsHolder.GetSpriteByIndex(VehicleDatabase.instance.GetGuestAvatarForFriend(friendId));
             }
         }
         else

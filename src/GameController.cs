@@ -169,8 +169,8 @@ public class GameController : MonoBehaviour
 		}
 		else
 		{
-	        // The timeout is armed before login starts, and OnLoginResult cancels it. Login waits
-	        // 1 s so the connecting popup appears first.
+	        // The timeout is armed before login starts, and a successful OnLoginResult cancels it.
+	        // Login waits 1 s so the connecting popup appears first.
 	        popups.PopupShow(PopupType.Connecting);
             Invoke("OnFBConnectionTimeout", connectionTimeout);
 	        Invoke("LoginFacebook", 1f);
@@ -214,6 +214,8 @@ public class GameController : MonoBehaviour
         if (success)
         {
             Debug.Log("OnLoginResult() with success: Notifying parse user");
+            // A failed or cancelled login keeps the timeout, which shows FacebookFailed.
+            CancelInvoke("OnFBConnectionTimeout");
             ParseManager.user.GameControllerLoaded = true;
             ParseManager.user.OnUserLogin(AccessToken.CurrentAccessToken.UserId);
             StartCoroutine(WaitForUserDataLoad());
@@ -244,8 +246,6 @@ public class GameController : MonoBehaviour
         {
             Debug.LogError("Ej - there is no splash, can't ask to proceed, current level is: " + Application.loadedLevel);
         }
-
-        CancelInvoke("OnFBConnectionTimeout");
     }
 
     public void OnFbLoadingComplete(bool success)

@@ -73,6 +73,10 @@ public static class SplashScene
 		splash.clouds = Ui.Add<Clouds>(t, "Clouds", c => c.cloudImages = new[] { Ui.Add<Image>(c.transform, "CloudLeft"), Ui.Add<Image>(c.transform, "CloudRight") });
 		splash.connectionPopup = Popups.Connection(t);
 		splash.confirmPopup = Popups.ConfirmPopup(t);
+		// Left active in the scene with its root at zero scale: OnLoginFinished looks up its confirm
+		// Button (GetComponentInChildren finds active objects only) before showing it.
+		splash.confirmPopup.root.localScale = Vector3.zero;
+		splash.confirmPopup.gameObject.SetActive(true);
 		splash.FlagsPopup = Popups.GuestFlags(t);
 		splash.GuestPopup = Popups.Guest(t, splash);
 		splash.AvatarsPopup = Popups.GuestAvatars(t);

@@ -14,6 +14,9 @@ public sealed class Game : IDisposable
 {
 	public readonly string Data = Directory.CreateTempSubdirectory("game-test-").FullName;
 
+	/// <summary>Environment settings of the following runs (e.g. GAME_CLOCK), beside GAME_DATA.</summary>
+	public readonly System.Collections.Generic.Dictionary<string, string> Settings = new System.Collections.Generic.Dictionary<string, string>();
+
 	/// <summary>A first launch as a guest, up to the guest form with a country and an avatar chosen.</summary>
 	public static readonly string[] GuestForm =
 	{
@@ -36,6 +39,7 @@ public sealed class Game : IDisposable
 		};
 		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Start.dll"));
 		start.Environment["GAME_DATA"] = Data;
+		foreach (var setting in Settings) start.Environment[setting.Key] = setting.Value;
 		using (var process = Process.Start(start))
 		{
 			var error = process.StandardError.ReadToEndAsync();

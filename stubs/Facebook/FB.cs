@@ -1,9 +1,10 @@
 // Stand-in for the Facebook SDK for Unity (namespace Facebook.Unity): FB, AccessToken, HttpMethod, the
 // result interfaces and delegates that the game calls. No sign-in service is reached: FB.Init
-// succeeds, a login succeeds as the test user of data/facebook.json and grants what it asks for, and
-// the token is cached in the GAME_DATA folder like the SDK's, so after FB.Init a returning player is
-// still logged in. FB.API and FB.AppRequest are answered by the graph stand-in (Graph.cs). Every
-// answer comes in a later frame, as the SDK's callbacks do.
+// succeeds, a login succeeds as the test user of data/facebook.json and grants what it asks for (or,
+// with FACEBOOK_LOGIN=cancel, the player cancels it), and the token is cached in the GAME_DATA folder
+// like the SDK's, so after FB.Init a returning player is still logged in. FB.API and FB.AppRequest
+// are answered by the graph stand-in (Graph.cs). Every answer comes in a later frame, as the SDK's
+// callbacks do.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -69,6 +70,9 @@ namespace Facebook.Unity
 	{
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
+		/// <summary>For tests only: the player closes the login dialog, so every login answers
+		/// cancelled. Set by the environment variable FACEBOOK_LOGIN=cancel.</summary>
+		public static bool LoginCancelled = System.Environment.GetEnvironmentVariable("FACEBOOK_LOGIN") == "cancel";
 
 		static FB()
 		{
@@ -107,6 +111,8 @@ namespace Facebook.Unity
 				var result = new Result();
 				if (!IsInitialized)
 					result = Graph.Fail("FB.Init() has not been called");
+				else if (LoginCancelled)
+					result = new Result { Cancelled = true, RawResult = "{\"cancelled\":true}" };
 				else
 				{
 					AccessToken.CurrentAccessToken = Graph.LogIn(asked);

@@ -3,7 +3,8 @@
 // data/facebook.json; the cached token, the requests sent, the requests deleted, the scores posted
 // and the posts made are kept in facebook_records.json in the GAME_DATA folder. Every answer is
 // computed from these two (fields are picked as the query's "fields" asks); an unknown path gives an
-// error result. Picture URLs are https addresses, which nothing here serves.
+// error result. The users' pictures (https://graph.facebook.com/ID/picture) are served to WWW as
+// blank PNGs of the asked size; an unknown id gives an error.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +25,16 @@ namespace Facebook.Unity
 		static Graph()
 		{
 			Engine.OnReset += () => { seed = null; records = null; };
+			WWW.servedHosts["graph.facebook.com"] = PictureFile;
+		}
+
+		/// <summary>The picture at /ID/picture?width=W&amp;height=H of a user or invitable friend.</summary>
+		static byte[] PictureFile(Uri uri)
+		{
+			string[] parts = uri.AbsolutePath.Trim('/').Split('/');
+			if (parts.Length != 2 || parts[1] != "picture" || FindUser(parts[0]) == null && !Invitable.Any(f => Str(f, "id") == parts[0])) return null;
+			var args = uri.Query.TrimStart('?').Split('&').Where(a => a.Contains('=')).ToDictionary(a => a.Split('=')[0], a => a.Split('=')[1]);
+			return Png.Blank(args.ContainsKey("width") ? int.Parse(args["width"]) : 50, args.ContainsKey("height") ? int.Parse(args["height"]) : 50);
 		}
 
 		static JsonObject Seed
@@ -236,7 +247,7 @@ namespace Facebook.Unity
 			{
 				["data"] = new JsonObject
 				{
-					["url"] = "https://pictures.example/" + id + "?width=" + width + "&height=" + height,
+					["url"] = "https://graph.facebook.com/" + id + "/picture?width=" + width + "&height=" + height,
 					["width"] = width,
 					["height"] = height,
 					["is_silhouette"] = false,

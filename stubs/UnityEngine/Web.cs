@@ -1,6 +1,7 @@
 // Stand-in for Unity's JsonUtility (public and [SerializeField] fields, nested [Serializable]
-// classes, lists and arrays) and WWW (file:// addresses are read from disk; every other address
-// answers with an error at once and nothing is sent).
+// classes, lists and arrays) and WWW (file:// addresses are read from disk; a host that another
+// stand-in serves in-process is answered by it; every other address answers with an error at once
+// and nothing is sent).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -104,6 +105,9 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public bool isDone { get { return true; } }
 		public float progress { get { return 1f; } }
+		/// <summary>Hosts that a stand-in answers in-process (the Facebook stand-in's pictures): the
+		/// content, or null for a not-found error.</summary>
+		internal static readonly Dictionary<string, Func<Uri, byte[]>> servedHosts = new Dictionary<string, Func<Uri, byte[]>>();
 		public override bool keepWaiting { get { return false; } }
 
 		public WWW(string url)
@@ -114,6 +118,11 @@ namespace UnityEngine
 				string path = Uri.UnescapeDataString(url.Substring("file://".Length));
 				if (File.Exists(path)) content = File.ReadAllBytes(path);
 				else error = "Couldn't open file " + path;
+			}
+			else if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && servedHosts.TryGetValue(uri.Host, out var serve))
+			{
+				content = serve(uri);
+				if (content == null) error = "404 Not Found";
 			}
 			else error = "Cannot resolve destination host";
 		}
