@@ -42,7 +42,7 @@ public class FacebookTests
 			var commands = SplashLogin.Concat(new[] { "tap CloseButton", "wait 2", "screen", "tap AcceptButton", "wait 2", "screen",
 				"tap CloseButton", "wait 2", "tap CollectButton", "wait 2" }).ToList();
 			// The other players' markers on the map: a tap shows a player's profile.
-			for (int i = 1; i <= 6; i++) commands.AddRange(new[] { "tap MapAvatar(Clone)#" + i, "screen", "tap ProfilePopup(Clone)/Root/CloseButton" });
+			for (int i = 1; i <= 8; i++) commands.AddRange(new[] { "tap MapAvatar(Clone)#" + i, "screen", "tap ProfilePopup(Clone)/Root/CloseButton" });
 			string[] screens = Screens(game.Run(commands.ToArray()));
 
 			Assert.Contains("Title \"Success!\"", screens[0]);
@@ -70,6 +70,7 @@ public class FacebookTests
 			Assert.Contains(Dan, (string)row["InvitedFbFriendsID"]);
 		}
 	}
+
 	/// <summary>Changes the server stand-in's store between runs.</summary>
 	static void EditStore(Game game, Action<JsonArray> editPlayerData)
 	{
@@ -108,7 +109,8 @@ public class FacebookTests
 				rows.Add(other);
 			});
 
-			string[] screens = Screens(game.Run("wait 15", "screen", "tap RightPanel/Facebook", "wait 8", "screen", "tap ConfirmButton", "wait 2", "screen", "tap AcceptButton", "wait 2", "screen",
+			string[] screens = Screens(game.Run("wait 15", "screen", "tap RightPanel/Facebook", "wait 8", "screen", "tap ConfirmButton", "wait 2",
+				"screen", "tap AcceptButton", "wait 2", "screen",
 				"tap LivesButton", "wait 2", "tap AskFriendsButton", "wait 1", "tap LivesPopup(Clone)/Root/CloseButton", "wait 1",
 				"tap RightPanel/Facebook", "wait 2"));
 
@@ -131,6 +133,7 @@ public class FacebookTests
 			Assert.Equal(new[] { "{\"type\":1,\"item\":1,\"amount\":1}", "{\"type\":0,\"item\":1,\"amount\":1}", "{\"type\":0,\"item\":4,\"amount\":1}" }, requests);
 		}
 	}
+
 	[Fact]
 	public void OnTheBirthdayAGiftOf300CoinsComesAndItsDayIsSaved()
 	{
