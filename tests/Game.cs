@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 /// <summary>
@@ -25,9 +29,14 @@ public sealed class Game : IDisposable
 	public static readonly string[] NewGuest = GuestForm.Concat(new[] { "type NicknameInput Tester", "tap PlayAsGuestPopup/Root/Buttons/ConfirmButton", "wait 20" }).ToArray();
 
 	/// <summary>Runs the commands, then quit; returns what the program printed.</summary>
-	public string Run(params string[] commands)
+	public string Run(params object[] commands) { return Run(null, commands); }
+
+	/// <summary>Runs the commands with these environment settings (e.g. GAME_CLOCK), then quit. A
+	/// command may be a function of what was printed so far (Game.Answer), taken once the commands
+	/// before it have run.</summary>
+	public string Run(IDictionary<string, string> environment, params object[] commands)
 	{
-		var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+		var start = new ProcessStartInfo(System.Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
 		{
 			RedirectStandardInput = true,
 			RedirectStandardOutput = true,
@@ -36,18 +45,46 @@ public sealed class Game : IDisposable
 		};
 		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Start.dll"));
 		start.Environment["GAME_DATA"] = Data;
+		foreach (var setting in environment ?? new Dictionary<string, string>()) start.Environment[setting.Key] = setting.Value;
 		using (var process = Process.Start(start))
 		{
 			var error = process.StandardError.ReadToEndAsync();
-			var output = process.StandardOutput.ReadToEndAsync();
-			foreach (var command in commands.Append("quit")) process.StandardInput.WriteLine(command);
+			var output = new StringBuilder();
+			process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (output) output.Append(e.Data).Append('\n'); };
+			process.BeginOutputReadLine();
+			int screens = 0;
+			foreach (var command in commands.Append("quit"))
+			{
+				string line = command as string;
+				if (command is Func<string, string> next)
+				{
+					// A screen marks where the commands before have run.
+					process.StandardInput.WriteLine("screen");
+					screens++;
+					var waited = Stopwatch.StartNew();
+					while (Count(output, "> screen\n") < screens && waited.Elapsed.TotalSeconds < 60) Thread.Sleep(20);
+					lock (output) line = next(output.ToString());
+				}
+				if (line == "screen") screens++;
+				process.StandardInput.WriteLine(line);
+			}
 			process.StandardInput.Close();
 			Assert.True(process.WaitForExit(120000), "the game did not end");
-			Assert.True(process.ExitCode == 0, "the game failed: " + error.Result + output.Result);
-			Assert.DoesNotContain("Exception:", output.Result);
-			return output.Result;
+			process.WaitForExit();
+			Assert.True(process.ExitCode == 0, "the game failed: " + error.Result + output);
+			Assert.DoesNotContain("Exception:", output.ToString());
+			return output.ToString();
 		}
 	}
+
+	static int Count(StringBuilder output, string text)
+	{
+		lock (output) return Regex.Matches(output.ToString(), Regex.Escape(text)).Count;
+	}
+
+	/// <summary>Taps the right answer of the question on screen, as the game's log names it.</summary>
+	public static readonly Func<string, string> Answer = output =>
+		"tap Answer" + (int.Parse(Regex.Matches(output, @"Correct answer is: (\d+)").Last().Groups[1].Value) + 1);
 
 	/// <summary>The last screen printed in the output.</summary>
 	public static string LastScreen(string output)

@@ -1,5 +1,5 @@
 // Stand-in for the game server's cloud code: each function that the game calls, answered from the store,
-// the config and its parameters (hello, serverdatetime, updateAvailable, validateNickname,
+// the config and its parameters (hello: the server's today, serverdatetime, updateAvailable, validateNickname,
 // validatePlayerData, getNewChallenges, getMyChallenges, cancelChallenge, getLocalization,
 // setTextQuestionUsed). Parameters and answers are in the Parse REST encoding.
 using System;
@@ -19,7 +19,7 @@ namespace ParseServer
 		{
 			switch (name)
 			{
-				case "hello":
+				case "hello": return Server.Now.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 				case "serverdatetime": return Server.Iso(Server.Now);
 				case "updateAvailable": return UpdateAvailable(Int(p, "version"), Text(p, "platform"));
 				case "validateNickname": return ValidateNickname(Text(p, "nickname"));
