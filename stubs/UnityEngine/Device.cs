@@ -1,4 +1,4 @@
-// Stand-in for the phone's touch screen: the console device. It reads one command a line (tap, type,
+// Stand-in for the phone's touch screen and speaker: the console device. It reads one command a line (tap, type,
 // wait, screen, quit) and runs the engine's frames; every command is followed by one second of game
 // time. Not part of Unity's API: the host (start/) and the tests drive the game through it.
 using System;
@@ -113,7 +113,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>The active objects under each root Canvas, indented, with their texts and controls;
-		/// what the player can't see (a CanvasGroup faded out, a zero scale) is left out.</summary>
+		/// what the player can't see (a CanvasGroup faded out, a zero scale) is left out; then a line
+		/// "Sound CLIP" for each clip that is heard.</summary>
 		public static string Screen()
 		{
 			var sb = new StringBuilder();
@@ -123,6 +124,10 @@ namespace UnityEngine
 				if (parent != null && parent.GetComponentInParent<Canvas>() != null) continue;
 				Describe(canvas.transform, 0, sb);
 			}
+			// The speaker: each clip that plays loud enough to be heard.
+			foreach (var source in Object.FindObjectsOfType<AudioSource>())
+				if (source.isActiveAndEnabled && source.isPlaying && !source.mute && source.volume > 0f)
+					sb.Append("Sound ").Append(source.clip.name).Append('\n');
 			return sb.ToString();
 		}
 
