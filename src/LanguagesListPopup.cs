@@ -226,6 +226,7 @@ public class LanguagesListPopup : ListPopup
             popups.HideAllPopups();
             // The chosen locale is saved to the player's Parse user after the popups are hidden.
             ParseManager.user.SetData("language", _selectedLocale);
+            ParseManager.user.SaveUserData();
 
         });
     }
