@@ -428,6 +428,7 @@ public class GameplayStatistics : Singleton<GameplayStatistics>, IEventVisitor
         if (Ranks.Instance.CheckWeekEnd(ref weekData))
         {
             Ranks.Instance.CheckWeeklyRanks();
+            weekData = Ranks.Instance.GetWeeklyData();
             Ranks.Instance.ResetWeek(ref weekData);
             Ranks.Instance.SetWeeklyData(weekData);
         }

@@ -124,10 +124,18 @@ public class MapLocationManager : Singleton<MapLocationManager>
 				{
 					return -1;
 				}
+				if (other.FbId == AccessToken.CurrentAccessToken.UserId)
+				{
+					return 1;
+				}
 			}
 			else if (ObjectId == ParseManager.user.userData.ObjectId)
 			{
 				return -1;
+			}
+			else if (other.ObjectId == ParseManager.user.userData.ObjectId)
+			{
+				return 1;
 			}
 			// Negation reverses the ascending CompareTo to give descending cost.
 			return -1 * VehicleCost.CompareTo(other.VehicleCost);

@@ -145,6 +145,9 @@ public class Ranks : Singleton<Ranks>
         List<RankItemData> selfData = ParseDataToRankData(new []{ ParseManager.user.userData });
         List<RankItemData> testData = ParseDataToRankData(friendsData);
         testData.AddRange(selfData);
+        // The bots come last; they share the "N/A" Facebook id of guests, so their rows go by ObjectId.
+        List<ParseObject> bots = BotsManager.Instance.Bots ?? new List<ParseObject>();
+        testData.AddRange(ParseDataToRankData(bots.ToArray()).Select((item, i) => { item.Id = bots[i].ObjectId; return item; }));
         BuildWeeklyRanks(testData);
         BuildAllTimeRanks(testData);
         CheckAllTimeRanks();
@@ -397,6 +400,7 @@ public class Ranks : Singleton<Ranks>
         if (CheckWeekEnd(ref weekData))
         {
             CheckWeeklyRanks();
+            weekData = GetWeeklyData();
             ResetWeek(ref weekData);
             SetWeeklyData(weekData);
         }

@@ -209,6 +209,7 @@ public class TopRanksScreen : ListPopup {
         }
 
         SwitchWeekly(true);
+        SwitchAllTime(false);
 
 
 

@@ -24,6 +24,18 @@ public sealed class Game : IDisposable
 	/// <summary>The guest named Tester signs up and the game shows the map.</summary>
 	public static readonly string[] NewGuest = GuestForm.Concat(new[] { "type NicknameInput Tester", "tap PlayAsGuestPopup/Root/Buttons/ConfirmButton", "wait 20" }).ToArray();
 
+	/// <summary>Settings the runs get in their environment, e.g. GAME_CLOCK.</summary>
+	public readonly System.Collections.Generic.Dictionary<string, string> Settings = new System.Collections.Generic.Dictionary<string, string>();
+
+	/// <summary>Changes a JSON file of the data folder between runs (server.json, playerprefs.json).</summary>
+	public void Change(string file, Action<JsonNode> change)
+	{
+		string path = Path.Combine(Data, file);
+		var json = JsonNode.Parse(File.ReadAllText(path));
+		change(json);
+		File.WriteAllText(path, json.ToJsonString());
+	}
+
 	/// <summary>Runs the commands, then quit; returns what the program printed.</summary>
 	public string Run(params string[] commands)
 	{
@@ -36,6 +48,7 @@ public sealed class Game : IDisposable
 		};
 		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Start.dll"));
 		start.Environment["GAME_DATA"] = Data;
+		foreach (var setting in Settings) start.Environment[setting.Key] = setting.Value;
 		using (var process = Process.Start(start))
 		{
 			var error = process.StandardError.ReadToEndAsync();
