@@ -31,6 +31,15 @@ public sealed class Game : IDisposable
 	/// <summary>The guest named Tester signs up and the game shows the map.</summary>
 	public static readonly string[] NewGuest = GuestForm.Concat(new[] { "type NicknameInput Tester", "tap PlayAsGuestPopup/Root/Buttons/ConfirmButton", "wait 20" }).ToArray();
 
+	/// <summary>Changes a JSON file of the data folder between runs (server.json, playerprefs.json).</summary>
+	public void Change(string file, Action<JsonNode> change)
+	{
+		string path = Path.Combine(Data, file);
+		var json = JsonNode.Parse(File.ReadAllText(path));
+		change(json);
+		File.WriteAllText(path, json.ToJsonString());
+	}
+
 	/// <summary>Runs the commands, then quit; returns what the program printed.</summary>
 	public string Run(params object[] commands) { return Run(null, commands); }
 
