@@ -359,7 +359,7 @@ public class CoinsShopPopup : ListPopup
 
 				StoreController.GiveCoinsPending(60);
 
-				ParseManager.user.SetSocailData(false, false, false, true, false, false, true);//followas
+				ParseManager.user.SetSocailData(false, false, false, false, false, false, true);//followas
 				RemoveItem(item.gameObject);
 			}
 
@@ -389,7 +389,7 @@ public class CoinsShopPopup : ListPopup
 
 				StoreController.GiveCoinsPending(60);
 
-				ParseManager.user.SetSocailData(false, true, false, false, false, true);//likeas
+				ParseManager.user.SetSocailData(false, false, false, false, false, true);//likeas
 				RemoveItem(item.gameObject);
 			}
 
@@ -400,7 +400,7 @@ public class CoinsShopPopup : ListPopup
 
 				StoreController.GiveDonutsPending(2);
 
-				ParseManager.user.SetSocailData(false, true, false, false, false, false, false, true);//sminsta
+				ParseManager.user.SetSocailData(false, false, false, false, false, false, false, true);//sminsta
 				RemoveItem(item.gameObject);
 			}
 
@@ -411,7 +411,7 @@ public class CoinsShopPopup : ListPopup
 
 				StoreController.GiveDonutsPending(2);
 
-				ParseManager.user.SetSocailData(false, true, false, false, false, false, false, false, true);//asinsta
+				ParseManager.user.SetSocailData(false, false, false, false, false, false, false, false, true);//asinsta
 				RemoveItem(item.gameObject);
 			}
         }

@@ -89,7 +89,7 @@ public class VehicleShopScreen : Popup
         {
             for (int j = 0; j < categories.Count; j++)
             {
-                if (categories[j].nameLabel.TextComponent.text == categoryOrder[i])
+                if (categories[j].nameLabel.text == categoryOrder[i])
                 {
                     categories[j].transform.SetAsLastSibling();
                 }

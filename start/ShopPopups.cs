@@ -75,6 +75,13 @@ public static class ShopPopups
 		Free("asinsta_0", "follow_studio_photos", "Follow our studio's photo page", "plus_2_donuts", "+2 donuts"),
 	};
 
+	static readonly Row[] HintPacks =
+	{
+		Pack("hints_3", "hints_3", "3 Hints"),
+		Pack("hints_9", "hints_9", "9 Hints"),
+		Pack("hints_27", "hints_27", "27 Hints"),
+	};
+
 	/// <summary>The lives items of the store: refill, the extension to five and the unlimited hour.</summary>
 	static readonly Row[] LivesRows =
 	{
@@ -86,17 +93,17 @@ public static class ShopPopups
 	/// <summary>The daily bonus coins, day 1 to day 7.</summary>
 	static readonly int[] DailyRewards = { 25, 50, 75, 100, 150, 200, 300 };
 
-	/// <summary>The vehicle shop's categories from top to bottom, as their localized names read.</summary>
-	static readonly string[] CategoryOrder = { "Bikes", "Cars", "Aircraft", "Snow" };
+	/// <summary>The vehicle shop's categories from top to bottom, by their names' string ids.</summary>
+	static readonly string[] CategoryOrder = { "category_bikes", "category_cars", "category_air", "category_snow" };
 
 	public static IEnumerable<PopupData> All()
 	{
-		yield return Shop(PopupType.CoinShop, "CoinShopPopup", "Coins", "coins_shop", CoinPacks);
+		yield return Shop(PopupType.CoinShop, "CoinShopPopup", "Coins", "coins_shop", CoinPacks.Concat(CoinSocial));
 		yield return Shop(PopupType.CoinShopFB, "CoinShopPopupFB", "Coins", "coins_shop", CoinPacks.Concat(CoinSocial));
-		yield return Shop(PopupType.DonutsShop, "DonutsShopPopup", "Donuts", "donuts_shop", DonutPacks);
+		yield return Shop(PopupType.DonutsShop, "DonutsShopPopup", "Donuts", "donuts_shop", DonutPacks.Concat(DonutSocial));
 		yield return Shop(PopupType.DonutsShopFB, "DonutsShopPopupFB", "Donuts", "donuts_shop", DonutPacks.Concat(DonutSocial));
 		yield return Shop(PopupType.LivesShop, "LivesShopPopup", "Lives", "lives_shop", LivesRows);
-		yield return HintShop();
+		yield return Shop(PopupType.HintShop, "HintShopPopup", "Hints", "hints_shop", HintPacks);
 		yield return Lives();
 		yield return VehicleShop();
 		yield return VehicleUnlock();
@@ -185,27 +192,6 @@ public static class ShopPopups
 		});
 	}
 
-	static string Price(VirtualCurrencyPack pack) { return ((PurchaseWithMarket)pack.PurchaseType).MarketItem.MarketPriceAndCurrency; }
-
-	/// <summary>The hint packs, their prices as the store's asset list gives them.</summary>
-	static PopupData HintShop()
-	{
-		var amounts = new[] { 3, 9, 27 };
-		var packs = new[] { SoomlaAssets.hints3, SoomlaAssets.hints9, SoomlaAssets.hints27 };
-		return Popups.Prefab<HintShopPopup>("HintShopPopup", PopupType.HintShop, null, (p, root) =>
-		{
-			Title(root, "Hints", "hints_shop");
-			p.list = List(root, "Items");
-			p.listItemPrefab = ShopItemPrefab();
-			p.images = amounts.Select(x => Ui.Sprite("shop_hints_" + x)).ToArray();
-			p.descriptions = amounts.Select(x => x + " Hints").ToArray();
-			p.costs = packs.Select(x => "$" + ((PurchaseWithMarket)x.PurchaseType).MarketItem.Price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-			p.actions = amounts.Select(x => "Buy").ToArray();
-			p.parameters = amounts.Select(x => "hints_" + x).ToArray();
-			Popups.Close(p);
-		});
-	}
-
 	static Toggle[] Hearts(Transform root, string name, int count)
 	{
 		var row = Ui.Go(name, root).transform;
@@ -266,8 +252,8 @@ public static class ShopPopups
 			item.foregroundImage = Ui.Add<Image>(t, "Foreground");
 			item.SpaceshipShadow = Hidden(Ui.Add<Image>(t, "SpaceshipShadow"));
 			item.BalloonShadow = Hidden(Ui.Add<Image>(t, "BalloonShadow"));
-			item.newLabel = Ui.Add<Image>(t, "NewLabel");
-			item.lockIcon = Ui.Add<Image>(t, "LockIcon");
+			item.newLabel = Ui.Add<Image>(t, "NewLabel", i => i.sprite = Ui.Sprite("vehicle_new"));
+			item.lockIcon = Ui.Add<Image>(t, "LockIcon", i => i.sprite = Ui.Sprite("vehicle_lock"));
 			item.nameLabel = Ui.Label(t, "Name", "");
 			item.costIcon = Ui.Add<Image>(t, "CoinIcon");
 			item.costCaption = Ui.Label(t, "Cost", "");

@@ -2,7 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 /// <summary>
@@ -24,6 +28,9 @@ public sealed class Game : IDisposable
 	/// <summary>The guest named Tester signs up and the game shows the map.</summary>
 	public static readonly string[] NewGuest = GuestForm.Concat(new[] { "type NicknameInput Tester", "tap PlayAsGuestPopup/Root/Buttons/ConfirmButton", "wait 20" }).ToArray();
 
+	/// <summary>Market product ids that the test pays for (once each) in the next runs.</summary>
+	public string[] Paid = { };
+
 	/// <summary>Runs the commands, then quit; returns what the program printed.</summary>
 	public string Run(params string[] commands)
 	{
@@ -34,19 +41,48 @@ public sealed class Game : IDisposable
 			RedirectStandardError = true,
 			WorkingDirectory = AppContext.BaseDirectory,
 		};
-		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Start.dll"));
+		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, Paid.Length > 0 ? "Game.Tests.dll" : "Start.dll"));
+		foreach (string productId in Paid) start.ArgumentList.Add(productId);
 		start.Environment["GAME_DATA"] = Data;
 		using (var process = Process.Start(start))
 		{
 			var error = process.StandardError.ReadToEndAsync();
-			var output = process.StandardOutput.ReadToEndAsync();
-			foreach (var command in commands.Append("quit")) process.StandardInput.WriteLine(command);
+			var printed = new StringBuilder();
+			var output = Task.Run(() =>
+			{
+				string line;
+				while ((line = process.StandardOutput.ReadLine()) != null) lock (printed) printed.Append(line).Append('\n');
+				return printed.ToString();
+			});
+			foreach (var command in commands.Append("quit"))
+				process.StandardInput.WriteLine(command == RightAnswer ? TapRightAnswer(process.StandardInput, printed) : command);
 			process.StandardInput.Close();
 			Assert.True(process.WaitForExit(120000), "the game did not end");
 			Assert.True(process.ExitCode == 0, "the game failed: " + error.Result + output.Result);
 			Assert.DoesNotContain("Exception:", output.Result);
 			return output.Result;
 		}
+	}
+
+	/// <summary>A command that taps the right answer of the question on screen, the one the game logs
+	/// ("Correct answer is: N"), once the commands before it have run.</summary>
+	public const string RightAnswer = "tap the right answer";
+
+	static string TapRightAnswer(StreamWriter input, StringBuilder printed)
+	{
+		const string mark = "> wait 0\n";
+		Func<string> text = () => { lock (printed) return printed.ToString(); };
+		int marks = Regex.Matches(text(), mark).Count;
+		input.WriteLine("wait 0");
+		var clock = Stopwatch.StartNew();
+		while (Regex.Matches(text(), mark).Count == marks)
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < 60, "the game stopped before the answer");
+			Thread.Sleep(20);
+		}
+		var answers = Regex.Matches(text(), @"Correct answer is: (\d+)");
+		Assert.True(answers.Count > 0, "no question was asked");
+		return "tap Answer" + (int.Parse(answers[answers.Count - 1].Groups[1].Value) + 1);
 	}
 
 	/// <summary>The last screen printed in the output.</summary>
