@@ -40,6 +40,14 @@ public sealed class Game : IDisposable
 		File.WriteAllText(path, json.ToJsonString());
 	}
 
+	/// <summary>The test's own call: in the next runs, the next purchase of this market product is
+	/// paid (Billing.MarkPaid, made in the program by PaidHook).</summary>
+	public void MarkPaid(string productId)
+	{
+		Settings["DOTNET_STARTUP_HOOKS"] = typeof(Game).Assembly.Location;
+		Settings[StartupHook.Setting] = Settings.TryGetValue(StartupHook.Setting, out var paid) ? paid + "," + productId : productId;
+	}
+
 	/// <summary>Runs the commands, then quit; returns what the program printed.</summary>
 	public string Run(params object[] commands) { return Run(null, commands); }
 

@@ -1,0 +1,23 @@
+using System;
+using Soomla.Store;
+using UnityEngine;
+
+/// <summary>
+/// Runs in the game's program when a test asks for it (DOTNET_STARTUP_HOOKS, set by Game.MarkPaid):
+/// once the engine has started, it marks paid the market products that the test named, so only the
+/// test's own call makes those purchases succeed.
+/// </summary>
+internal static class StartupHook
+{
+	public const string Setting = "GAME_TEST_PAID";
+
+	public static void Initialize()
+	{
+		string paid = Environment.GetEnvironmentVariable(Setting);
+		if (string.IsNullOrEmpty(paid)) return;
+		Engine.OnReset += () =>
+		{
+			foreach (var productId in paid.Split(',')) Billing.MarkPaid(productId);
+		};
+	}
+}
