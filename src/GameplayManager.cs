@@ -478,7 +478,6 @@ public class GameplayManager : MonoBehaviour
         // The coin reward depends on how much time is left, so it must be taken before the timer
         // state changes.
         vcoins += GetCoinsReward();
-        SaveQuestionNumber();
 
         answerButtons[number].state = AnswerButton.State.Right;
 
@@ -486,6 +485,7 @@ public class GameplayManager : MonoBehaviour
 
         questionStreak++;
         answeredQuestions++;
+        SaveQuestionNumber();
 
         questionManager.SetQuestionAnswered(currentQuestion);
         new SMEvents.QuestionAnswered(questionManager.questions[currentQuestion].index, questionManager.questions[currentQuestion].type, timePerQuestion - timer.time).FireEvent();

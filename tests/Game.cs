@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 /// <summary>
@@ -24,10 +28,35 @@ public sealed class Game : IDisposable
 	/// <summary>The guest named Tester signs up and the game shows the map.</summary>
 	public static readonly string[] NewGuest = GuestForm.Concat(new[] { "type NicknameInput Tester", "tap PlayAsGuestPopup/Root/Buttons/ConfirmButton", "wait 20" }).ToArray();
 
-	/// <summary>Runs the commands, then quit; returns what the program printed.</summary>
-	public string Run(params string[] commands)
+	/// <summary>Settings of the program's environment for the next runs (GAME_DATA is this game's).</summary>
+	public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
+
+	/// <summary>Taps the answer that the game logged as the right one for the question shown.</summary>
+	public static readonly Func<string, string> RightAnswer = output => "tap Answer" + (ShownAnswer(output) + 1);
+
+	/// <summary>Taps an answer other than the right one.</summary>
+	public static readonly Func<string, string> WrongAnswer = output => "tap Answer" + ((ShownAnswer(output) + 1) % 4 + 1);
+
+	static int ShownAnswer(string output)
 	{
-		var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+		var logged = Regex.Matches(output, @"Correct answer is: (\d+)");
+		Assert.True(logged.Count > 0, "no question shown");
+		return int.Parse(logged[logged.Count - 1].Groups[1].Value);
+	}
+
+	/// <summary>The test's own call: in the next runs, the next purchase of this market product is
+	/// paid (Billing.MarkPaid, made in the program by the hook below).</summary>
+	public void MarkPaid(string productId)
+	{
+		Environment["DOTNET_STARTUP_HOOKS"] = typeof(Game).Assembly.Location;
+		Environment[PaidHook.Setting] = Environment.TryGetValue(PaidHook.Setting, out var paid) ? paid + "," + productId : productId;
+	}
+
+	/// <summary>Runs the commands, then quit; returns what the program printed. A command given as a
+	/// function is made from what the program printed before it, once the commands before it have run.</summary>
+	public string Run(params object[] commands)
+	{
+		var start = new ProcessStartInfo(System.Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
 		{
 			RedirectStandardInput = true,
 			RedirectStandardOutput = true,
@@ -36,16 +65,43 @@ public sealed class Game : IDisposable
 		};
 		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Start.dll"));
 		start.Environment["GAME_DATA"] = Data;
+		foreach (var setting in Environment) start.Environment[setting.Key] = setting.Value;
 		using (var process = Process.Start(start))
 		{
 			var error = process.StandardError.ReadToEndAsync();
-			var output = process.StandardOutput.ReadToEndAsync();
-			foreach (var command in commands.Append("quit")) process.StandardInput.WriteLine(command);
+			var printed = new StringBuilder();
+			process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (printed) printed.Append(e.Data).Append('\n'); };
+			process.BeginOutputReadLine();
+			int synced = 0;
+			foreach (var command in commands.Append("quit"))
+			{
+				if (command is Func<string, string> make)
+				{
+					// "wait 0" starts once the commands before it have run: its echo marks their end.
+					process.StandardInput.WriteLine("wait 0");
+					synced++;
+					string before = "";
+					for (var waited = Stopwatch.StartNew(); Regex.Matches(before, "^> wait 0$", RegexOptions.Multiline).Count < synced; Thread.Sleep(20))
+					{
+						Assert.True(waited.Elapsed.TotalSeconds < 120 && !process.HasExited, "the game did not come to the command");
+						lock (printed) before = printed.ToString();
+					}
+					process.StandardInput.WriteLine(make(before));
+				}
+				else
+				{
+					if ((string)command == "wait 0") synced++;
+					process.StandardInput.WriteLine(command);
+				}
+			}
 			process.StandardInput.Close();
 			Assert.True(process.WaitForExit(120000), "the game did not end");
-			Assert.True(process.ExitCode == 0, "the game failed: " + error.Result + output.Result);
-			Assert.DoesNotContain("Exception:", output.Result);
-			return output.Result;
+			process.WaitForExit();
+			string output;
+			lock (printed) output = printed.ToString();
+			Assert.True(process.ExitCode == 0, "the game failed: " + error.Result + output);
+			Assert.DoesNotContain("Exception:", output);
+			return output;
 		}
 	}
 
