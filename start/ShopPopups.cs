@@ -232,6 +232,8 @@ public static class ShopPopups
 			p.doubleUntilFullText = Ui.Label(dbl, "UntilFullText", "Next life in", "lives_next_in");
 			p.doubleRemainingTime = Ui.Label(dbl, "RemainingTime", "");
 			Ui.Button(dbl, "AskFriendsButton", "Ask friends", p.OnRequestButtonPressed, "ask_friends");
+			// The lives store (refill, five lives, unlimited): no code opens it, an inspector button does.
+			Ui.Button(root, "LivesShopButton", "Lives", () => Object.FindObjectOfType<PopupManager>().PopupDisplay((int)PopupType.LivesShop), "lives_shop");
 			var confirm = Ui.Button(root, "ConfirmButton", null, p.OnConfirmButtonPressed);
 			p.rechargeText = Ui.Label(confirm.transform, "RechargeText", "Refill lives", "refill_lives");
 			p.continueText = Ui.Label(confirm.transform, "ContinueText", "Continue", "continue");
