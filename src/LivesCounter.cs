@@ -310,6 +310,7 @@ public class LivesCounter : MonoBehaviour
                 {
                     livesAdd = (int)(counterInSeconds / _lifeRecoveryTime);
                     timePassed = _lifeRecoveryTime - ((int)counterInSeconds - (livesAdd * _lifeRecoveryTime));
+                    _lifeRestoreStartTime = _lifeRestoreStartTime.AddSeconds(livesAdd * _lifeRecoveryTime);
                 }
 
                 SetLivesAmount(Mathf.Clamp(lives + livesAdd, 0, MaxLives));

@@ -41,24 +41,28 @@ public class LivesTests
 	}
 
 	[Fact]
-	public void ALostLifeAndItsTimerOutlastARestartAndTheLifeComesBackAfterItsPeriod()
+	public void LostLivesAndTheirTimerOutlastARestartAndEachPeriodBringsOneBack()
 	{
 		using (var game = new Game())
 		{
-			string first = Game.LastScreen(game.Run(Levels.OnTheMap.Then(LoseTheFirstLife).Append("screen").ToArray()));
-			Assert.Contains("LivesCount \"2\"", first);
-			Assert.Matches("TimerValue \"29:5\\d\"", first);
-			// With push notifications on, the phone is to say when the life is back: in 30 minutes.
+			string first = Game.LastScreen(game.Run(Levels.OnTheMap.Then(LoseTheFirstLife).Concat(LoseALife).Append("screen").ToArray()));
+			Assert.Contains("LivesCount \"1\"", first);
+			Assert.Matches("TimerValue \"29:\\d\\d\"", first);
+			// With push notifications on, the phone is to say when the lives are back.
 			var pushes = JsonNode.Parse(File.ReadAllText(Path.Combine(game.Data, "onesignal.json")))["Notifications"].AsArray();
 			var push = Assert.Single(pushes, p => (string)p["Title"] == "Lives recovered");
-			Assert.Equal("You got a life back. Come and play!", (string)push["Text"]);
+			Assert.Equal("You got 2 lives back. Come and play!", (string)push["Text"]);
 
-			string output = game.Run("wait 15", "screen", "pause 1190", "pause 550", "screen", "wait 45", "screen");
+			// The phone away twice for just under 20 minutes, then a minute, then until the second period
+			// ends in play: a life a period.
+			string output = game.Run("wait 15", "screen", "pause 1190", "pause 1190", "screen", "pause 60", "screen", "pause 1100", "wait 40", "screen");
 			var screens = output.Split("> screen\n").Skip(1).ToArray();
-			Assert.Contains("LivesCount \"2\"", screens[0]);
-			Assert.Matches("TimerValue \"29:[0-4]\\d\"", screens[0]);
+			Assert.Contains("LivesCount \"1\"", screens[0]);
+			Assert.Matches("TimerValue \"2[89]:\\d\\d\"", screens[0]);
 			Assert.Contains("LivesCount \"2\"", screens[1]);
-			Assert.Contains("LivesCount \"3\"", screens[2]);
+			Assert.Matches("TimerValue \"19:\\d\\d\"", screens[1]);
+			Assert.Contains("LivesCount \"2\"", screens[2]);
+			Assert.Contains("LivesCount \"3\"", screens[3]);
 			Assert.Equal(3, (int)game.Player()["gameplayLives"]);
 		}
 	}
