@@ -73,14 +73,17 @@ public sealed class Game : IDisposable
 			process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (output) output.Append(e.Data).Append('\n'); };
 			process.BeginOutputReadLine();
 			int screens = 0;
+			var marks = new List<int>();
 			foreach (var command in commands.Append("quit"))
 			{
 				string line = command as string;
 				if (command is Func<string, string> next)
 				{
-					// A screen marks where the commands before have run.
+					// A second of game time, then a screen that marks where the commands before have run
+					// (taken out of the output at the end).
+					process.StandardInput.WriteLine("wait 0");
 					process.StandardInput.WriteLine("screen");
-					screens++;
+					marks.Add(++screens);
 					var waited = Stopwatch.StartNew();
 					while (Count(output, "> screen\n") < screens && waited.Elapsed.TotalSeconds < 60 && !process.HasExited) Thread.Sleep(20);
 					lock (output) line = next(output.ToString());
@@ -92,12 +95,26 @@ public sealed class Game : IDisposable
 			Assert.True(process.WaitForExit(120000), "the game did not end");
 			process.WaitForExit();
 			string printed;
-			lock (output) printed = output.ToString();
+			lock (output) printed = WithoutScreens(output.ToString(), marks);
 			Assert.True(process.ExitCode == 0, "the game failed: " + error.Result + printed);
 			// What an unreachable server (GAME_SERVER_UNREACHABLE) faults, the game logs.
 			Assert.DoesNotContain("Exception:", Regex.Replace(printed, @"Exception: .*The server could not be reached\.", ""));
 			return printed;
 		}
+	}
+
+	/// <summary>The output without the screens of those numbers (1 the first), the harness's marks.</summary>
+	static string WithoutScreens(string output, List<int> numbers)
+	{
+		var parts = output.Split("> screen\n").ToList();
+		var kept = new StringBuilder(parts[0]);
+		for (int i = 1; i < parts.Count; i++)
+		{
+			if (!numbers.Contains(i)) { kept.Append("> screen\n").Append(parts[i]); continue; }
+			int end = parts[i].IndexOf("\n> ", StringComparison.Ordinal);
+			kept.Append(end < 0 ? "" : parts[i].Substring(end + 1));
+		}
+		return kept.ToString();
 	}
 
 	static int Count(StringBuilder output, string text)
