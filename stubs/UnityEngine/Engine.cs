@@ -57,6 +57,7 @@ namespace UnityEngine
 			coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); scenes.Clear(); prefabs.Clear();
 			FrameHooks.Clear(); laterQueue.Clear();
 			mainThread = Environment.CurrentManagedThreadId;
+			WatchThreads();
 			sceneToLoad = null; buildingPrefab = false; deferMessages = false;
 			time = 0; levelLoadTime = 0; frameCount = 0; quitRequested = false; loadedScene = -1;
 			Random.InitState(0);
@@ -129,12 +130,12 @@ namespace UnityEngine
 				time += FrameTime;
 				RunStarts();
 				foreach (var mb in behaviours.ToArray())
-					if (live.Contains(mb)) Call(mb, "Update");
+					if (HasMethod(mb, "Update") && live.Contains(mb)) Call(mb, "Update");
 				RunInvokes();
 				RunCoroutines(false);
 				RunStarts();
 				foreach (var mb in behaviours.ToArray())
-					if (live.Contains(mb)) Call(mb, "LateUpdate");
+					if (HasMethod(mb, "LateUpdate") && live.Contains(mb)) Call(mb, "LateUpdate");
 				foreach (var hook in FrameHooks.ToArray()) Guard(hook);
 				Action[] later;
 				lock (laterQueue) { later = laterQueue.ToArray(); laterQueue.Clear(); }
@@ -208,11 +209,29 @@ namespace UnityEngine
 
 		public static bool IsMainThread { get { return Environment.CurrentManagedThreadId == mainThread; } }
 
-		/// <summary>A stand-in called from a thread that game code started registers it here: each
-		/// frame then begins once that thread has finished or sleeps, so runs repeat.</summary>
-		public static void AddWorker()
+		/// <summary>A thread that game code starts (or a stand-in called from one) is registered here:
+		/// each frame then begins once that thread has finished or sleeps, so runs repeat.</summary>
+		public static void AddWorker() { AddWorker(System.Threading.Thread.CurrentThread); }
+
+		static void AddWorker(System.Threading.Thread thread)
 		{
-			lock (workers) if (!workers.Contains(System.Threading.Thread.CurrentThread)) workers.Add(System.Threading.Thread.CurrentThread);
+			lock (workers) if (!workers.Contains(thread)) workers.Add(thread);
+		}
+
+		static bool threadsWatched;
+
+		/// <summary>Threads started by game code running in the frame loop are workers from their start.</summary>
+		static void WatchThreads()
+		{
+			if (threadsWatched) return;
+			threadsWatched = true;
+			new HarmonyLib.Harmony("engine-threads").Patch(typeof(System.Threading.Thread).GetMethod("Start", Type.EmptyTypes),
+				postfix: new HarmonyLib.HarmonyMethod(typeof(Engine).GetMethod(nameof(ThreadStarted), BindingFlags.Static | BindingFlags.NonPublic)));
+		}
+
+		static void ThreadStarted(System.Threading.Thread __instance)
+		{
+			if (IsMainThread && TaskScheduler.Current == scheduler) AddWorker(__instance);
 		}
 
 		static void WaitForWorkers()
@@ -253,6 +272,17 @@ namespace UnityEngine
 
 		static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
 		const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		static readonly Dictionary<Type, bool[]> frameMethods = new Dictionary<Type, bool[]>();
+
+		/// <summary>Whether the object's class has Update or LateUpdate, asked once per class.</summary>
+		static bool HasMethod(MonoBehaviour mb, string name)
+		{
+			var type = mb.GetType();
+			if (!frameMethods.TryGetValue(type, out var has))
+				frameMethods[type] = has = new[] { FindMethod(type, "Update") != null, FindMethod(type, "LateUpdate") != null };
+			return has[name == "Update" ? 0 : 1];
+		}
 
 		internal static MethodInfo FindMethod(Type type, string name)
 		{

@@ -86,35 +86,43 @@ namespace UnityEngine
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
+		/// <summary>The world position, rotation and scale, from the root down in one pass.</summary>
+		void World(out Vector3 pos, out Quaternion rot, out Vector3 scale)
+		{
+			if (ReferenceEquals(parentValue, null)) { pos = _localPosition; rot = _localRotation; scale = _localScale; return; }
+			parentValue.World(out pos, out rot, out scale);
+			bool turned = rot != Quaternion.identity;
+			pos = pos + (turned ? rot * Vector3.Scale(scale, _localPosition) : Vector3.Scale(scale, _localPosition));
+			if (_localRotation != Quaternion.identity) rot = turned ? rot * _localRotation : _localRotation;
+			scale = Vector3.Scale(scale, _localScale);
+		}
+
 		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; hasChanged = true; } }
 		public Vector3 position
 		{
-			get { return ReferenceEquals(parentValue, null) ? _localPosition : parentValue.TransformPoint(_localPosition); }
+			get { World(out var p, out _, out _); return p; }
 			set { localPosition = ReferenceEquals(parentValue, null) ? value : parentValue.InverseTransformPoint(value); }
 		}
 		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
 		public Quaternion rotation
 		{
-			get { return ReferenceEquals(parentValue, null) ? _localRotation : parentValue.rotation * _localRotation; }
+			get { World(out _, out var r, out _); return r; }
 			set { _localRotation = ReferenceEquals(parentValue, null) ? value : Quaternion.Inverse(parentValue.rotation) * value; }
 		}
 		public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-		public Vector3 lossyScale
-		{
-			get { return ReferenceEquals(parentValue, null) ? _localScale : Vector3.Scale(parentValue.lossyScale, _localScale); }
-		}
+		public Vector3 lossyScale { get { World(out _, out _, out var sc); return sc; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
-		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
+		public Vector3 TransformPoint(Vector3 p) { World(out var pos, out var rot, out var sc); return pos + rot * Vector3.Scale(sc, p); }
 		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
-			Vector3 s = lossyScale;
-			Vector3 v = Quaternion.Inverse(rotation) * (p - position);
+			World(out var pos, out var rot, out var s);
+			Vector3 v = Quaternion.Inverse(rot) * (p - pos);
 			return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
 		}
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
