@@ -15,7 +15,7 @@ public class FacebookTests
 	const string Ann = "100000000000010", Bob = "100000000000011", Cara = "100000000000012", Dan = "100000000000013";
 
 	/// <summary>The first launch: Connect with Facebook, the success confirm (shown), OK, the game loads.</summary>
-	static readonly string[] SplashLogin = { "wait 6", "tap Login/LoginButton", "wait 2", "screen", "tap ConfirmPopup/Root/ConfirmButton", "wait 15" };
+	internal static readonly string[] SplashLogin = { "wait 6", "tap Login/LoginButton", "wait 2", "screen", "tap ConfirmPopup/Root/ConfirmButton", "wait 15" };
 
 	static int Number(string screen, string pattern)
 	{

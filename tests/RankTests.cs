@@ -6,7 +6,7 @@ using Xunit;
 public class RankTests
 {
 	/// <summary>After level 0 the rating and the daily popups are closed.</summary>
-	static readonly object[] FirstLevelAndPopups = MapTests.FirstLevel.Concat(new[] { "tap CloseButton", "wait 2", "tap CollectButton", "wait 2" }).ToArray();
+	internal static readonly object[] FirstLevelAndPopups = MapTests.FirstLevel.Concat(new[] { "tap CloseButton", "wait 2", "tap CollectButton", "wait 2" }).ToArray();
 
 	static string[] Rows(string board, string field)
 	{
