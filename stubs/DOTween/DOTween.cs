@@ -78,7 +78,6 @@ namespace DG.Tweening
 		}
 		public bool IsActive() { return active; }
 		public bool IsPlaying() { return active && started; }
-		public bool IsComplete() { return complete; }
 		public float Duration(bool includeLoops = true) { return includeLoops && loops > 0 ? duration * loops : duration; }
 		public float ElapsedPercentage(bool includeLoops = true)
 		{
@@ -191,13 +190,6 @@ namespace DG.Tweening
 			foreach (var t in list) t.Kill(complete);
 			return list.Count;
 		}
-		public static int KillAll(bool complete = false)
-		{
-			var list = tweens.Where(t => t.active).ToList();
-			foreach (var t in list) t.Kill(complete);
-			return list.Count;
-		}
-		public static bool IsTweening(object targetOrId) { return tweens.Any(t => t.active && ReferenceEquals(t.target, targetOrId)); }
 	}
 
 	static class Lerp

@@ -9,17 +9,12 @@ namespace UnityEngine
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
 	public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7, DefaultHDR = 9 }
 	public enum RenderTextureReadWrite { Default, Linear, sRGB }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
 	public enum SpriteMeshType { FullRect, Tight }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -40,11 +35,6 @@ namespace UnityEngine
 			return true;
 		}
 		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Resize(width, height); }
-		public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-		public Color[] GetPixels() { return Array.ConvertAll(pixels, p => (Color)p); }
-		public Color GetPixel(int x, int y) { return InRange(x, y) ? (Color)pixels[y * width + x] : Color.clear; }
-		public void SetPixel(int x, int y, Color color) { if (InRange(x, y)) pixels[y * width + x] = color; }
-		public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
 		public void SetPixels32(Color32[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
 		public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
 		{
@@ -70,8 +60,6 @@ namespace UnityEngine
 		public byte[] EncodeToJPG(int quality) { return EncodeToPNG(); }
 		public void ReadPixels(Rect source, int destX, int destY) { }
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
-		public static Texture2D whiteTexture { get { return new Texture2D(4, 4); } }
-		public static Texture2D blackTexture { get { return new Texture2D(4, 4); } }
 	}
 
 	/// <summary>Blank PNG files for placeholders.</summary>
@@ -132,7 +120,6 @@ namespace UnityEngine
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing) { return new RenderTexture(width, height, depthBuffer, format); }
 		public static void ReleaseTemporary(RenderTexture temp) { }
 		public bool Create() { return true; }
-		public void Release() { }
 	}
 
 	public static class Graphics
@@ -170,7 +157,6 @@ namespace UnityEngine
 	public class Shader : Object
 	{
 		public static Shader Find(string name) { return new Shader { name = name }; }
-		public static int PropertyToID(string name) { return name.GetHashCode(); }
 	}
 
 	public class Material : Object
@@ -179,7 +165,6 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public int renderQueue { get; set; }
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source)
 		{
@@ -195,17 +180,11 @@ namespace UnityEngine
 		public Color GetColor(string name) { return props.TryGetValue(name, out var v) && v is Color c ? c : Color.white; }
 		public void SetTexture(string name, Texture value) { props[name] = value; }
 		public Texture GetTexture(string name) { return props.TryGetValue(name, out var v) ? v as Texture : null; }
-		public void SetVector(string name, Vector4 value) { props[name] = value; }
-		public bool HasProperty(string name) { return true; }
-		public void EnableKeyword(string keyword) { }
-		public void DisableKeyword(string keyword) { }
 	}
 
 	public class AudioClip : Object
 	{
 		public float length { get; set; } = 1f;
-		public int samples { get { return 44100; } }
-		public int frequency { get { return 44100; } }
 	}
 
 	public class TextAsset : Object

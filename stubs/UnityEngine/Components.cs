@@ -19,16 +19,10 @@ namespace UnityEngine
 		[SerializeField] float m_PlaneDistance = 100f;
 		[SerializeField] string m_SortingLayerName = "Default";
 		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-		public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
 		public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
-		public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
 		public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
-		public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; } }
 		public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
 		public float referencePixelsPerUnit { get; set; } = 100f;
-		public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
-		public Canvas rootCanvas { get { Canvas c = this; foreach (var p in GetComponentsInParent<Canvas>()) c = p; return c; } }
-		public static void ForceUpdateCanvases() { }
 	}
 
 	public sealed class CanvasGroup : Behaviour
@@ -43,8 +37,6 @@ namespace UnityEngine
 		public bool ignoreParentGroups { get { return m_IgnoreParentGroups; } set { m_IgnoreParentGroups = value; } }
 	}
 
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public sealed class Camera : Behaviour
 	{
 		[SerializeField] float m_OrthographicSize = 5f;
@@ -54,11 +46,8 @@ namespace UnityEngine
 		[SerializeField] float m_Depth;
 		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
 		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
 		public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
 		public float depth { get { return m_Depth; } set { m_Depth = value; } }
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public int cullingMask { get; set; } = -1;
 		float? m_Aspect;
 		public float aspect { get { return m_Aspect ?? (float)pixelWidth / pixelHeight; } set { m_Aspect = value; } }
 		public int pixelWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
@@ -67,10 +56,6 @@ namespace UnityEngine
 		public static Camera current { get { return main; } }
 		/// <summary>Renders nothing: the target texture stays blank.</summary>
 		public void Render() { }
-		public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x + Screen.width / 2f, p.y + Screen.height / 2f, p.z); }
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, p.z); }
-		public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
-		public Vector3 ViewportToWorldPoint(Vector3 p) { return ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -85,7 +70,6 @@ namespace UnityEngine
 		float endTime;
 		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
 		public bool mute { get { return m_Mute; } set { m_Mute = value; } }
 		public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
@@ -99,41 +83,19 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 		public void Stop() { playing = false; }
 		public void Pause() { playing = false; }
-		public void UnPause() { playing = m_Clip != null; }
 		internal override void OnEnableInternal() { if (m_PlayOnAwake && m_Clip != null && !playing) Play(); }
 		internal override void OnDisableInternal() { playing = false; }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
 	}
 
-	public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-
-	public struct AnimatorStateInfo
-	{
-		internal string state;
-		internal float normalized;
-		public bool IsName(string name) { return state == name || state != null && state.EndsWith("." + name); }
-		public float normalizedTime { get { return normalized; } }
-		public float length { get { return 1f; } }
-		public int shortNameHash { get { return Animator.StringToHash(state ?? ""); } }
-		public int fullPathHash { get { return shortNameHash; } }
-	}
-
-	/// <summary>Keeps triggers, bools, floats, ints and the current state. A state or trigger that the host
-	/// declared with AddEvent calls that method on the object's behaviours after the given delay.</summary>
+	/// <summary>Keeps its triggers, bools and state. A state or trigger that the host declared with
+	/// AddEvent calls that method on the object's behaviours after the given delay, as its clip would.</summary>
 	public sealed class Animator : Behaviour
 	{
 		[SerializeField] List<string> m_EventKeys = new List<string>();
 		[SerializeField] List<string> m_EventMethods = new List<string>();
 		[SerializeField] List<float> m_EventDelays = new List<float>();
-		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 		readonly HashSet<string> triggers = new HashSet<string>();
-		string state = "";
-		float stateTime;
-		public float speed { get; set; } = 1f;
-		public AnimatorCullingMode cullingMode { get; set; }
-		public bool applyRootMotion { get; set; }
-		public bool isInitialized { get { return true; } }
-		public string currentState { get { return state; } }
 
 		/// <summary>For the host: when the state or trigger KEY starts, METHOD is called after DELAY seconds.</summary>
 		public void AddEvent(string key, string method, float delay)
@@ -151,32 +113,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static int StringToHash(string name) { unchecked { int h = 17; foreach (char c in name) h = h * 31 + c; return h; } }
 		public void SetTrigger(string name) { triggers.Add(name); Fire(name); }
-		public void SetTrigger(int id) { }
 		public void ResetTrigger(string name) { triggers.Remove(name); }
-		public bool GetTrigger(string name) { return triggers.Contains(name); }
-		public void SetBool(string name, bool value) { parameters[name] = value; }
-		public bool GetBool(string name) { return parameters.TryGetValue(name, out var v) && v is bool b && b; }
-		public void SetFloat(string name, float value) { parameters[name] = value; }
-		public float GetFloat(string name) { return parameters.TryGetValue(name, out var v) && v is float f ? f : 0f; }
-		public void SetInteger(string name, int value) { parameters[name] = value; }
-		public int GetInteger(string name) { return parameters.TryGetValue(name, out var v) && v is int i ? i : 0; }
-		public void Play(string stateName) { Play(stateName, -1, 0f); }
-		public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
-		public void Play(string stateName, int layer, float normalizedTime)
-		{
-			state = stateName;
-			stateTime = Engine.time;
-			Fire(stateName);
-		}
-		public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-		{
-			return new AnimatorStateInfo { state = state, normalized = Engine.time - stateTime };
-		}
-		public void Rebind() { parameters.Clear(); triggers.Clear(); state = ""; }
-		public void Update(float deltaTime) { }
+		public void SetBool(string name, bool value) { bools[name] = value; }
+		public void Play(string stateName) { Fire(stateName); }
 	}
 
 	public class Renderer : Component
@@ -187,13 +127,9 @@ namespace UnityEngine
 		[SerializeField] string m_SortingLayerName = "Default";
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public Material material { get { return m_Material; } set { m_Material = value; } }
-		public Material sharedMaterial { get { return m_Material; } set { m_Material = value; } }
 		public Material[] materials { get { return new[] { m_Material }; } set { m_Material = value.Length > 0 ? value[0] : null; } }
-		public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
 		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
 		public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
-		public int sortingLayerID { get; set; }
-		public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
 		public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } }
 	}
 
@@ -204,8 +140,6 @@ namespace UnityEngine
 		[SerializeField] bool m_FlipX, m_FlipY;
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
-		public bool flipX { get { return m_FlipX; } set { m_FlipX = value; } }
-		public bool flipY { get { return m_FlipY; } set { m_FlipY = value; } }
 	}
 
 	public sealed class MeshRenderer : Renderer { }
@@ -225,7 +159,6 @@ namespace UnityEngine
 		public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
 		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
-		public float characterSize { get { return m_CharacterSize; } set { m_CharacterSize = value; } }
 		public TextAnchor anchor { get { return m_Anchor; } set { m_Anchor = value; } }
 		public TextAlignment alignment { get { return m_Alignment; } set { m_Alignment = value; } }
 		public FontStyle fontStyle { get; set; }
@@ -236,7 +169,6 @@ namespace UnityEngine
 		bool playing;
 		public bool isPlaying { get { return playing; } }
 		public bool isStopped { get { return !playing; } }
-		public bool isPaused { get { return false; } }
 		public float duration { get { return 1f; } }
 		public void Play() { playing = true; }
 		public void Play(bool withChildren) { playing = true; }
@@ -245,12 +177,9 @@ namespace UnityEngine
 		public void Pause() { playing = false; }
 		public void Clear() { }
 		public void Clear(bool withChildren) { }
-		public void Simulate(float t) { }
-		public void Emit(int count) { }
-		public int particleCount { get { return 0; } }
 	}
 
-	public class Collider : Component { public bool enabled { get; set; } = true; public bool isTrigger { get; set; } }
+	public class Collider : Component { public bool enabled { get; set; } = true; }
 
 	// ---- the immediate-mode GUI: OnGUI is not called, so nothing here draws ----
 
@@ -287,14 +216,5 @@ namespace UnityEngine
 			}
 			return bounds;
 		}
-		public static Bounds CalculateRelativeRectTransformBounds(Transform trans) { return CalculateRelativeRectTransformBounds(trans, trans); }
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return false; }
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) { return false; }
-		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-		{
-			localPoint = rect.InverseTransformPoint(screenPoint);
-			return true;
-		}
-		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) { return worldPoint; }
 	}
 }

@@ -15,18 +15,12 @@ namespace UnityEngine
 	{
 		public static float time { get { return Engine.time; } }
 		public static float deltaTime { get { return Engine.FrameTime; } }
-		public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
-		public static float unscaledTime { get { return Engine.time; } }
-		public static float fixedDeltaTime { get { return Engine.FrameTime; } set { } }
-		public static float smoothDeltaTime { get { return Engine.FrameTime; } }
 		public static float timeSinceLevelLoad { get { return Engine.time - Engine.levelLoadTime; } }
 		public static float realtimeSinceStartup { get { return Engine.time; } }
 		public static int frameCount { get { return Engine.frameCount; } }
-		public static float timeScale { get; set; } = 1f;
 	}
 
 	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
@@ -43,20 +37,12 @@ namespace UnityEngine
 		}
 		/// <summary>What the game ships with: the data folder copied beside the program.</summary>
 		public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "data"); } }
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-		public static string temporaryCachePath { get { return persistentDataPath; } }
 		public static int loadedLevel { get { return Engine.loadedScene; } }
-		public static string loadedLevelName { get { return Engine.loadedSceneName; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static string version { get { return "1.0"; } }
 		public static string bundleIdentifier { get { return "com.example.trivia"; } }
 		public static string identifier { get { return bundleIdentifier; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static bool isPlaying { get { return true; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-		public static int targetFrameRate { get; set; } = 30;
-		public static bool runInBackground { get; set; }
 		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
 		public static void ExternalCall(string functionName, params object[] args) { Console.WriteLine("ExternalCall: " + functionName); }
 		public static void Quit() { Engine.quitRequested = true; }
@@ -69,21 +55,14 @@ namespace UnityEngine
 		public static int width { get { return 1080; } }
 		public static int height { get { return 1920; } }
 		public static float dpi { get { return 320f; } }
-		public static bool fullScreen { get; set; } = true;
-		public static int sleepTimeout { get; set; }
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 	}
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public static class SystemInfo
 	{
 		public static string deviceUniqueIdentifier { get { return "console-device-0001"; } }
 		public static string deviceModel { get { return "Console Device"; } }
 		public static string deviceName { get { return "console"; } }
-		public static string operatingSystem { get { return "Console"; } }
 		public static int systemMemorySize { get { return 2048; } }
-		public static int graphicsMemorySize { get { return 512; } }
 		public static Rendering.GraphicsDeviceType graphicsDeviceType { get { return Rendering.GraphicsDeviceType.OpenGLES3; } }
 	}
 
@@ -92,7 +71,6 @@ namespace UnityEngine
 		static int level = 2;
 		public static void SetQualityLevel(int index) { level = index; }
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = index; }
-		public static int GetQualityLevel() { return level; }
 	}
 
 	public enum KeyCode { None, Escape, Space, Return, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z }
@@ -102,7 +80,6 @@ namespace UnityEngine
 	{
 		public float latitude { get; internal set; }
 		public float longitude { get; internal set; }
-		public float altitude { get; internal set; }
 		public double timestamp { get; internal set; }
 	}
 
@@ -123,14 +100,6 @@ namespace UnityEngine
 		/// <summary>Keys the console device presses this frame.</summary>
 		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-		public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
-		public static Vector3 mousePosition { get; internal set; }
-		public static int touchCount { get { return 0; } }
-		public static bool multiTouchEnabled { get; set; }
 	}
 
 	public class UnityException : Exception
@@ -139,26 +108,18 @@ namespace UnityEngine
 		public UnityException(string message) : base(message) { }
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
-
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
 		public static void Log(object message) { Write(message); }
 		public static void Log(object message, Object context) { Write(message); }
-		public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args)); }
 		public static void LogWarning(object message) { Write("Warning: " + message); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
 		public static void LogError(object message) { Write("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write("Exception: " + exception); }
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
 		public static void Assert(bool condition) { if (!condition) Write("Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write("Assertion failed: " + message); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void Break() { }
 		static void Write(object message) { Console.WriteLine(message == null ? "Null" : message.ToString()); }
 	}
 
@@ -188,7 +149,6 @@ namespace UnityEngine
 
 		public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key); }
 		public static void DeleteKey(string key) { dirty |= S.ints.Remove(key) | S.floats.Remove(key) | S.strings.Remove(key); }
-		public static void DeleteAll() { store = new Store(); dirty = true; }
 		public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(S)); dirty = false; }
 		public static void SetInt(string key, int value) { DeleteKey(key); S.ints[key] = value; dirty = true; }
 		public static void SetFloat(string key, float value) { DeleteKey(key); S.floats[key] = value; dirty = true; }
@@ -210,7 +170,6 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; } = true;
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
 		public int priority { get; set; }
 	}
 

@@ -53,13 +53,6 @@ namespace UnityEngine
 		}
 		static float Div(float a, float b) { return b == 0 ? a : a / b; }
 
-		public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
-		public bool IsChildOf(Transform parent)
-		{
-			for (var t = this; !ReferenceEquals(t, null); t = t.parentValue) if (ReferenceEquals(t, parent)) return true;
-			return false;
-		}
-
 		public Transform Find(string name)
 		{
 			Transform t = this;
@@ -109,7 +102,6 @@ namespace UnityEngine
 			get { World(out _, out var r, out _); return r; }
 			set { _localRotation = ReferenceEquals(parentValue, null) ? value : Quaternion.Inverse(parentValue.rotation) * value; }
 		}
-		public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
 		public Vector3 lossyScale { get { World(out _, out _, out var sc); return sc; } }
@@ -125,9 +117,6 @@ namespace UnityEngine
 			Vector3 v = Quaternion.Inverse(rot) * (p - pos);
 			return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
 		public void Translate(Vector3 translation) { position += translation; }
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 		public void Rotate(Vector3 eulerAngles) { localRotation = localRotation * Quaternion.Euler(eulerAngles); }
@@ -140,7 +129,6 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
 
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
@@ -153,11 +141,6 @@ namespace UnityEngine
 		{
 			get { return new Vector2(localPosition.x, localPosition.y); }
 			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		}
-		public Vector3 anchoredPosition3D
-		{
-			get { return localPosition; }
-			set { localPosition = value; }
 		}
 
 		public Rect rect
@@ -180,10 +163,6 @@ namespace UnityEngine
 			else s.y = size - parentSize.y * (anchorMax.y - anchorMin.y);
 			sizeDelta = s;
 		}
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			SetSizeWithCurrentAnchors(edge == Edge.Left || edge == Edge.Right ? Axis.Horizontal : Axis.Vertical, size);
-		}
 
 		public void GetWorldCorners(Vector3[] fourCornersArray)
 		{
@@ -192,14 +171,6 @@ namespace UnityEngine
 			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
 			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
 			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-		}
-		public void GetLocalCorners(Vector3[] fourCornersArray)
-		{
-			Rect r = rect;
-			fourCornersArray[0] = new Vector3(r.xMin, r.yMin);
-			fourCornersArray[1] = new Vector3(r.xMin, r.yMax);
-			fourCornersArray[2] = new Vector3(r.xMax, r.yMax);
-			fourCornersArray[3] = new Vector3(r.xMax, r.yMin);
 		}
 	}
 }

@@ -23,8 +23,6 @@ namespace UnityEngine.Events
 
 		protected void Add(Delegate call) { if (call != null) calls.Add((call, Engine.Building)); }
 		protected void Remove(Delegate call) { int i = calls.FindLastIndex(c => c.call.Equals(call)); if (i >= 0) calls.RemoveAt(i); }
-		public void RemoveAllListeners() { calls.RemoveAll(c => !c.persistent); }
-		public int GetPersistentEventCount() { return calls.Count(c => c.persistent); }
 		protected void Run(params object[] args)
 		{
 			foreach (var c in calls.ToArray())
@@ -91,14 +89,9 @@ namespace UnityEngine.EventSystems
 		public enum InputButton { Left, Right, Middle }
 		public GameObject pointerPress { get; set; }
 		public GameObject rawPointerPress { get; set; }
-		public GameObject pointerEnter { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public Vector2 delta { get; set; }
-		public int pointerId { get; set; }
-		public int clickCount { get; set; } = 1;
 		public InputButton button { get; set; }
-		public bool eligibleForClick { get; set; } = true;
 		public bool dragging { get; set; }
 	}
 
@@ -114,7 +107,6 @@ namespace UnityEngine.EventSystems
 		public virtual bool IsActive() { return isActiveAndEnabled; }
 		public bool IsDestroyed() { return this == null; }
 	}
-
 
 	/// <summary>Sends a pointer event to the first object, from the target up its parents, that handles it.</summary>
 	public static class ExecuteEvents
@@ -155,17 +147,11 @@ namespace UnityEngine.UI
 		public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetLayoutDirty() { }
 		public virtual void SetNativeSize() { }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
-		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = targetColor; }
 	}
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
 	public class Image : MaskableGraphic
@@ -173,26 +159,16 @@ namespace UnityEngine.UI
 		public enum Type { Simple, Sliced, Tiled, Filled }
 		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 		[SerializeField] Sprite m_Sprite;
-		[SerializeField] Sprite m_OverrideSprite;
 		[SerializeField] Type m_Type;
 		[SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
 		[SerializeField] float m_FillAmount = 1f;
-		[SerializeField] bool m_PreserveAspect;
-		[SerializeField] int m_FillOrigin;
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-		public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { m_OverrideSprite = value; } }
 		public Type type { get { return m_Type; } set { m_Type = value; } }
 		public FillMethod fillMethod { get { return m_FillMethod; } set { m_FillMethod = value; } }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public int fillOrigin { get { return m_FillOrigin; } set { m_FillOrigin = value; } }
-		public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
 		public Texture mainTexture { get { return m_Sprite == null ? null : m_Sprite.texture; } }
 		public override void SetNativeSize() { if (m_Sprite != null) rectTransform.sizeDelta = m_Sprite.rect.size; }
 	}
-
-
-	public enum HorizontalWrapMode { Wrap, Overflow }
-	public enum VerticalWrapMode { Truncate, Overflow }
 
 	public class Text : MaskableGraphic
 	{
@@ -201,26 +177,15 @@ namespace UnityEngine.UI
 		[SerializeField] FontStyle m_FontStyle;
 		[SerializeField] TextAnchor m_Alignment;
 		[SerializeField] bool m_BestFit;
-		[SerializeField] int m_MinSize = 10;
 		[SerializeField] int m_MaxSize = 40;
-		[SerializeField] bool m_RichText = true;
-		[SerializeField] float m_LineSpacing = 1f;
-		[SerializeField] HorizontalWrapMode m_HorizontalOverflow;
-		[SerializeField] VerticalWrapMode m_VerticalOverflow;
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
 		public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
 		public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
 		public bool resizeTextForBestFit { get { return m_BestFit; } set { m_BestFit = value; } }
-		public int resizeTextMinSize { get { return m_MinSize; } set { m_MinSize = value; } }
 		public int resizeTextMaxSize { get { return m_MaxSize; } set { m_MaxSize = value; } }
-		public bool supportRichText { get { return m_RichText; } set { m_RichText = value; } }
-		public float lineSpacing { get { return m_LineSpacing; } set { m_LineSpacing = value; } }
-		public HorizontalWrapMode horizontalOverflow { get { return m_HorizontalOverflow; } set { m_HorizontalOverflow = value; } }
-		public VerticalWrapMode verticalOverflow { get { return m_VerticalOverflow; } set { m_VerticalOverflow = value; } }
 		/// <summary>Half the font size a character on one line; the lines stacked by the font size.</summary>
 		public float preferredWidth { get { return m_Text.Split('\n').Max(l => l.Length) * m_FontSize * 0.5f; } }
-		public float preferredHeight { get { return m_Text.Split('\n').Length * m_FontSize * m_LineSpacing; } }
 	}
 
 	public enum Transition { None, ColorTint, SpriteSwap, Animation }
@@ -357,16 +322,12 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-		public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 		[Serializable] public class OnChangeEvent : Events.UnityEvent<string> { }
 		[Serializable] public class SubmitEvent : Events.UnityEvent<string> { }
 		[SerializeField] string m_Text = "";
 		[SerializeField] int m_CharacterLimit;
 		[SerializeField] Text m_TextComponent;
 		[SerializeField] Graphic m_Placeholder;
-		[SerializeField] ContentType m_ContentType;
-		[SerializeField] LineType m_LineType;
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 
@@ -386,8 +347,6 @@ namespace UnityEngine.UI
 		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = value; } }
 		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
 		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-		public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; } }
-		public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public bool isFocused { get; private set; }
@@ -406,7 +365,6 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
-		public enum MovementType { Unrestricted, Elastic, Clamped }
 		[Serializable] public class ScrollRectEvent : Events.UnityEvent<Vector2> { }
 		[SerializeField] RectTransform m_Content;
 		[SerializeField] RectTransform m_Viewport;
@@ -414,8 +372,6 @@ namespace UnityEngine.UI
 		[SerializeField] bool m_Vertical = true;
 		[SerializeField] Scrollbar m_HorizontalScrollbar;
 		[SerializeField] Scrollbar m_VerticalScrollbar;
-		[SerializeField] MovementType m_MovementType = MovementType.Elastic;
-		[SerializeField] bool m_Inertia = true;
 		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
@@ -423,9 +379,6 @@ namespace UnityEngine.UI
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 		public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
 		public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
-		public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-		public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-		public float scrollSensitivity { get; set; } = 1f;
 		public Vector2 velocity { get; set; }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -448,7 +401,6 @@ namespace UnityEngine.UI
 			get { return Range.y <= 0 || m_Content == null ? 0f : Mathf.Clamp01(1f - m_Content.anchoredPosition.y / Range.y); }
 			set { if (m_Content != null) m_Content.anchoredPosition = new Vector2(m_Content.anchoredPosition.x, (1f - value) * Range.y); m_OnValueChanged.Invoke(normalizedPosition); }
 		}
-		public void StopMovement() { velocity = Vector2.zero; }
 	}
 
 	public class Scrollbar : Selectable
@@ -457,71 +409,35 @@ namespace UnityEngine.UI
 		[Serializable] public class ScrollEvent : Events.UnityEvent<float> { }
 		[SerializeField] float m_Value;
 		[SerializeField] float m_Size = 0.2f;
-		[SerializeField] int m_NumberOfSteps;
 		[SerializeField] Direction m_Direction;
 		[SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
 		public float value { get { return m_Value; } set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; m_OnValueChanged.Invoke(v); } }
 		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-		public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; } }
 		public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
 		public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 	}
 
-
-	[Serializable]
-	public class RectOffset
-	{
-		public int left, right, top, bottom;
-		public RectOffset() { }
-		public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-		public int horizontal { get { return left + right; } }
-		public int vertical { get { return top + bottom; } }
-	}
-
-	public abstract class LayoutGroup : UIBehaviour
-	{
-		[SerializeField] protected RectOffset m_Padding = new RectOffset();
-		[SerializeField] protected TextAnchor m_ChildAlignment;
-		public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-		public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
-		public virtual void CalculateLayoutInputHorizontal() { }
-		public virtual void CalculateLayoutInputVertical() { }
-		public virtual void SetLayoutHorizontal() { }
-		public virtual void SetLayoutVertical() { }
-	}
+	public abstract class LayoutGroup : UIBehaviour { }
 
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
 		[SerializeField] float m_Spacing;
-		[SerializeField] bool m_ChildForceExpandWidth = true;
-		[SerializeField] bool m_ChildForceExpandHeight = true;
 		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-		public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
-		public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
 	}
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
 	public class GridLayoutGroup : LayoutGroup
 	{
 		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-		public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-		public enum Axis { Horizontal, Vertical }
 		[SerializeField] Vector2 m_CellSize = new Vector2(100, 100);
 		[SerializeField] Vector2 m_Spacing;
 		[SerializeField] Constraint m_Constraint;
 		[SerializeField] int m_ConstraintCount = 2;
-		[SerializeField] Corner m_StartCorner;
-		[SerializeField] Axis m_StartAxis;
 		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
 		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
 		public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
 		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Math.Max(1, value); } }
-		public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-		public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
 	}
-
-
-
 
 	public class GraphicRaycaster : UIBehaviour { }
 

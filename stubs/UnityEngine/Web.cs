@@ -29,10 +29,6 @@ namespace UnityEngine
 			Fill(obj, JsonNode.Parse(json));
 			return obj;
 		}
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			if (!string.IsNullOrEmpty(json)) Fill(objectToOverwrite, JsonNode.Parse(json));
-		}
 
 		static IEnumerable<FieldInfo> Fields(Type type)
 		{
@@ -136,6 +132,5 @@ namespace UnityEngine
 		public void LoadImageIntoTexture(Texture2D tex) { if (content != null) tex.LoadImage(content); }
 		public void Dispose() { }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 	}
 }
