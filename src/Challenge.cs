@@ -17,8 +17,8 @@ public class Challenge : ParseObject
 		OpponentFail     = 5,
 		Canceled         = 6,
 		ReadyToDelete    = 7,
-		// A bot that outlasts the challenge; it has no backend string, so it is stored as "none".
-		Timeout          = 8
+		// A bot that reaches the target level before the time runs out: it succeeded.
+		Timeout          = OpponentSuccess
 	}
 
 	/// <summary>

@@ -499,7 +499,7 @@ public class ChallengeController : Singleton<ChallengeController>
         string opId = Singleton<VehicleDatabase>.Instance.GetNameForUser(opponentData, !isFriend);
         string chId = Singleton<VehicleDatabase>.Instance.GetNameForUser(challengerData, !isFriend);
 
-        SendPushRequest.SendPushToUserBackend(opponentData, title, message, opId, chId);
+        SendPushRequest.SendPushToUserBackend(opponentData, title, message, opId, chId, seconds, prefsKey);
     }
 
     /// <summary>
@@ -537,7 +537,7 @@ public class ChallengeController : Singleton<ChallengeController>
         string opId = Singleton<VehicleDatabase>.Instance.GetNameForUser(opponentData, !isFriend);
         string chId = Singleton<VehicleDatabase>.Instance.GetNameForUser(challengerData, !isFriend);
 
-        SendPushRequest.SendPushToUserBackend(challengerData, title, message, opId, chId);
+        SendPushRequest.SendPushToUserBackend(challengerData, title, message, opId, chId, seconds, prefsKey);
     }
 
     /// <summary>

@@ -47,7 +47,8 @@ public class ChallengeMaster : MonoBehaviour
     }
 
     /// <summary>
-    /// onComplete receives real opponents found by facebookId and one bot object per bot id.
+    /// Sends the new challenge to the players found by objectId and to the bots; onComplete receives
+    /// those challenged (friends, then bots) and the friends left out as their vehicle is in recovery.
     /// </summary>
     public void CreateChallenges(List<string> opponents, List<string> botOpponents, Action<List<ParseObject>, List<ParseObject>> onComplete)
     {
@@ -61,7 +62,7 @@ public class ChallengeMaster : MonoBehaviour
         if (opponents != null && opponents.Count>0)
         {
             // Count first so the lookup can be paged; each query returns at most 1000 rows.
-            var query = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereContainedIn("facebookId", opponents).CountAsync();
+            var query = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereContainedIn("objectId", opponents).CountAsync();
             while (!query.IsCompleted) yield return null;
 
             int playersCount = query.Result;
@@ -70,7 +71,7 @@ public class ChallengeMaster : MonoBehaviour
             {
                 // Example: 2350 players gives pages of 1000, 1000 and 350.
                 int curPlayersCount = playersCount - i > 1000 ? 1000 : playersCount - i;
-                var newOpponentsTask = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereContainedIn("facebookId", opponents).Select("objectId").Skip(i).Limit(curPlayersCount).FindAsync();
+                var newOpponentsTask = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereContainedIn("objectId", opponents).Skip(i).Limit(curPlayersCount).FindAsync();
                 while (!newOpponentsTask.IsCompleted) yield return null;
 
                 var newOpponents = newOpponentsTask.Result;
@@ -84,18 +85,25 @@ public class ChallengeMaster : MonoBehaviour
 
         if (botOpponents != null && botOpponents.Count > 0)
         {
-            // Only the first bot id is loaded; every bot entry in the result refers to that same
-            // object.
-            var query = Singleton<BotsManager>.Instance.LoadBot(botOpponents[0]);
-            yield return query;
-            Parse.ParseObject tmpBotOpponent = query.Current as Parse.ParseObject;
-
 			foreach (var curId in botOpponents)
 			{
-				parseBotOpponents.Add(tmpBotOpponent);
+				var query = Singleton<BotsManager>.Instance.LoadBot(curId);
+				yield return query;
+				parseBotOpponents.Add(query.Current as Parse.ParseObject);
 			}
         }
-        onComplete(parseOpponents, parseBotOpponents);
+        // Each opponent gets the new challenge, stored (friend) or kept on the device (bot), and the
+        // next one a copy of it. A friend whose selected vehicle is broken gets none.
+        List<ParseObject> usersInRecovery = parseOpponents.FindAll(o => ParseManager.user.IsBrokenVehicle(o));
+        parseOpponents.RemoveAll(usersInRecovery.Contains);
+        parseOpponents.AddRange(parseBotOpponents);
+        foreach (var opponent in parseOpponents)
+        {
+            SetOpponentParam(opponent, !parseBotOpponents.Contains(opponent));
+            StartCoroutine(_newChallenge.friends ? SaveChallenge() : SaveBotChallenge());
+            CopyCurrentChallenge();
+        }
+        onComplete(parseOpponents, usersInRecovery);
     }
 
     public IEnumerator SaveChallenge()
@@ -183,9 +191,12 @@ public class ChallengeMaster : MonoBehaviour
 		}
 
 	    // A revenge challenge is only queued while the player's selected vehicle is not broken.
+	    // It is built in this master, after which the challenge being sent is the current one again.
 	    if (!ParseManager.user.IsBrokenVehicle((string)ParseManager.user.userData["selectedVehicle"]))
 	    {
+	        var challenge = _newChallenge;
 	        Singleton<BotsManager>.Instance.CreateRevengeChallenge(_newChallenge.opponent, (int)dt+ _newChallenge.challengeTime);
+	        _newChallenge = challenge;
 	    }
 
         Singleton<BotsManager>.Instance.SaveBotChallenges();

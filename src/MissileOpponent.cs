@@ -299,7 +299,7 @@ public class MissileOpponent : ListPopup {
 		_challengedBotUsers.Clear();
 
 		// Calculate the cost
-		ChallengePrice.text = (_challenge.CoinsReward * _challengedUsers.Count).ToString("N0");
+		ChallengePrice.text = (_challenge.CoinsPrice * _challengedUsers.Count).ToString("N0");
 
 		// Call parrent show
 		base.Show(showBlackout);
@@ -380,7 +380,7 @@ public class MissileOpponent : ListPopup {
 		_challengedBotUsers.Clear();
 
 		// Calculate the cost
-		ChallengePrice.text = (_challenge.CoinsReward * (_challengedUsers.Count + _challengedBotUsers.Count)).ToString("N0");
+		ChallengePrice.text = (_challenge.CoinsPrice * (_challengedUsers.Count + _challengedBotUsers.Count)).ToString("N0");
 
 		// Call parrent show
 		base.Show(showBlackout);
@@ -724,9 +724,9 @@ public class MissileOpponent : ListPopup {
 				}
 			}
 
-			// Cost is the reward times the people challenged, so 3 opponents at 50 show "150";
+			// Cost is the price times the people challenged, so 3 opponents at 50 show "150";
 			// invites add nothing.
-			ChallengePrice.text = (_challenge.CoinsReward * 
+			ChallengePrice.text = (_challenge.CoinsPrice * 
 				(_challengedUsers.Count + _challengedBotUsers.Count)).ToString("N0");
 		}
 	}

@@ -85,11 +85,12 @@ public static class SendPushRequest
     }
 
     /// <summary>
-    /// A push to another player, sent at once to the OneSignal id stored in their PlayerData.
-    /// Title and message are string ids: they are localized, then {o} becomes the opponent's name
-    /// and {c} the challenger's. Nothing is sent to a player without a OneSignal id.
+    /// A push to another player, sent to the OneSignal id stored in their PlayerData to be shown
+    /// after the given seconds; its id is kept under prefsKey when one is given. Title and message
+    /// are string ids: they are localized, then {o} becomes the opponent's name and {c} the
+    /// challenger's. Nothing is sent to a player without a OneSignal id.
     /// </summary>
-    public static void SendPushToUserBackend(ParseObject user, string title, string message, string opponentName, string challengerName)
+    public static void SendPushToUserBackend(ParseObject user, string title, string message, string opponentName, string challengerName, int seconds = 0, string prefsKey = "")
     {
         string playerId;
         if (user == null || !user.TryGetValue(ParseUserData.pushUserId, out playerId) || string.IsNullOrEmpty(playerId))
@@ -100,7 +101,8 @@ public static class SendPushRequest
 
         string heading = Localize(title).Replace("{o}", opponentName).Replace("{c}", challengerName);
         string content = Localize(message).Replace("{o}", opponentName).Replace("{c}", challengerName);
-        Post(playerId, heading, content, DateTime.UtcNow, null, null, null);
+        string mark = string.IsNullOrEmpty(prefsKey) ? null : Mark(prefsKey);
+        Post(playerId, heading, content, DateTime.UtcNow.AddSeconds(Math.Max(0, seconds)), mark == null ? null : prefsKey, mark, null);
     }
 
     /// <summary>Cancels a scheduled push by the id kept for it; an empty id is ignored.</summary>
@@ -128,16 +130,19 @@ public static class SendPushRequest
             return false;
         }
 
-        string mark = null;
-        if (prefsKey != null)
-        {
-            mark = PendingMark + (++_pendingCount);
-            PlayerPrefs.SetString(prefsKey, mark);
-        }
+        string mark = prefsKey == null ? null : Mark(prefsKey);
 
         DateTime sendAfter = DateTime.UtcNow.AddSeconds(Math.Max(0, seconds));
         OneSignal.GetIdsAvailable((playerId, pushToken) => Post(playerId, title, message, sendAfter, prefsKey, mark, onDone));
         return true;
+    }
+
+    /// <summary>Keeps a pending mark under the key until the push's id arrives.</summary>
+    static string Mark(string prefsKey)
+    {
+        string mark = PendingMark + (++_pendingCount);
+        PlayerPrefs.SetString(prefsKey, mark);
+        return mark;
     }
 
     static void Post(string playerId, string title, string message, DateTime sendAfter, string prefsKey, string mark, Action onDone)

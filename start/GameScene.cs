@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Direction = CarLogic.CarDirection;
 using Object = UnityEngine.Object;
@@ -541,6 +542,11 @@ public static class GameScene
 				m.StatusEndingTextColor = new Color32(255, 255, 255, 255);
 				Ui.Button(root, "ChallengeMarkerButton", null, m.OnPressed);
 			});
+			// The marker itself is tapped too: a challenge of the player's, whose buttons Init turns
+			// off, to be cancelled.
+			var press = new EventTrigger.Entry();
+			press.callback.AddListener(_ => go.GetComponent<ChallengeMarker>().OnPressed());
+			go.AddComponent<EventTrigger>().triggers.Add(press);
 		});
 	}
 

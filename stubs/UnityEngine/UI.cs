@@ -1,6 +1,6 @@
 // Stand-in for Unity's UI (UnityEngine.UI), its events (UnityEngine.Events) and the pointer events of
-// the event system (UnityEngine.EventSystems). Components keep their values; Button, Toggle and
-// InputField raise their UnityEvents when the console device taps or types on them.
+// the event system (UnityEngine.EventSystems). Components keep their values; Button, Toggle,
+// InputField and EventTrigger raise their UnityEvents when the console device taps or types on them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,6 +115,16 @@ namespace UnityEngine.EventSystems
 		public bool IsDestroyed() { return this == null; }
 	}
 
+	public enum EventTriggerType { PointerClick }
+
+	/// <summary>Calls the callbacks of its entries when the object is clicked.</summary>
+	public class EventTrigger : MonoBehaviour, IPointerClickHandler
+	{
+		[Serializable] public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+		[Serializable] public class Entry { public EventTriggerType eventID; public TriggerEvent callback = new TriggerEvent(); }
+		public List<Entry> triggers = new List<Entry>();
+		public virtual void OnPointerClick(PointerEventData eventData) { foreach (var e in triggers) if (e.eventID == EventTriggerType.PointerClick) e.callback.Invoke(eventData); }
+	}
 
 	/// <summary>Sends a pointer event to the first object, from the target up its parents, that handles it.</summary>
 	public static class ExecuteEvents

@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>
+/// Missile challenges with friends: Ann Tester (the Facebook stand-in's user) sends one to her friend
+/// Bob and gets one from him, as his app would have stored it; the vehicle a lost challenge breaks.
+/// </summary>
+public class ChallengeTests
+{
+	internal const string Bob = "plBob0000011";
+
+	/// <summary>Ann's first launch with Facebook, past the prompts: 185 coins, no donuts.</summary>
+	internal static readonly string[] LoggedIn = { "wait 6", "tap Login/LoginButton", "wait 2", "tap ConfirmPopup/Root/ConfirmButton", "wait 15",
+		"tap CloseButton", "wait 2", "tap AcceptButton", "wait 2", "tap CloseButton", "wait 2", "tap CollectButton", "wait 2" };
+
+	/// <summary>The challenge button, a missile of the shop (the Firecracker is the last, #4), its
+	/// details confirmed: the opponents to pick.</summary>
+	internal static string[] Missile(int item)
+	{
+		return new[] { "tap ChallengeButton", "wait 2", "tap MissileItem(Clone)#" + item, "wait 2", "tap MissileDetailPopup(Clone)/Root/ConfirmButton", "wait 2" };
+	}
+
+	/// <summary>The Firecracker sent to Bob, the second friend of the list.</summary>
+	static readonly string[] FirecrackerToBob = Missile(4).Concat(new[] { "tap OpponentItem(Clone)#2", "screen", "tap MissileOpponent(Clone)/Root/ConfirmButton", "wait 10", "screen" }).ToArray();
+
+	internal static string[] Screens(string output) { return output.Split("> screen\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray(); }
+
+	internal static string Popups(string screen) { return screen.Substring(screen.IndexOf("\nPopupsCanvas\n", StringComparison.Ordinal)); }
+
+	internal static JsonObject Ann(Game game) { return (JsonObject)game.Rows("PlayerData").Single(r => (string)r["playerFacebookId"] == "100000000000010"); }
+
+	internal static string Id(JsonNode pointer) { return (string)pointer["objectId"]; }
+
+	/// <summary>The notifications the OneSignal stand-in holds scheduled.</summary>
+	internal static JsonArray Pushes(Game game)
+	{
+		return JsonNode.Parse(File.ReadAllText(Path.Combine(game.Data, "onesignal.json")))["Notifications"].AsArray();
+	}
+
+	/// <summary>Bob's challenge to Ann (a Firecracker: reach the next level in 3 × 20 + 60 seconds),
+	/// stored in stand-by as his app stores it.</summary>
+	static void FromBob(Game game)
+	{
+		string ann = (string)Ann(game)["objectId"];
+		game.Change("server.json", store =>
+		{
+			var classes = store["classes"].AsObject();
+			if (!classes.ContainsKey("Challenge")) classes["Challenge"] = new JsonArray();
+			classes["Challenge"].AsArray().Add(new JsonObject
+			{
+				["objectId"] = "chFromBob001", ["status"] = "standBy", ["friends"] = true, ["opponentNotified"] = false, ["challengerNotified"] = false,
+				["challenger"] = new JsonObject { ["__type"] = "Pointer", ["className"] = "PlayerData", ["objectId"] = Bob },
+				["opponent"] = new JsonObject { ["__type"] = "Pointer", ["className"] = "PlayerData", ["objectId"] = ann },
+				["challengePresetId"] = "firecracker", ["coinsPrice"] = 150, ["coinsReward"] = 200, ["livesDamage"] = 1, ["vehicleDamageSeconds"] = 600,
+				["hintsReward"] = 1, ["donutsReward"] = 0, ["avoidDonutsPrice"] = 2, ["recoveryDonutsPrice"] = 2, ["secondsPerQuestion"] = 20,
+				["secondsPerLevel"] = 60, ["levelsToBeat"] = 1, ["startLevel"] = 0, ["targetLevel"] = 0, ["challengeTime"] = 0,
+			});
+		});
+	}
+
+	static JsonNode Challenge(Game game, string id) { return game.Rows("Challenge").Single(r => (string)r["objectId"] == id); }
+
+	[Fact]
+	public void AMissileSentToAFriendIsStoredAndChargedAndOneReceivedIsWonByPassingItsLevel()
+	{
+		using (var game = new Game())
+		{
+			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
+			var screens = Screens(game.Run(LoggedIn.Concat(FirecrackerToBob).ToArray()));
+			Assert.Contains("Name \"Bob Sample\"", screens[0]);
+			Assert.Contains("ChallengePrice\n        Caption \"Cost\"\n        Value \"150\"", screens[0]);
+			Levels.AssertCounter(screens[1], "Coins", 185 - 150);
+			Assert.Contains("StatusText \"STANDBY\"", screens[1]);
+			var sent = Assert.Single(game.Rows("Challenge"));
+			Assert.Equal((string)Ann(game)["objectId"], Id(sent["challenger"]));
+			Assert.Equal(Bob, Id(sent["opponent"]));
+			Assert.Equal("standBy", (string)sent["status"]);
+			Assert.Equal("firecracker", (string)sent["challengePresetId"]);
+			Assert.Equal(new[] { 150, 200, 1, 600, 1 }, new[] { "coinsPrice", "coinsReward", "livesDamage", "vehicleDamageSeconds", "levelsToBeat" }.Select(f => (int)sent[f]));
+			Assert.True((bool)sent["friends"]);
+			var push = Assert.Single(Pushes(game), p => (string)p["PlayerIds"][0] == "push-plBob0000011");
+			Assert.Equal("Incoming missile!", (string)push["Title"]);
+			Assert.Equal("Ann Tester sent you a missile. Escape it!", (string)push["Text"]);
+
+			// Bob has failed to reach his target level (his app stored it so), and has sent one to Ann.
+			game.Change("server.json", store => store["classes"]["Challenge"][0]["status"] = "opponentFail");
+			FromBob(game);
+			screens = Screens(game.Run(new object[] { "wait 20", "screen", "tap ChallengeResult(Clone)/Root/CloseButton", "tap EveryplayPopup(Clone)/Root/CloseButton", "wait 3", "screen",
+				"tap ChallengeNewPopup(Clone)/Root/ConfirmButton", "wait 5", "tap TutorialButton" }.Concat(MapTests.Answers(3)).Concat(new object[] { "wait 10", "screen",
+				"tap ChallengeResult(Clone)/Root/CloseButton", "tap EveryplayPopup(Clone)/Root/CloseButton", "wait 3", "screen" }).ToArray()));
+
+			// Ann's missile hit: its reward comes with the result.
+			Assert.Contains("Message \"Your missile hit Bob Sample!\"\n        CoinsReward\n          Caption \"Coins\"\n          Value \"200\"", screens[0]);
+			Assert.True((bool)Challenge(game, Id(sent))["challengerNotified"]);
+			// Bob's: the level to reach and the time, then the level passed in time.
+			string received = Popups(screens[1]);
+			Assert.Contains("ChallengerName \"Bob Sample\"", received);
+			Assert.Contains("Description \"Reach level 2 before the time runs out!\"", received);
+			Assert.Matches("Timer \"01:5\\d\"", received);
+			Levels.AssertCounter(screens[1], "Coins", 35 + 200);
+			Assert.Contains("Message \"You escaped Bob Sample's missile!\"", screens[2]);
+			Levels.AssertCounter(screens[3], "Coins", 235 + 42 + 200);
+			Levels.AssertCounter(screens[3], "Hints", 1 + 1);
+			var won = Challenge(game, "chFromBob001");
+			Assert.Equal("opponentSuccess", (string)won["status"]);
+			Assert.Equal((0, 1, 120), ((int)won["startLevel"], (int)won["targetLevel"], (int)won["challengeTime"]));
+			Assert.Equal(1, (int)Ann(game)["gameplayLevel"]);
+			Assert.Contains(Pushes(game), p => (string)p["PlayerIds"][0] == "push-plBob0000011" && (string)p["Text"] == "Ann Tester escaped your missile.");
+		}
+	}
+
+	[Fact]
+	public void AReceivedChallengeLostByTimeTakesALifeAndBreaksTheVehicleWhichDonutsRepair()
+	{
+		using (var game = new Game())
+		{
+			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
+			game.Run(LoggedIn);
+			FromBob(game);
+			// The challenge starts as it shows; the player lets the time run out.
+			var screens = Screens(game.Run("wait 15", "tap ChallengeNewPopup(Clone)/Root/CloseButton", "wait 120", "screen", "tap ChallengeResult(Clone)/Root/CloseButton",
+				"tap EveryplayPopup(Clone)/Root/CloseButton", "wait 2", "screen"));
+			Assert.Contains("OpponentFailMessage \"Bob Sample's missile hit you!\"", screens[0]);
+			Assert.Contains("LivesCount \"2\"", screens[1]);
+			var lost = Challenge(game, "chFromBob001");
+			Assert.Equal("opponentFail", (string)lost["status"]);
+			Assert.Equal("r_bicycle", (string)lost["vehicleId"]);
+			Assert.Contains("\"VehicleId\":\"r_bicycle\"", (string)Ann(game)["brokenVehicles"]);
+			Assert.Contains(Pushes(game), p => (string)p["PlayerIds"][0] == "push-plBob0000011" && (string)p["Text"] == "Your missile hit Ann Tester!");
+			Assert.Single(Pushes(game), p => (string)p["Title"] == "Vehicle repaired");
+
+			// Back with the bicycle broken: too few donuts to repair it, two videos bring them.
+			screens = Screens(game.Run("wait 15", Levels.Car, "wait 2", "screen", "tap ConfirmButton", "wait 1", "screen", "tap CloseButton",
+				Levels.Car, "wait 2", "tap RewardButton", "wait 2", "screen", "wait 5", "tap RewardButton", "wait 3", "screen", "tap ConfirmButton", "wait 3", "screen"));
+			Assert.Contains("Label \"Repair now for 2 donuts\"", Popups(screens[0]));
+			Assert.Contains("Caption \"You don't have enough donuts.\"", Popups(screens[1]));
+			Assert.Contains("RewardButton [button, disabled]", Popups(screens[2]));
+			Levels.AssertCounter(screens[2], "Donuts", 1);
+			Assert.DoesNotContain("RewardButton", Popups(screens[3]));
+			Levels.AssertCounter(screens[3], "Donuts", 2);
+			Assert.DoesNotContain("ChallengeVehicleRecoveryPopup", Popups(screens[4]));
+			Levels.AssertCounter(screens[4], "Donuts", 0);
+			Assert.DoesNotContain("r_bicycle", (string)Ann(game)["brokenVehicles"]);
+			Assert.DoesNotContain(Pushes(game), p => (string)p["Title"] == "Vehicle repaired");
+		}
+	}
+
+	[Fact]
+	public void AReceivedChallengeIsAvoidedForDonuts()
+	{
+		using (var game = new Game())
+		{
+			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
+			// Ann follows the game's photo page for 2 donuts, the price to avoid Bob's missile.
+			game.Run(LoggedIn.Concat(new[] { "tap DonutShopButton", "tap BuyButton#7", "wait 2", "tap CloseButton", "wait 2" }).ToArray());
+			FromBob(game);
+			var screens = Screens(game.Run("wait 15", "screen", "tap AvoidButton", "wait 5", "screen"));
+			Assert.Contains("Label \"Avoid it for 2 donuts\"", Popups(screens[0]));
+			Levels.AssertCounter(screens[0], "Donuts", 2);
+			Assert.DoesNotContain("ChallengeNewPopup", screens[1]);
+			Levels.AssertCounter(screens[1], "Donuts", 0);
+			var avoided = Challenge(game, "chFromBob001");
+			Assert.Equal("opponentSuccess", (string)avoided["status"]);
+			Assert.True((bool)avoided["opponentNotified"]);
+			Assert.Contains(Pushes(game), p => (string)p["PlayerIds"][0] == "push-plBob0000011" && (string)p["Text"] == "Ann Tester escaped your missile.");
+		}
+	}
+
+	[Fact]
+	public void TooFewCoinsSendNothingAndCancellingAStandByChallengeRefundsItsCoinsAndItsPush()
+	{
+		using (var game = new Game())
+		{
+			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
+			// The Mega Bomb costs 1,500 coins: Ann has 185. She gives it up and sends the Firecracker.
+			var screens = Screens(game.Run(LoggedIn.Concat(Missile(1)).Concat(new[] { "tap OpponentItem(Clone)#2", "tap MissileOpponent(Clone)/Root/ConfirmButton", "wait 1", "screen",
+				"tap ConfirmPopup(Clone)/Root/CloseButton", "tap MissileOpponent(Clone)/Root/CloseButton", "tap ConfirmPopup(Clone)/Root/ConfirmButton", "wait 2" })
+				.Concat(FirecrackerToBob).Concat(new[] { "wait 5", "tap ChallengeMarker(Clone)", "screen", "tap ConfirmPopup(Clone)/Root/ConfirmButton", "wait 3",
+				"tap ProfileButton", "wait 2", "tap ProfilePopup(Clone)/Root/CloseButton", "wait 2", "screen" }).ToArray()));
+			Assert.Contains("Value \"1,500\"", screens[0]);
+			Assert.Contains("Caption \"You don't have enough coins.\"", Popups(screens[0]));
+			Levels.AssertCounter(screens[2], "Coins", 35);
+			Assert.Contains("BigCaption \"Do you really want to cancel this challenge? Your coins will be refunded.\"", Popups(screens[3]));
+			Assert.DoesNotContain("ChallengeMarker(Clone)", screens[4]);
+			Levels.AssertCounter(screens[4], "Coins", 185);
+			var canceled = Assert.Single(game.Rows("Challenge"));
+			Assert.Equal("canceled", (string)canceled["status"]);
+			Assert.True((bool)canceled["challengerNotified"]);
+			// The push to Bob, kept under the challenge's id, is called back.
+			Assert.DoesNotContain(Pushes(game), p => (string)p["PlayerIds"][0] == "push-plBob0000011");
+		}
+	}
+}
