@@ -657,7 +657,8 @@ public class BotsManager : Singleton<BotsManager>
 	
 	public bool GetBotChallengeResult()
 	{
-		// A bot wins about 70% of the time. The float Range includes both ends.
+		// A challenge to a bot is won (the bot fails) about 70% of the time. The float Range
+		// includes both ends.
 		return Random.Range(0f, 1f) <= _botChallengeWinProb;
 	}
 	

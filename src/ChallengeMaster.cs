@@ -174,17 +174,18 @@ public class ChallengeMaster : MonoBehaviour
 		{
 			string title;
 			string message;
-			if (result)
+			// A win is the bot's failure (the marker makes it so): the missile hit.
+			if (!result)
 			{
 				title = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString("push_challenger_fail");
 				message = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString("push_challenger_fail_2");
-				message = message.Replace("{o}", (string)_newChallenge.opponent["playerName"]);
 			}
 			else
 			{
 				title = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString("push_challenger_success");
 				message = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString("push_challenger_success_2");
 			}
+			message = message.Replace("{o}", (string)_newChallenge.opponent["playerName"]);
            
 			// The push is timed to arrive after the delay plus the challenge time.
 			SendPushRequest.SendBotPush(title, message, (int)dt + _newChallenge.challengeTime);

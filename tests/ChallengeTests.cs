@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -16,6 +15,13 @@ public class ChallengeTests
 	/// <summary>Ann's first launch with Facebook, past the prompts: 185 coins, no donuts.</summary>
 	internal static readonly string[] LoggedIn = { "wait 6", "tap Login/LoginButton", "wait 2", "tap ConfirmPopup/Root/ConfirmButton", "wait 15",
 		"tap CloseButton", "wait 2", "tap AcceptButton", "wait 2", "tap CloseButton", "wait 2", "tap CollectButton", "wait 2" };
+
+	/// <summary>750 coins bought in the coin shop, the test marking them paid.</summary>
+	internal static string[] Buy750Coins(Game game)
+	{
+		game.MarkPaid(StoreController.GetProductID(PurchaseType.Coins, 750));
+		return new[] { "tap CoinShopButton", "tap BuyButton#2", "wait 2", "tap ConfirmButton", "tap CloseButton", "wait 3" };
+	}
 
 	/// <summary>The challenge button, a missile of the shop (the Firecracker is the last, #4), its
 	/// details confirmed: the opponents to pick.</summary>
@@ -65,29 +71,37 @@ public class ChallengeTests
 	static JsonNode Challenge(Game game, string id) { return game.Rows("Challenge").Single(r => (string)r["objectId"] == id); }
 
 	[Fact]
-	public void AMissileSentToAFriendIsStoredAndChargedAndOneReceivedIsWonByPassingItsLevel()
+	public void AMissileSentToFriendsIsStoredAndChargedForEachAndOneReceivedIsWonByPassingItsLevel()
 	{
 		using (var game = new Game())
 		{
 			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
-			var screens = Screens(game.Run(LoggedIn.Concat(FirecrackerToBob).ToArray()));
+			// Ann buys 750 coins and sends the Firecracker to Bob and Cara, the second and third friends.
+			var screens = Screens(game.Run(LoggedIn.Concat(Buy750Coins(game))
+				.Concat(Missile(4)).Concat(new[] { "tap OpponentItem(Clone)#2", "tap OpponentItem(Clone)#3", "screen", "tap MissileOpponent(Clone)/Root/ConfirmButton", "wait 10", "screen" }).ToArray()));
 			Assert.Contains("Name \"Bob Sample\"", screens[0]);
-			Assert.Contains("ChallengePrice\n        Caption \"Cost\"\n        Value \"150\"", screens[0]);
-			Levels.AssertCounter(screens[1], "Coins", 185 - 150);
+			Assert.Contains("ChallengePrice\n        Caption \"Cost\"\n        Value \"300\"", screens[0]);
+			Levels.AssertCounter(screens[1], "Coins", 185 + 750 - 2 * 150);
 			Assert.Contains("StatusText \"STANDBY\"", screens[1]);
-			var sent = Assert.Single(game.Rows("Challenge"));
-			Assert.Equal((string)Ann(game)["objectId"], Id(sent["challenger"]));
-			Assert.Equal(Bob, Id(sent["opponent"]));
-			Assert.Equal("standBy", (string)sent["status"]);
-			Assert.Equal("firecracker", (string)sent["challengePresetId"]);
-			Assert.Equal(new[] { 150, 200, 1, 600, 1 }, new[] { "coinsPrice", "coinsReward", "livesDamage", "vehicleDamageSeconds", "levelsToBeat" }.Select(f => (int)sent[f]));
-			Assert.True((bool)sent["friends"]);
-			var push = Assert.Single(Pushes(game), p => (string)p["PlayerIds"][0] == "push-plBob0000011");
-			Assert.Equal("Incoming missile!", (string)push["Title"]);
-			Assert.Equal("Ann Tester sent you a missile. Escape it!", (string)push["Text"]);
+			// A row for each, stand-by, from Ann, with the Firecracker's values; and a push to each.
+			var rows = game.Rows("Challenge");
+			Assert.Equal(new[] { Bob, "plCara000012" }, rows.Select(r => Id(r["opponent"])).OrderBy(id => id));
+			foreach (var row in rows)
+			{
+				Assert.Equal((string)Ann(game)["objectId"], Id(row["challenger"]));
+				Assert.Equal(("standBy", "firecracker", true), ((string)row["status"], (string)row["challengePresetId"], (bool)row["friends"]));
+				Assert.Equal(new[] { 150, 200, 1, 600, 1 }, new[] { "coinsPrice", "coinsReward", "livesDamage", "vehicleDamageSeconds", "levelsToBeat" }.Select(f => (int)row[f]));
+			}
+			foreach (string friend in new[] { Bob, "plCara000012" })
+			{
+				var push = Assert.Single(Pushes(game), p => (string)p["PlayerIds"][0] == "push-" + friend);
+				Assert.Equal("Incoming missile!", (string)push["Title"]);
+				Assert.Equal("Ann Tester sent you a missile. Escape it!", (string)push["Text"]);
+			}
 
 			// Bob has failed to reach his target level (his app stored it so), and has sent one to Ann.
-			game.Change("server.json", store => store["classes"]["Challenge"][0]["status"] = "opponentFail");
+			var sent = rows.Single(r => Id(r["opponent"]) == Bob);
+			game.Change("server.json", store => store["classes"]["Challenge"].AsArray().Single(r => (string)r["objectId"] == (string)sent["objectId"])["status"] = "opponentFail");
 			FromBob(game);
 			screens = Screens(game.Run(new object[] { "wait 20", "screen", "tap ChallengeResult(Clone)/Root/CloseButton", "tap EveryplayPopup(Clone)/Root/CloseButton", "wait 3", "screen",
 				"tap ChallengeNewPopup(Clone)/Root/ConfirmButton", "wait 5", "tap TutorialButton" }.Concat(MapTests.Answers(3)).Concat(new object[] { "wait 10", "screen",
@@ -95,15 +109,15 @@ public class ChallengeTests
 
 			// Ann's missile hit: its reward comes with the result.
 			Assert.Contains("Message \"Your missile hit Bob Sample!\"\n        CoinsReward\n          Caption \"Coins\"\n          Value \"200\"", screens[0]);
-			Assert.True((bool)Challenge(game, Id(sent))["challengerNotified"]);
+			Assert.True((bool)Challenge(game, (string)sent["objectId"])["challengerNotified"]);
 			// Bob's: the level to reach and the time, then the level passed in time.
 			string received = Popups(screens[1]);
 			Assert.Contains("ChallengerName \"Bob Sample\"", received);
 			Assert.Contains("Description \"Reach level 2 before the time runs out!\"", received);
 			Assert.Matches("Timer \"01:5\\d\"", received);
-			Levels.AssertCounter(screens[1], "Coins", 35 + 200);
+			Levels.AssertCounter(screens[1], "Coins", 635 + 200);
 			Assert.Contains("Message \"You escaped Bob Sample's missile!\"", screens[2]);
-			Levels.AssertCounter(screens[3], "Coins", 235 + 42 + 200);
+			Assert.Equal((835 + 42 + 200).ToString("N0"), StoreTests.Coins(screens[3]));
 			Levels.AssertCounter(screens[3], "Hints", 1 + 1);
 			var won = Challenge(game, "chFromBob001");
 			Assert.Equal("opponentSuccess", (string)won["status"]);
