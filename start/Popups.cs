@@ -114,26 +114,24 @@ public static class Popups
 
 	public static PlayAsGuestFlagsPopup GuestFlags(Transform parent)
 	{
-		return Create<PlayAsGuestFlagsPopup>(parent, "PlayAsGuestFlagsPopup", PopupType.Oops, "Where are you from?", (p, root) =>
-		{
-			p.ListScroll = Ui.Add<ScrollRect>(root, "List");
-			p.list = p.ListScroll.content.gameObject.AddComponent<GridLayoutGroup>();
-			p.list.constraintCount = 4;
-			p.Group = Ui.Add<ToggleGroup>(root, "Group");
-			p.listItemPrefab = GridItemPrefab("FlagItem");
-			Confirm(p);
-		});
+		return GuestGrid<PlayAsGuestFlagsPopup>(parent, "Where are you from?", "FlagItem", (p, scroll, group) => { p.ListScroll = scroll; p.Group = group; });
 	}
 
 	public static PlayAsGuestAvatarsPopup GuestAvatars(Transform parent)
 	{
-		return Create<PlayAsGuestAvatarsPopup>(parent, "PlayAsGuestAvatarsPopup", PopupType.Oops, "Choose your avatar", (p, root) =>
+		return GuestGrid<PlayAsGuestAvatarsPopup>(parent, "Choose your avatar", "AvatarItem", (p, scroll, group) => { p.ListScroll = scroll; p.Group = group; });
+	}
+
+	/// <summary>A sign-up grid: its scroll view with a four-column grid, the toggle group of its rows, confirm.</summary>
+	static T GuestGrid<T>(Transform parent, string title, string itemName, System.Action<T, ScrollRect, ToggleGroup> set) where T : GridPopup
+	{
+		return Create<T>(parent, typeof(T).Name, PopupType.Oops, title, (p, root) =>
 		{
-			p.ListScroll = Ui.Add<ScrollRect>(root, "List");
-			p.list = p.ListScroll.content.gameObject.AddComponent<GridLayoutGroup>();
+			var scroll = Ui.Add<ScrollRect>(root, "List");
+			p.list = scroll.content.gameObject.AddComponent<GridLayoutGroup>();
 			p.list.constraintCount = 4;
-			p.Group = Ui.Add<ToggleGroup>(root, "Group");
-			p.listItemPrefab = GridItemPrefab("AvatarItem");
+			set(p, scroll, Ui.Add<ToggleGroup>(root, "Group"));
+			p.listItemPrefab = GridItemPrefab(itemName);
 			Confirm(p);
 		});
 	}
