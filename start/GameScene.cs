@@ -32,8 +32,10 @@ public static class GameScene
 	public static void Build()
 	{
 		// What DontDestroyOnLoad carried in from the splash: the reloader drops it before a reload. The
-		// SoundManager stays: it keeps the first of its copies, so the splash's new one gives way to it.
-		var kept = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.GetComponent<SoundManager>() == null).Select(t => t.gameObject).ToArray();
+		// SoundManager and the LocalizationManager stay: each keeps the first of its copies, so the
+		// splash's new one gives way to it.
+		var kept = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.GetComponent<SoundManager>() == null
+			&& t.GetComponent<Localization.LocalizationManager>() == null).Select(t => t.gameObject).ToArray();
 
 		var camera = Ui.Add<Camera>((Transform)null, "MainCamera", c => c.tag = "MainCamera");
 

@@ -55,6 +55,8 @@ public class AdsTests
 	{
 		using (var game = new Game())
 		{
+			// The long pause crosses midnight: the reloaded splash makes the day's challenges from bots.
+			game.Settings["GAME_CLOCK"] = "2027-03-01T23:30:00";
 			string output = game.Run(Game.NewGuest.Concat(new[] { "pause 1190", "screen", "pause 1210", "screen", "wait 20", "screen" }).ToArray());
 			var screens = output.Split("> screen\n").Skip(1).ToArray();
 
