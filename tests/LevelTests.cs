@@ -16,8 +16,8 @@ static class Levels
 	/// <summary>The commands after those given.</summary>
 	public static object[] Then(this string[] first, params object[] commands) { return first.Concat(commands).ToArray(); }
 
-	/// <summary>Sets numbers of the player's stored row, as the server holds them for the next run.</summary>
-	public static void SetPlayer(this Game game, params (string field, int value)[] values)
+	/// <summary>Sets values of the player's stored row, as the server holds them for the next run.</summary>
+	public static void SetPlayer(this Game game, params (string field, JsonNode value)[] values)
 	{
 		string path = Path.Combine(game.Data, "server.json");
 		var store = JsonNode.Parse(File.ReadAllText(path));

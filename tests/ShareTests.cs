@@ -68,19 +68,18 @@ public class ShareTests
 	}
 
 	[Fact]
-	public void AFacebookPlayerPostsTweetsFollowsAndSharesTheMissileStrikeRecording()
+	public void AFacebookPlayerPostsTweetsAndFollowsAndAnAdminSharesTheMissileStrikeRecording()
 	{
 		using (var game = new Game())
 		{
-			// Ann (an admin in the config) posts the game, tweets it and follows its pages from the
-			// shops, then tests a missile strike from the admin tools: its recording is offered.
+			// Ann posts the game, tweets it and follows its pages from the shops; she is no admin.
 			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
 			string output = game.Run(FacebookTests.SplashLogin.Concat(new[] { "tap CloseButton", "wait 2", "tap AcceptButton", "wait 2",
 				"tap CloseButton", "wait 2", "tap CollectButton", "wait 2",
 				"tap CoinShopButton", "tap BuyButton#9", "wait 2", "tap BuyButton#11", "tap BuyButton#10", "tap CloseButton", "wait 2",
 				"tap DonutShopButton", "tap BuyButton#7", "tap BuyButton#7", "tap CloseButton", "wait 2",
-				"tap AdminButton", "tap AdminButton", "tap AdminExplosionButton", "wait 8", "screen",
-				"tap EveryplayPopup(Clone)/Root/PlayButton", "tap EveryplayPopup(Clone)/Root/ShareButton", "tap EveryplayPopup(Clone)/Root/CloseButton", "wait 3" }).ToArray());
+				"tap AdminButton", "tap AdminButton", "screen" }).ToArray());
+			Assert.DoesNotContain("AdminExplosionButton", Game.LastScreen(output));
 
 			var post = Assert.Single(JsonNode.Parse(File.ReadAllText(Path.Combine(game.Data, "facebook_records.json")))["posts"].AsArray());
 			Assert.Equal("feed", (string)post["edge"]);
@@ -94,6 +93,15 @@ public class ShareTests
 			var row = (JsonObject)Assert.Single(game.Rows("PlayerData"), r => (string)r["playerName"] == "Ann Tester");
 			foreach (string flag in new[] { "isFacebookSHared", "isTwitterShared", "isTwitterLiked", "isInstaFollowedSM", "isInstaFollowedAS" })
 				Assert.True((bool)row[flag], flag);
+		}
+		using (var game = new Game())
+		{
+			// A guest whose row has an address of the config's AdminEmails tests a missile strike from
+			// the admin tools: its recording is offered.
+			game.Run(Game.NewGuest);
+			game.SetPlayer(("playerEmail", "admin@example.com"));
+			string output = game.Run("wait 15", "tap AdminButton", "tap AdminButton", "tap AdminExplosionButton", "wait 8", "screen",
+				"tap EveryplayPopup(Clone)/Root/PlayButton", "tap EveryplayPopup(Clone)/Root/ShareButton", "tap EveryplayPopup(Clone)/Root/CloseButton", "wait 3");
 
 			Assert.Contains("Title \"Your missile strike\"", MapTests.Block(Game.LastScreen(output), "EveryplayPopup"));
 			Assert.Contains("Everyplay: playing the last recording", output);
