@@ -13,8 +13,14 @@ public static class SplashScene
 	static readonly int[] FemaleAvatars = { 0, 2, 4, 7, 10, 16, 17, 18, 19, 21, 23, 25, 28, 29, 30, 31, 34, 35, 39, 40 };
 	const int GuestAvatarCount = 42;
 
-	/// <summary>The flags the guest can choose, named by country code.</summary>
-	public static readonly string[] Countries = { "US", "GB", "DE", "FR", "ES", "IT", "BR", "CA" };
+	/// <summary>The flags, named by country code: the guest chooses among them, and BotsManager gives its
+	/// bots these countries.</summary>
+	public static readonly string[] Countries =
+	{
+		"US", "GB", "DE", "FR", "ES", "IT", "BR", "CA", "UK", "AR", "MX", "AE", "AM", "AT", "AU", "BE", "BG", "BY",
+		"CH", "CL", "CN", "CZ", "DK", "FI", "GR", "IE", "IL", "ID", "IN", "IR", "IS", "JP", "KP", "KZ", "LT", "LV",
+		"MD", "ME", "MY", "NL", "NO", "NZ", "PE", "PL", "PT", "RO", "RU", "SA", "SE", "SG", "TH", "TR", "UA", "ZA",
+	};
 
 	public static void Build()
 	{
