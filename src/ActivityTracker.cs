@@ -17,10 +17,9 @@ public class ActivityTracker : MonoBehaviour
         {
             this._pauseDateTime = DateTime.Now;
         }
-        else
+        else if (this._pauseDateTime != default(DateTime))
         {
-            // On a resume with no earlier pause, _pauseDateTime is default(DateTime), so the span
-            // is huge and a reload happens.
+            // A resume with no earlier pause (_pauseDateTime still default) reloads nothing.
             TimeSpan span = DateTime.Now - this._pauseDateTime;
             if (span.TotalMinutes > MinutesToReload)
             {

@@ -333,13 +333,18 @@ public class AdController : MonoBehaviour
 
 	private void OnRewardAdClosed(object sender, System.EventArgs args)
 	{
-		// The callbacks run only when the reward event fired during this showing; closing early
-		// skips them.
+		// The reward callback gets whether the reward event fired during this showing; closing
+		// early gives false.
 		if(_isRewarded)
 		{
 			Debug.Log("ON REWARD AD CLOSED");
 
 			_rewardCallback(true);
+			_closeCallback();
+		}
+		else
+		{
+			_rewardCallback(false);
 			_closeCallback();
 		}
 

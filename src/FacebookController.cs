@@ -1008,13 +1008,12 @@ public class FacebookController : MonoBehaviour
 
     protected void OnObjectsSent(IAppRequestResult result)
     {
+        // The sending flag is cleared on every result, so a failed request does not hold back
+        // later gifts.
+        isRequestSending = false;
+
         if (result.Error != null)
             return;
-
-        // The sending flag is cleared only on a result without an error. On an error the method
-        // returns before this line, so isRequestSending stays true and later gifts keep going into
-        // the queue.
-        isRequestSending = false;
 
         //we resend if anything has been left
         if (instance.messageQueue.Count > 0)
@@ -1174,9 +1173,9 @@ public class FacebookController : MonoBehaviour
 
     static void OpenASFacebookPage()
     {
-        float t1 = Time.timeSinceLevelLoad;
+        float t1 = Time.realtimeSinceStartup;
         Application.OpenURL("fb://page/100000000000001");
-        if ((Time.timeSinceLevelLoad - t1) <= 2.0f)
+        if ((Time.realtimeSinceStartup - t1) <= 2.0f)
         {
             Debug.Log("Failed opening fb app... opening in browser");
             Application.OpenURL("https://www.facebook.com/100000000000001");//facebook url
@@ -1185,9 +1184,9 @@ public class FacebookController : MonoBehaviour
 
     static void OpenFacebookPage()
     {
-        float t1 = Time.timeSinceLevelLoad;
+        float t1 = Time.realtimeSinceStartup;
         Application.OpenURL("fb://page/100000000000002");
-        if ((Time.timeSinceLevelLoad - t1) <= 2.0f)
+        if ((Time.realtimeSinceStartup - t1) <= 2.0f)
         {
             Debug.Log("Failed opening fb app... opening in browser");
             Application.OpenURL("https://www.facebook.com/100000000000002");//facebook url

@@ -370,15 +370,20 @@ public class GameController : MonoBehaviour
 
     /// <summary>
     /// The cloud function "hello" returns a date string, which becomes "today" for the birthday and
-    /// daily checks. Both of those retry until this value leaves MinValue.
+    /// daily checks. Both of those retry until this value leaves MinValue. When the call fails or
+    /// its answer can't be read, today is taken from ParseUserData.Now(), as the server time is.
     /// </summary>
     void GetCurrentDayOnServer()
     {
         var dictionary = new Dictionary<string, object>();
         ParseCloud.CallFunctionAsync<string>("hello", dictionary).ContinueWith(t =>
         {
-            string json = t.Result;
-            DateTime receivedDateTime = DateTime.Parse(json);
+            DateTime receivedDateTime;
+            if (t.IsFaulted || !DateTime.TryParse(t.Result, out receivedDateTime))
+            {
+                Debug.LogError("GameController.GetCurrentDayOnServer() " + t.Exception);
+                receivedDateTime = ParseUserData.Now().Date;
+            }
 
             currentDateOnServer = receivedDateTime;
             Debug.Log("Finished querying for date on server " + currentDateOnServer);
@@ -486,10 +491,10 @@ public class GameController : MonoBehaviour
         DateTime lastUpdateTime = updateTime;
         int dayStreak = ParseManager.user.GetData<int>("consecutiveDaysLogin");
 
-        // diff is the whole number of days, truncated, between server today and the last update. 0
+        // diff is the whole number of days between server today and the day of the last update. 0
         // means the same day, 1 the next day, more than 1 means days were missed, and a negative
         // value means the date went backwards.
-        int diff = (int)currentDateOnServer.Subtract(lastUpdateTime).TotalDays;
+        int diff = (int)currentDateOnServer.Subtract(lastUpdateTime.Date).TotalDays;
         bool increaseCount = false;
         bool resetStreak = false;
 
@@ -783,7 +788,7 @@ public class GameController : MonoBehaviour
 
         string parseData = ParseManager.user.GetData<string>("InvitedFbFriendsID");
 
-        if (parseData == string.Empty)
+        if (parseData == string.Empty || parseData == null || parseData == "N/A")
         {
             parseData = "{}";
         }
@@ -811,7 +816,6 @@ public class GameController : MonoBehaviour
 
             unlockedVehicles.Add(v);
         }
-        unlockedVehicles.AddRange(_recentlyUnlockedVehicles);
 
         // Picks the first vehicle that is not recently unlocked, has no unlock date and is not
         // purchased. If there is none, it returns early and skips the shop badge and rate-us
@@ -913,7 +917,7 @@ public class GameController : MonoBehaviour
         }
 
         string parseData = ParseManager.user.GetData<string>("purchasedVehicles");
-        if (parseData == string.Empty || parseData == null || parseData == "purchasedVehicles")
+        if (parseData == string.Empty || parseData == null || parseData == "N/A")
         {
             parseData = "{}";
         }

@@ -20,13 +20,13 @@ public class InstaController : MonoBehaviour
 
     /// <summary>
     /// Opens the app profile through its URL scheme, and also opens the web profile when no more
-    /// than 2 s of level time passed during that call.
+    /// than 2 s of real time passed during that call.
     /// </summary>
     private static void OpenInstagramSM()
     {
-        float time = Time.timeSinceLevelLoad;
+        float time = Time.realtimeSinceStartup;
         Application.OpenURL("instagram://user/example_quiz_game");
-        if (Time.timeSinceLevelLoad - time <= 2f)
+        if (Time.realtimeSinceStartup - time <= 2f)
         {
             Debug.Log("Failed opening instagram app... opening in browser");
             Application.OpenURL("https://instagram.com/example_quiz_game");
@@ -38,9 +38,9 @@ public class InstaController : MonoBehaviour
     /// </summary>
     private static void OpenInstagramAS()
     {
-        float time = Time.timeSinceLevelLoad;
+        float time = Time.realtimeSinceStartup;
         Application.OpenURL("instagram://user/example_game_maker");
-        if (Time.timeSinceLevelLoad - time <= 2f)
+        if (Time.realtimeSinceStartup - time <= 2f)
         {
             Debug.Log("Failed opening instagram app... opening in browser");
             Application.OpenURL("https://instagram.com/example_game_maker");

@@ -148,12 +148,12 @@ public partial class MessagesPopup : ListPopup
                         Debug.Log("That's birthday");
                         if (msg.type == RequestType.Send)
                         {
-                            // Triggers the balloon effect on the next show completion.
-                            isBirthday = true;
                             titleText = LocalizationManager.Instance.GetLocalizedString("happy_birthday");
                             descriptionText = LocalizationManager.Instance.GetLocalizedString("300_coins_gift");
                             parameter = msg.id;
                             itemAdded = manager.controller.ShouldReceiveInviteReward(msg.senderId);
+                            // A shown birthday row triggers the balloon effect on the next show completion.
+                            isBirthday = itemAdded;
                             itemsCount++;
                         }
                     }

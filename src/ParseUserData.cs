@@ -519,7 +519,7 @@ public class ParseUserData : MonoBehaviour
 		}
 		if (facebookid != nonGivenId)
 		{
-			var query = ParseObject.GetQuery("PlayerData").WhereMatches(fbId, facebookid);
+			var query = ParseObject.GetQuery("PlayerData").WhereEqualTo(fbId, facebookid);
 			var queryComplete = query.FindAsync();
 			while (!queryComplete.IsCompleted)
 			{
@@ -563,7 +563,7 @@ public class ParseUserData : MonoBehaviour
 				{
 					yield return new WaitForEndOfFrame();
 				}
-				foreach (ParseObject x in queryComplete.Result)
+				foreach (ParseObject x in queryComplete.Exception == null ? queryComplete.Result : new ParseObject[0])
 				{ //there should be just only one	
 					//Delete duplicates
 					if (x.ObjectId != actualData.ObjectId && x.ObjectId != userData.ObjectId)
@@ -788,7 +788,7 @@ public class ParseUserData : MonoBehaviour
 		to[nameId] = from.Get<string>(nameId);
 		to[genderId] = from.Get<string>(genderId);
 		to[languageId] = from.Get<string>(languageId);
-		to[languageSelectedId] = from.Get<string>(languageSelectedId);
+		to[languageSelectedId] = from.Get<bool>(languageSelectedId);
 		to[levelId] = from.Get<int>(levelId);
 		to[coinsId] = from.Get<int>(coinsId);
 		to[hintsId] = from.Get<int>(hintsId);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Parse;
 using System.Linq;
+using System.Globalization;
 
 /// <summary>
 /// Builds weekly and all-time leaderboards from friends' profiles plus the player's own, and runs
@@ -83,12 +84,12 @@ public class Ranks : Singleton<Ranks>
                 DateTime date;
                 // If parsing fails, date becomes DateTime.MinValue, for example for a new record
                 // with no stored start.
-                DateTime.TryParse(_activeWeekStart, out date);
+                DateTime.TryParse(_activeWeekStart, CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
                 return ParseUserData.FromServerTime(date);
             }
             set
             {
-                _activeWeekStart = ParseUserData.ToServerTime(value).ToString("G");
+                _activeWeekStart = ParseUserData.ToServerTime(value).ToString("G", CultureInfo.InvariantCulture);
             }
         }
 
@@ -99,12 +100,12 @@ public class Ranks : Singleton<Ranks>
             get
             {
                 DateTime date;
-                DateTime.TryParse(_previousWeekStart, out date);
+                DateTime.TryParse(_previousWeekStart, CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
                 return ParseUserData.FromServerTime(date);
             }
             set
             {
-                _previousWeekStart = ParseUserData.ToServerTime(value).ToString("G");
+                _previousWeekStart = ParseUserData.ToServerTime(value).ToString("G", CultureInfo.InvariantCulture);
             }
         }
 

@@ -305,8 +305,7 @@ public partial class SplashSelector : MonoBehaviour
 		while (!VehicleDatabase.isLoaded) {
 			yield return null;
 		}
-		// isLoading is cleared only after ParseConfig succeeds, so a failed config fetch leaves
-		// this loop waiting forever.
+		// isLoading is cleared once the ParseConfig fetch ends; a failed fetch leaves no snow.
 		while(isLoading)
 		{
 			yield return null;
@@ -376,7 +375,7 @@ public partial class SplashSelector : MonoBehaviour
 
 	void ShowLoading(float delay = 0)
 	{
-		// The first call wins, and isLoading stays true until the snow setting arrives.
+		// The first call wins, and isLoading stays true until the snow setting's fetch ends.
 		if (isLoading)
 		{
 			return;
@@ -398,10 +397,10 @@ public partial class SplashSelector : MonoBehaviour
 						// we use this to decide, if we should use snow.
 						ParseConfig config = t.Result;
 						isToUseSnow = config.Get<bool>("EnableSnow");
-						// This callback may run off the main thread, so it only sets fields that
-						// coroutines poll.
-						isLoading =	false;
 					}
+					// This callback may run off the main thread, so it only sets fields that
+					// coroutines poll.
+					isLoading =	false;
 				});
 			});
 	}
@@ -792,8 +791,8 @@ public partial class SplashSelector : MonoBehaviour
 				// we use this to decide, if we should use snow.
 				ParseConfig config = t.Result;
 				isToUseSnow = config.Get<bool>("EnableSnow");
-				isLoading =	false;
 			}
+			isLoading =	false;
 		});
 	}
 }

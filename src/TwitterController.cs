@@ -15,13 +15,13 @@ public class TwitterController : MonoBehaviour {
 
     /// <summary>
     /// Tries the Twitter app URI first. It opens the web profile when no more than 2 seconds of
-    /// level time passed across that call.
+    /// real time passed across that call.
     /// </summary>
     private static void OpenTwitter() {
-        var timeSinceLevelLoad = Time.timeSinceLevelLoad;
+        var realtimeSinceStartup = Time.realtimeSinceStartup;
         Application.OpenURL("twitter:///user?screen_name=exampleapp");
 
-        if (Time.timeSinceLevelLoad - timeSinceLevelLoad <= 2f) {
+        if (Time.realtimeSinceStartup - realtimeSinceStartup <= 2f) {
             Debug.Log("Failed opening twitter app... opening in browser");
             Application.OpenURL("https://twitter.com/exampleapp");
         }
@@ -32,10 +32,10 @@ public class TwitterController : MonoBehaviour {
     }
 
 	private static void OpenASTwitter() {
-		var timeSinceLevelLoad = Time.timeSinceLevelLoad;
+		var realtimeSinceStartup = Time.realtimeSinceStartup;
 		Application.OpenURL("twitter:///user?screen_name=examplenewsroom");
 		
-		if (Time.timeSinceLevelLoad - timeSinceLevelLoad <= 2f) {
+		if (Time.realtimeSinceStartup - realtimeSinceStartup <= 2f) {
 			Debug.Log("Failed opening twitter app... opening in browser");
 			Application.OpenURL("https://twitter.com/examplenewsroom");
 		}

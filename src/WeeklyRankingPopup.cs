@@ -52,9 +52,9 @@ public class WeeklyRankingPopup : Popup
         }
         else
         {
-            // Any other position hides the popup, but the code still runs on and calls base.Show
-            // below.
+            // Any other position hides the popup and shows nothing.
             Hide();
+            return;
         }
 
         shareIconIos.enabled = false;

@@ -37,6 +37,8 @@ public class DailyBonusTests
 			Assert.Contains("DailyPopup", first);
 			Assert.Contains("RewardCaption \"25 Coins\"", first);
 			Assert.Contains("DayNumber \"Day 7\"", first);
+			// The last update late in the evening: the next morning is the next day all the same.
+			game.Change("server.json", s => s["classes"]["PlayerData"].AsArray().Single(r => (string)r["playerName"] == "Tester")["lastlogin"]["iso"] = "2026-03-10T22:00:00.000Z");
 
 			var next = game.Run(Day(11), "wait 12", "screen", "tap CollectButton", "wait 2", "screen").Split("> screen\n");
 			Assert.Contains("RewardCaption \"50 Coins\"", next[1]);

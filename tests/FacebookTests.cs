@@ -107,6 +107,12 @@ public class FacebookTests
 				other["InvitedFbFriendsID"] = "{\"invites\":[\"" + Dan + "\"]}";
 				other["PendingFbFriendsID"] = "{\"invites\":[\"" + Bob + "\"]}";
 				rows.Add(other);
+				// A stranger whose Facebook id holds Ann's: his row is not hers.
+				var stranger = (JsonObject)other.DeepClone();
+				stranger["objectId"] = "strangersRow";
+				stranger["playerFacebookId"] = "9" + Ann;
+				stranger["gameplayLevel"] = 2;
+				rows.Add(stranger);
 			});
 
 			string[] screens = Screens(game.Run("wait 15", "screen", "tap RightPanel/Facebook", "wait 8", "screen", "tap ConfirmButton", "wait 2",
@@ -125,6 +131,7 @@ public class FacebookTests
 
 			var row = Assert.Single(game.Rows("PlayerData"), r => (string)r["deviceId"] == "console-device-0001");
 			Assert.Equal("annOtherPhone", (string)row["objectId"]);
+			Assert.Single(game.Rows("PlayerData"), r => (string)r["objectId"] == "strangersRow");
 			Assert.Equal(3, (int)row["gameplayLevel"]);
 			Assert.Equal("{\"invites\":[\"" + Dan + "\",\"" + Bob + "\"]}", (string)row["InvitedFbFriendsID"]);
 			// Inviting offers every friend; only those not yet playing stay pending.
