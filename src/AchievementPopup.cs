@@ -60,11 +60,12 @@ public class AchievementPopup : Popup {
 			return;
 		}
 		base.Show (showBlackout);
-		// The unlocked layout is the default; the branches below switch to the friend or locked
-		// layout.
+		// The unlocked layout, with its share button, is the default; the branches below switch to
+		// the friend or locked layout.
 		LayoutLocked.SetActive(false);
 		LayoutUnlocked.SetActive(true);
 		LayoutFriendUnlocked.SetActive(false);
+		ShareButton.gameObject.SetActive(true);
 		Caption.text = "achievement_unlocked";
 		PictureLocked.sprite = _achievement.Image;
 		PictureLocked.material = SilhouetteMaterial;

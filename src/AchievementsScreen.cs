@@ -11,6 +11,7 @@ public class AchievementsScreen : Popup {
 
 	private List<Achievement> _achievements;
 	private List<AchievementScreenItem> _achievementItems;
+	private List<GameObject> _separators = new List<GameObject>();
 
 	protected AchievementScreenItem InitAchievement (Achievement a)
 	{
@@ -29,10 +30,14 @@ public class AchievementsScreen : Popup {
 		Separator.anchoredPosition = new Vector2 (Separator.anchoredPosition.x, -Content.cellSize.y + 10f);
 		Vector2 max = Separator.offsetMax;
 		Vector2 min = Separator.offsetMin;
+		// The clones of an earlier show are removed first.
+		_separators.ForEach(old => Destroy(old));
+		_separators.Clear();
 		// Separators are made for rows 1 to linesCount-2; with 3 rows, i runs only over 1, giving
 		// the template plus one clone.
 		for (int i = 1, s = linesCount - 1; i < s; i++) {
 			GameObject go = GameObject.Instantiate (Separator.gameObject);
+			_separators.Add (go);
 			RectTransform rect = go.GetComponent<RectTransform>();
 			rect.SetParent (Scroller.content);
 			rect.localScale = Vector3.one;
@@ -50,9 +55,12 @@ public class AchievementsScreen : Popup {
 		// Scrolling stays off during the show animation and is turned back on in OnShowComplete.
 		this.Scroller.vertical = false;
 		base.Show (showBlackout);
-		// A new item is instantiated for every achievement on each Show, without clearing the
-		// items made on an earlier Show.
+		// A new item is instantiated for every achievement on each Show; the items made on an
+		// earlier Show are destroyed first.
 		_achievements = AchievementManager.Instance.GetUserAchievementsList();
+		if (_achievementItems != null) {
+			_achievementItems.ForEach(old => Destroy(old.gameObject));
+		}
 		_achievementItems = new List<AchievementScreenItem>();
 		foreach (Achievement a in _achievements) {
 			_achievementItems.Add(InitAchievement(a));

@@ -45,7 +45,9 @@ public class AlignText : MonoBehaviour {
 					xMax = b.max.x;
 			}
 
-			float offset = (xMax+xMin)/2 - transform.position.x;
+			// The bounds are in the panel's own space, so their midpoint is already the offset
+			// from its pivot.
+			float offset = (xMax+xMin)/2;
 
 			
 			RT.anchoredPosition = new Vector2(init.x-offset, init.y);

@@ -81,6 +81,8 @@ public class ConfirmPopup : Popup
 	/// </summary>
 	public override void Show(bool showBlackout)
 	{
+		// The confirm label is "ok" unless the case below sets another.
+		okText.text = "ok";
 		// update text
 		switch (confirmType)
 		{
@@ -350,8 +352,6 @@ public class ConfirmPopup : Popup
 
                 okText.TextComponent.enabled = true;
                 getMoreText.TextComponent.enabled = !okText.TextComponent.enabled;
-                // okText is set to "yes" here but most other cases never reset it, so after a
-                // challenge-cancel prompt the confirm text can stay "yes" for later types.
                 okText.text = "yes";
                 break;
             case Type.OnExistingChallengeCancel:
@@ -424,7 +424,8 @@ public class ConfirmPopup : Popup
                 break;
             case Type.UpdateAvailable:
                 // Requires both loaded user data and loaded localization data, as this prompt can
-                // appear at startup before either is ready; otherwise English literals are used.
+                // appear at startup before either is ready; otherwise English literals are written
+                // straight to the Text components.
                 if (ParseManager.user.isDataLoaded && LocalizationManager.Instance.CurrentData != null)
                 {
                     titleLabel.text = "update_available";
@@ -433,9 +434,9 @@ public class ConfirmPopup : Popup
                 }
                 else
                 {
-                    titleLabel.text = "Update Available";
-                    captionLabel.text = "There is a new version for Springfield Mania do you want to update?";
-                    okText.text = "Yes";
+                    titleLabel.TextComponent.text = "Update Available";
+                    captionLabel.TextComponent.text = "There is a new version for Springfield Mania do you want to update?";
+                    okText.TextComponent.text = "Yes";
                 }
                 captionLabel.TextComponent.enabled = true;
                 bigCaptionLabel.TextComponent.enabled = false;

@@ -11,9 +11,8 @@ public class GridPopup : Popup {
 
     protected virtual GridItem AddItemToList(GameObject item) {
 
-        // Sizes the grid for the rows already present before this one is parented, so the new row
-        // is not counted here.
-        UpdateListSize(list.transform.childCount);
+        // Sizes the grid for the rows already present and the one parented below.
+        UpdateListSize(list.transform.childCount + 1);
 
         item.transform.SetParent(list.transform);
         item.transform.SetAsLastSibling();

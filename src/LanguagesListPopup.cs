@@ -33,8 +33,20 @@ public class LanguagesListPopup : ListPopup
         string languageTitle;
         Sprite languageFlag;
         string languageLocale;
-        // Only the tracking list is cleared here; rows already under ListComponent.content are
-        // left in place.
+        // Toggle events stay ignored until this show completes, and the close button is unlocked.
+        _isShown = false;
+        CloseButton.interactable = true;
+        CloseButton.targetGraphic.material = CloseButton.targetGraphic.defaultMaterial;
+        // Rows of an earlier show are destroyed, and the content gives back the height each one
+        // added.
+        for (int i = 0; i < _listItems.Count; i++)
+        {
+            if (!AlterateGridItems || i % 2 == 0)
+            {
+                ListComponent.content.sizeDelta -= new Vector2(0f, _listItems[i].GetComponent<RectTransform>().sizeDelta.y);
+            }
+            Destroy(_listItems[i].gameObject);
+        }
         _listItems.Clear();
 
         List<LocalizationLanguage> _languagesList = LocalizationManager.Instance.LanguagesList;

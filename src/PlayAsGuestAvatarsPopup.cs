@@ -49,7 +49,7 @@ public class PlayAsGuestAvatarsPopup : GridPopup
             // Vertical scrolling stays off until the show completes, so the reset to the start
             // position holds during the animation.
             ListScroll.vertical = false;
-            ListScroll.normalizedPosition = new Vector2(0, 0);
+            ListScroll.normalizedPosition = new Vector2(0, 1);
         }
     }
 

@@ -38,7 +38,7 @@ public class PlayAsGuestFlagsPopup : GridPopup
         if (scrollToTop)
         {
             ListScroll.vertical = false;
-            ListScroll.normalizedPosition = new Vector2(0, 0);
+            ListScroll.normalizedPosition = new Vector2(0, 1);
         }
     }
 

@@ -30,12 +30,13 @@ public class PlayAsGuestPopup : Popup
     {
         base.Show(showBlackout);
         
-        // Each show starts from a blank form with normal button materials and no error text.
+        // Each show starts from a blank, unlocked form with normal button materials and no error
+        // text.
         AvatarToggles.SetAllTogglesOff();
         NicknameInput.text = string.Empty;
 
 
-		SetButtonMaterial(ConfirmButton.targetGraphic.defaultMaterial);
+		SetPopupInteractable(true);
         
         AvatarValidationText.enabled = false;
         NicknameValidationText.enabled = false;

@@ -156,7 +156,8 @@ public class ProfilePopup : Popup
         }
 		else if (Mode == ProfileMode.Friend && Ranks.Instance.AllTimeRanks.Count >= 10)
 		{
-			var userRank = Ranks.Instance.AllTimeRanks.First((RankItemData i) => { return i.Id == userFbId; });
+			// A friend missing from the list gives the default entry, whose index is -1.
+			var userRank = Ranks.Instance.AllTimeRanks.FirstOrDefault((RankItemData i) => { return i.Id == userFbId; });
 			rank = Ranks.Instance.AllTimeRanks.IndexOf(userRank);
         }
 

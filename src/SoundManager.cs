@@ -79,7 +79,10 @@ public class SoundManager : MonoBehaviour {
 
 	public static void StopSound(SoundClip type, bool fade = false) {
 		if (instance == null) return;
-        AudioClip clip = instance.GetSound(type);
+        // Looked up whether or not the clip's category may play, so a sound muted by the settings
+        // still stops.
+        Sound stopped = System.Array.Find(instance.sounds, s => s.type == type);
+        AudioClip clip = stopped != null ? stopped.clip : null;
 		if (clip != null) {
 			// Matches by clip, not by play state, so this may return an idle source that last held
 			// the clip.

@@ -13,6 +13,7 @@ public class SymbolsCounter : MonoBehaviour
         _maxCharacters = Input.characterLimit;
         _currentCount = Input.text.Length;
         Input.onValueChanged.AddListener(OnValueChange);
+        DispalyCount();
     }
 
     /// <summary>

@@ -26,6 +26,7 @@ namespace Localization {
 
 		private LocalizationData _currentData;
 		private bool _isLoadingLocalization;
+		private bool _isLoadingLanguages;
 		
 		//url of web server
 		private string _serverUrl;
@@ -130,8 +131,8 @@ namespace Localization {
 		/// <returns>The for user data load.</returns>
 		IEnumerator WaitForUserDataLoad() {
 			// The saved language lives in user data, so the locale cannot be chosen before it
-			// arrives.
-			while(!ParseManager.user.isDataLoaded) {
+			// arrives, nor before the languages list that SetLocale checks it against.
+			while(!ParseManager.user.isDataLoaded || _isLoadingLanguages) {
 				yield return null;
 			}	
 
@@ -160,16 +161,18 @@ namespace Localization {
 		/// </summary>
 		/// <returns>The languages list.</returns>
 		IEnumerator LoadLanguagesListCoroutine() {
+			_isLoadingLanguages = true;
 			var query = ParseObject.GetQuery(LanguagesListClass);
 			query = query.OrderBy("sort");
 			// The server filters on "active" and the loop checks it again, so an inactive row
 			// never enters the list.
-			query.WhereEqualTo("active", true);
+			query = query.WhereEqualTo("active", true);
             var task = query.FindAsync();
         
             while (!task.IsCompleted) {
                 yield return null;
             }
+            _isLoadingLanguages = false;
 
             // On failure the previous list is kept unchanged.
             if (task.IsFaulted || task.IsCanceled) {
