@@ -321,7 +321,11 @@ public class GameplayManager : MonoBehaviour
             CoinBonusStreak = 0;
             HintBonusStreak = 0;
 
-            vcoins = 0;
+            // A resumed level keeps the coins restored in Start.
+            if (!retainQuestionNumber)
+            {
+                vcoins = 0;
+            }
 
             ShowAnswerButtons(0.35f);
 
@@ -334,7 +338,7 @@ public class GameplayManager : MonoBehaviour
             }
             else
             {
-                timer.StartCounting(answeredQuestions + 1, timePerQuestion);
+                timer.StartCounting(answeredQuestions + 1, CurrentSetup.TimePerQuestion);
             }
             // A life is put at stake for the attempt and given back only when the level is passed.
             LivesCounter.Instance.PledgeLife();
@@ -488,7 +492,7 @@ public class GameplayManager : MonoBehaviour
         SaveQuestionNumber();
 
         questionManager.SetQuestionAnswered(currentQuestion);
-        new SMEvents.QuestionAnswered(questionManager.questions[currentQuestion].index, questionManager.questions[currentQuestion].type, timePerQuestion - timer.time).FireEvent();
+        new SMEvents.QuestionAnswered(questionManager.questions[currentQuestion].index, questionManager.questions[currentQuestion].type, CurrentSetup.TimePerQuestion - timer.time).FireEvent();
 
         if (!WasHelpUsed)
         {
@@ -562,6 +566,7 @@ public class GameplayManager : MonoBehaviour
         CoinBonusStreak = 0;
         HintBonusStreak = 0;
         vcoins = 0;
+        PlayerPrefs.SetInt(vcoinsSaveKey, vcoins);
         _coinBonusCount = 0;
         _hintBonusCount = 0;
 
@@ -599,7 +604,10 @@ public class GameplayManager : MonoBehaviour
         SaveQuestionNumber();
 
         var correctNumber = questionManager.GetQuestion(currentQuestion).answerIndex;
-        answerButtons[correctNumber].state = AnswerButton.State.Right;
+        if (correctNumber >= 0)
+        {
+            answerButtons[correctNumber].state = AnswerButton.State.Right;
+        }
 
         timer.Pause();
 
@@ -607,6 +615,7 @@ public class GameplayManager : MonoBehaviour
         CoinBonusStreak = 0;
         HintBonusStreak = 0;
         vcoins = 0;
+        PlayerPrefs.SetInt(vcoinsSaveKey, vcoins);
         _coinBonusCount = 0;
         _hintBonusCount = 0;
 
@@ -667,7 +676,7 @@ public class GameplayManager : MonoBehaviour
     {
         powerupManager.ReactivatePowerups(false);
         LoadQuestion();
-        timer.StartCounting(answeredQuestions + 1, timePerQuestion);
+        timer.StartCounting(answeredQuestions + 1, CurrentSetup.TimePerQuestion);
     }
 
     /// <summary>
@@ -683,7 +692,7 @@ public class GameplayManager : MonoBehaviour
         {
             powerupManager.ReactivatePowerups(false);
             LoadQuestion();
-            timer.StartCounting(answeredQuestions + 1, timePerQuestion);
+            timer.StartCounting(answeredQuestions + 1, CurrentSetup.TimePerQuestion);
         }
         else
         {
@@ -777,10 +786,10 @@ public class GameplayManager : MonoBehaviour
 
     protected void SetPowerupsEnabled(bool enabled)
     {
-        powerupManager.hintButton.interactable = false;
-        powerupManager.timeButton.interactable = false;
-        powerupManager.skipButton.interactable = false;
-        powerupManager.removeButton.interactable = false;
+        powerupManager.hintButton.interactable = enabled;
+        powerupManager.timeButton.interactable = enabled;
+        powerupManager.skipButton.interactable = enabled;
+        powerupManager.removeButton.interactable = enabled;
     }
 
     /// <summary>
@@ -951,6 +960,6 @@ public class GameplayManager : MonoBehaviour
 
     public void OnTutorialFinished()
     {
-        timer.StartCounting(answeredQuestions + 1, timePerQuestion);
+        timer.StartCounting(answeredQuestions + 1, CurrentSetup.TimePerQuestion);
     }
 }

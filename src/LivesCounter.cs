@@ -71,11 +71,11 @@ public class LivesCounter : MonoBehaviour
 
         if (animated == true)
         {
-            Instance.SetLivesAmount(Mathf.Clamp(Instance._currentLife + amount, 0, Instance._maxLives));
+            Instance.SetLivesAmountAnimated(Mathf.Clamp(Instance._currentLife + amount, 0, Instance._maxLives));
         }
         else
         {
-            Instance.SetLivesAmountAnimated(Mathf.Clamp(Instance._currentLife + amount, 0, Instance._maxLives));
+            Instance.SetLivesAmount(Mathf.Clamp(Instance._currentLife + amount, 0, Instance._maxLives));
         }
 
         if (shouldSendPush == true && SendPushRequest.SendingLivesPush == false)

@@ -218,8 +218,8 @@ public class LivesPopup : Popup
             {
                 titleLabel.text = "out_of_lives_more";
             }
-            rechargeText.enabled = true;
-            continueText.enabled = false;
+            rechargeText.enabled = false;
+            continueText.enabled = true;
         }
         else
         {

@@ -94,7 +94,7 @@ public class Question : MonoBehaviour {
         hint = data.hint;
 
         if( this.picture != null) {
-            Resources.UnloadAsset(this.picture);
+            Destroy(this.picture);
             this.picture = null;
         }
 

@@ -90,7 +90,10 @@ public class TextQuestionUseTracker : MonoBehaviour
             // does the PlayerPrefs work.
             if (t.IsCompleted && !t.IsFaulted && !t.IsCanceled)
             {
-                _questionsToRemoveFromPrefs.Add(q.QuestionId);
+                lock (_questionsToRemoveFromPrefs)
+                {
+                    _questionsToRemoveFromPrefs.Add(q.QuestionId);
+                }
             }
         });
     }
@@ -154,8 +157,12 @@ public class TextQuestionUseTracker : MonoBehaviour
         if (_questionsToRemoveFromPrefs.Count > 0)
         {
             // Only one confirmed ID is processed per frame.
-            var id = _questionsToRemoveFromPrefs.First();
-            _questionsToRemoveFromPrefs.Remove(id);
+            string id;
+            lock (_questionsToRemoveFromPrefs)
+            {
+                id = _questionsToRemoveFromPrefs.First();
+                _questionsToRemoveFromPrefs.Remove(id);
+            }
             RemoveFromPrefs(id);
         }
     }

@@ -97,10 +97,16 @@ public class LevelTests
 		using (var game = new Game())
 		{
 			game.Run(Levels.OnTheMap.Then(Levels.Car, "wait 5", "tap TutorialButton", Game.RightAnswer, "tap ContinueButton", "wait 1"));
-			string again = Game.LastScreen(game.Run("wait 15", Levels.Car, "wait 5", "screen"));
-			Assert.Contains("QuestionCaption \"2/3\"", again);
-			Assert.Contains("ProgressCaption \"1/3\"", again);
-			Assert.Contains("LivesCount \"2\"", again);
+			string output = game.Run("wait 15", Levels.Car, "wait 5", "screen", Game.RightAnswer, "screen",
+				"tap ContinueButton", "wait 1", Game.WrongAnswer, "tap ContinueButton", "wait 8");
+			var screens = output.Split("> screen\n").Skip(1).ToArray();
+			Assert.Contains("QuestionCaption \"2/3\"", screens[0]);
+			Assert.Contains("ProgressCaption \"1/3\"", screens[0]);
+			Assert.Contains("LivesCount \"2\"", screens[0]);
+			// The coins of the question answered before the restart are kept: 9, and 6 for this one.
+			Assert.Contains("ResultCoins \"Coins: +15\"", screens[1]);
+			// The wrong answer took them all, for the next start too: 6 and a bonus of 5 for the last question.
+			Assert.Contains("ResultCoins \"Coins: +11\"", Game.LastScreen(game.Run("wait 15", Levels.Car, "wait 5", Game.RightAnswer, "screen")));
 		}
 	}
 

@@ -78,23 +78,29 @@ public class LivesTests
 			const string Thanks = "tap ConfirmPopup(Clone)/Root/ConfirmButton";
 			string output = game.Run(Levels.OnTheMap.Then(LoseTheFirstLife).Concat(new object[]
 			{
-				"tap LivesButton", "wait 1", "tap LivesPopup(Clone)/Root/ConfirmButton", "wait 2", "screen", Thanks, "wait 1",
-				"tap LivesPopup(Clone)/Root/CloseButton", "wait 2", "screen",
+				"tap LivesButton", "wait 1", "screen", "tap LivesPopup(Clone)/Root/ConfirmButton", "wait 2", "screen",
+				"tap LivesButton", "wait 1", "tap LivesShopButton", "wait 1", "tap BuyButton#1", "wait 2", "screen", Thanks, "wait 1",
+				"tap LivesShopPopup(Clone)/Root/CloseButton", "wait 1", "tap LivesPopup(Clone)/Root/CloseButton", "wait 2", "screen",
 				"tap LivesButton", "wait 1", "tap LivesShopButton", "wait 1", "tap BuyButton#2", "wait 2", Thanks, "wait 1", "screen",
 				"tap BuyButton#3", "wait 2", Thanks, "wait 1", "tap LivesShopPopup(Clone)/Root/CloseButton", "wait 1",
 				"tap LivesPopup(Clone)/Root/CloseButton", "wait 2", "screen",
 			}).ToArray());
 			var screens = output.Split("> screen\n").Skip(1).ToArray();
-			// The refill: the shop's hearts full at once, the bar once the shop is closed.
-			Assert.Contains("Title \"Thank you!\"", screens[0]);
-			Assert.Contains("Heart3 [toggle on", screens[0]);
-			Assert.Contains("LivesCount \"3\"", screens[1]);
+			// With lives left, the lives shop's confirm reads Continue and only closes it: nothing bought.
+			Assert.Contains("ContinueText \"Continue\"", screens[0]);
+			Assert.DoesNotContain("LivesPopup(Clone)", screens[1]);
+			Assert.DoesNotContain("Thank you!", screens[1]);
+			Assert.Contains("LivesCount \"2\"", screens[1]);
+			// The refill from the lives store: the shop's hearts full at once, the bar once the shops are closed.
+			Assert.Contains("Title \"Thank you!\"", screens[2]);
+			Assert.Contains("Heart3 [toggle on", screens[2]);
+			Assert.Contains("LivesCount \"3\"", screens[3]);
 			// Five lives, all of them full.
-			Assert.Contains("LivesCount \"5\"", screens[2]);
-			Assert.Contains("Heart5 [toggle on", screens[2]);
+			Assert.Contains("LivesCount \"5\"", screens[4]);
+			Assert.Contains("Heart5 [toggle on", screens[4]);
 			// Unlimited lives for an hour.
-			Assert.Contains("UnlimitedFrame", screens[3]);
-			Assert.Matches("TimerValue \"59:\\d\\d\"", screens[3]);
+			Assert.Contains("UnlimitedFrame", screens[5]);
+			Assert.Matches("TimerValue \"59:\\d\\d\"", screens[5]);
 			var player = game.Player();
 			Assert.Equal(5, (int)player["maxLives"]);
 		}
