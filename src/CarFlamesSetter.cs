@@ -26,7 +26,7 @@ public class CarFlamesSetter : MonoBehaviour
 
 	void LateUpdate()
 	{
-		if (Flames.Length < 3)
+		if (Flames.Length < 3 || Targets.Length < 3)
 		{
 			Debug.LogError("Flames are not set");
 			return;

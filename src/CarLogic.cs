@@ -413,7 +413,10 @@ public partial class CarLogic : MonoBehaviour
 	{
 		_isBroken = false;
 		
-		ExplosionAnimator.SetBool("Firing", false);
+		if (ExplosionAnimator != null)
+		{
+			ExplosionAnimator.SetBool("Firing", false);
+		}
 		avatar.Timer.gameObject.SetActive(false);
 
 		// Colour tweens back to white over two seconds, undoing any darkening applied while
@@ -1037,7 +1040,7 @@ public partial class CarLogic : MonoBehaviour
 
 		if (FlyImage != null)
 		{
-			CarImage.transform.DOScale(newScale, 0.15f).SetLoops(2, LoopType.Yoyo).SetEase(Ease.Linear);
+			FlyImage.transform.DOScale(FlyImage.transform.localScale * 1.105f, 0.15f).SetLoops(2, LoopType.Yoyo).SetEase(Ease.Linear);
 		}
 
 	}

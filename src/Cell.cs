@@ -13,6 +13,7 @@ public class Cell : MonoBehaviour {
     public Sprite done;
 
     private Image image;
+    private Sprite open;
     private Text textComp;
     private int tempSize = 30;
     void Start()
@@ -26,6 +27,7 @@ public class Cell : MonoBehaviour {
         textComp.transform.localPosition = new Vector2(textComp.transform.localPosition.x, 6.7f);
 
         image = GetComponent<Image>();
+        open = image.sprite;
         int temp = int.MaxValue;
         // Only cells named with an integer show a translucent background and their name as the
         // label; any other name gets a fully transparent colour and empty text.
@@ -43,9 +45,9 @@ public class Cell : MonoBehaviour {
         textComp.enabled = image.enabled = false;
     }
 
-    public void SetDoneSprite()
+    public void SetDoneSprite(bool isDone = true)
     {
-        image.sprite = done;
+        image.sprite = isDone ? done : open;
     }
 
     public void SetActiveCell(bool active)

@@ -112,9 +112,9 @@ public class MapLocationManager : Singleton<MapLocationManager>
 		}
 
 		/// <summary>
-		/// The local player always sorts first, so the player's level shows the player's car;
-		/// everyone else is ordered by vehicle cost, most expensive first. Example: costs 100, 500,
-		/// 300 sort as 500, 300, 100.
+		/// The local player always sorts first (and equal to itself), so the player's level shows
+		/// the player's car; everyone else is ordered by vehicle cost, most expensive first.
+		/// Example: costs 100, 500, 300 sort as 500, 300, 100.
 		/// </summary>
 		public int CompareTo(PlayerData other)
 		{
@@ -122,7 +122,7 @@ public class MapLocationManager : Singleton<MapLocationManager>
 			{
 				if (FbId == AccessToken.CurrentAccessToken.UserId)
 				{
-					return -1;
+					return other.FbId == FbId ? 0 : -1;
 				}
 				if (other.FbId == AccessToken.CurrentAccessToken.UserId)
 				{
@@ -131,7 +131,7 @@ public class MapLocationManager : Singleton<MapLocationManager>
 			}
 			else if (ObjectId == ParseManager.user.userData.ObjectId)
 			{
-				return -1;
+				return other.ObjectId == ObjectId ? 0 : -1;
 			}
 			else if (other.ObjectId == ParseManager.user.userData.ObjectId)
 			{
@@ -721,11 +721,6 @@ public class MapLocationManager : Singleton<MapLocationManager>
 
 	public void UpdateFriendsLocations()
 	{
-		if (!VehicleDatabase.Instance.areFriendsVehiclesLoaded)
-		{
-			return;
-		}
-
 		Logger.Log(">>---> MapLocationManager.UpdateFriendsLocations() called");
 		// Drops any pending retry so repeated calls do not stack.
 		CancelInvoke("UpdateFriendsLocations");

@@ -174,6 +174,7 @@ using System.Text;
 				}
 				else if(i == targetLevel)
 				{
+					cells[i].SetDoneSprite(false);
                     // An aircraft that is not broken marks the current cell as open; otherwise it
                     // stays inactive while the next cell opens.
                     if (mapLocations.playerCar.IsAircraft && !mapLocations.playerCar.IsBroken)
@@ -189,6 +190,16 @@ using System.Text;
                     if (i + 1 < cells.Count)
 					{
 						cells[i + 1].SetActiveCell(true);
+					}
+				}
+				else
+				{
+					// Cells ahead lose the done sprite, and those past the next one close, as after a
+					// reset to level 0.
+					cells[i].SetDoneSprite(false);
+					if (i > targetLevel + 1)
+					{
+						cells[i].SetActiveCell(false);
 					}
 				}
 			}
@@ -217,9 +228,9 @@ using System.Text;
 		private void CheckStartClouds(bool levelFailed = false)
 		{
 		    // Stops any earlier check by name first, so only one waits on popups and the final
-		    // hint state comes from the latest call.
+		    // hint state comes from the latest call; it is started by name for that.
 		    StopCoroutine("CheckStartCloudsCoroutine");
-		    StartCoroutine(CheckStartCloudsCoroutine(levelFailed));
+		    StartCoroutine("CheckStartCloudsCoroutine", levelFailed);
 		}
 
 	    private IEnumerator CheckStartCloudsCoroutine(bool levelFailed = false)

@@ -119,12 +119,13 @@ public class RandomFly : Singleton<RandomFly>
         var randomVehicle = Vehicles[currentIndex];
         
         var vehicleLogic = _vehicle.GetComponent<CarLogic>();
-        // Handler is added again on every Fly call, so it accumulates one extra subscription per
-        // flight.
+        // The handler is taken off before it is added again, so each flight keeps one
+        // subscription.
         vehicleLogic.RandomFly = true;
         vehicleLogic.SetPos(current);
         vehicleLogic.SelectCar(randomVehicle.VehicleID, Map.useSnow, false, false, true, true);
         vehicleLogic.CarImage.color = Color.white;
+        vehicleLogic.HoveringAnimationLoopComplete -= HoveringStepComplete;
         vehicleLogic.HoveringAnimationLoopComplete += HoveringStepComplete;
         
         // The balloon plays its sound from the hovering loop callback instead of when the move

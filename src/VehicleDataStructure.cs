@@ -344,7 +344,7 @@ public class VehicleEntry {
 		var result = string.Empty;
 		foreach (var item in inCorrectOrder) {
 			// Values are joined with ';' and ToString; vectors come out as "(x, y)", which the
-			// loader trims and splits on ','.
+			// loader trims and splits on ", " (a decimal comma has no space after it).
 			result += item.ToString() + ';';	
 		}
 
@@ -353,15 +353,15 @@ public class VehicleEntry {
 
 	public bool LoadFromPrefs () {
 		if (PlayerPrefs.HasKey (this.id)) {
-			// Empty entries are dropped, so an empty string field such as category shifts every
-			// later index.
-			string[] data = PlayerPrefs.GetString (this.id).Split (new Char[]{';'}, StringSplitOptions.RemoveEmptyEntries);
+			// Only the closing ';' is dropped, so an empty string field such as category keeps its
+			// index.
+			string[] data = PlayerPrefs.GetString (this.id).TrimEnd (';').Split (new Char[]{';'});
 			this.name = data[0];
 			this.id = data[1];
 			this.category = data[2];
-            // Entries older than 21 fields lack the collider and category data and keep their
-            // defaults.
-            if(data.Length > 20) {
+            // Entries older than 21 fields lack the collider data, and older than 25 the category
+            // string id; those keep their defaults.
+            if(data.Length > 24) {
                 this.categoryStringId = data[24];
             }
 			this.cost = int.Parse(data[3]);
@@ -374,13 +374,13 @@ public class VehicleEntry {
                 if(this.customCollider) 
                 {
                     this.colliderPosition = Vector2.zero;
-                    string[] vector = data[17].Trim(new char[]{'(', ')'}).Split(new char[]{','});
+                    string[] vector = data[17].Trim(new char[]{'(', ')'}).Split(new string[]{", "}, StringSplitOptions.None);
                     // TryParse leaves 0 on failure, so the defaults set just before are
                     // overwritten; zero is what remains.
                     float.TryParse(vector[0], out this.colliderPosition.x);
                     float.TryParse(vector[1], out this.colliderPosition.y);
                     this.colliderSize = Vector2.one;
-                    vector = data[18].Trim(new char[]{'(', ')'}).Split(new char[]{','});
+                    vector = data[18].Trim(new char[]{'(', ')'}).Split(new string[]{", "}, StringSplitOptions.None);
                     float.TryParse(vector[0], out this.colliderSize.x);
                     float.TryParse(vector[1], out this.colliderSize.y);
                     this.colliderAngle = 0;
@@ -395,20 +395,20 @@ public class VehicleEntry {
 				float.TryParse(data[9], out this.scaleFactor);
 				float.TryParse(data[14], out this.texSizeCompensation);
 				this.carOffset = Vector2.zero;
-	            string[] vector = data[10].Trim(new char[]{'(', ')'}).Split(new char[]{','});
+	            string[] vector = data[10].Trim(new char[]{'(', ')'}).Split(new string[]{", "}, StringSplitOptions.None);
 	            float.TryParse(vector[0], out this.carOffset.x);
 	            float.TryParse(vector[1], out this.carOffset.y);
 				this.markerOffset = Vector2.zero;
-	         	vector = data[11].Trim(new char[]{'(', ')'}).Split(new char[]{','});
+	         	vector = data[11].Trim(new char[]{'(', ')'}).Split(new string[]{", "}, StringSplitOptions.None);
 	            float.TryParse(vector[0], out this.markerOffset.x);
 	            float.TryParse(vector[1], out this.markerOffset.y);
 	            this.flameOffsetUp = Vector3.zero;
-	         	vector = data[15].Trim(new char[]{'(', ')'}).Split(new char[]{','});
+	         	vector = data[15].Trim(new char[]{'(', ')'}).Split(new string[]{", "}, StringSplitOptions.None);
 	            float.TryParse(vector[0], out this.flameOffsetUp.x);
 	            float.TryParse(vector[1], out this.flameOffsetUp.y);
 	            float.TryParse(vector[2], out this.flameOffsetUp.z); 	
 	            this.flameOffsetDown = Vector3.zero;
-	         	vector = data[16].Trim(new char[]{'(', ')'}).Split(new char[]{','});            
+	         	vector = data[16].Trim(new char[]{'(', ')'}).Split(new string[]{", "}, StringSplitOptions.None);            
 	            float.TryParse(vector[0], out this.flameOffsetDown.x);
 	            float.TryParse(vector[1], out this.flameOffsetDown.y);
 	            float.TryParse(vector[2], out this.flameOffsetDown.z); 	
@@ -422,8 +422,7 @@ public class VehicleEntry {
 				float.TryParse(data[13], out this.hoverDistance); 
 			}
             
-            // Index 25 is read when the length is only above 23, so entries with exactly 24 or 25
-            // fields throw here.
+            // Entries with 24 or 25 fields lack snowOnly, which stays false.
             if(data.Length > 23) 
             {
                 if(false == float.TryParse(data[21], out this.recoveryFactor)) {
@@ -435,7 +434,7 @@ public class VehicleEntry {
                 if (false == bool.TryParse(data[23], out this.published)) {
                     this.published = false;
                 }
-                if (false == bool.TryParse(data[25], out this.snowOnly)) {
+                if (data.Length < 26 || false == bool.TryParse(data[25], out this.snowOnly)) {
                     this.snowOnly = false;
                 }
             }

@@ -1212,7 +1212,7 @@ public class VehicleDatabase : Singleton<VehicleDatabase> {
             while (!queryComplete.IsCompleted && queryComplete.Exception == null) // Wait until we're done
                 System.Threading.Thread.Sleep(100);
             
-            if (queryComplete.Result == null) {
+            if (queryComplete.Exception != null || queryComplete.Result == null) {
                 Debug.LogWarning("AddAniamtionImagesToQueue got null argument");
                 return;
             }

@@ -199,7 +199,16 @@ public class VehiclePopup : Popup
 
     public void ShowHardcodedShadows()
     {
-        // With no shadow sprite, neither shadow image is changed.
+        // Both shadows are hidden first, so an earlier show's shadow never stays; with no shadow
+        // sprite, neither shows.
+        if (BalloonShadow != null)
+        {
+            BalloonShadow.gameObject.SetActive(false);
+        }
+        if (SpaceshipShadow != null)
+        {
+            SpaceshipShadow.gameObject.SetActive(false);
+        }
         if (vehicleEntry.imageShadowDown == null)
         {
             return;

@@ -76,6 +76,13 @@ public class VehicleShopScreen : Popup
         string[] categoryIds = vehiclesData.GetCategories();
         string[] categoryStringIds = vehiclesData.GetCategoryStringIds();
 
+        // A popup shown again before it was hidden drops the rows of its earlier show first.
+        for (int i = 0; i < categories.Count; i++)
+        {
+            Destroy(categories[i].gameObject);
+        }
+        categories.Clear();
+
         // This loop assumes GetCategories and GetCategoryStringIds line up index by index, and
         // that the string-id array is no longer than the id array.
         for (int i = 0; i < categoryStringIds.Length; i++)

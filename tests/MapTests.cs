@@ -98,6 +98,19 @@ public class MapTests
 	}
 
 	[Fact]
+	public void TheAdminResetToLevelZeroClosesTheCellsAhead()
+	{
+		using (var game = new Game())
+		{
+			game.Run(Game.NewGuest);
+			game.SetPlayer(("playerEmail", "admin@example.com"), ("gameplayLevel", 5));
+			string screen = Game.LastScreen(game.Run("wait 15", "tap AdminButton", "tap AdminButton", "tap AdminResetButton", "wait 3", "screen"));
+			Assert.Equal("cell", Cell(screen, 2));
+			Assert.All(Enumerable.Range(3, 4), n => Assert.Equal("", Cell(screen, n)));
+		}
+	}
+
+	[Fact]
 	public void AnotherPlayersAvatarOpensTheirProfile()
 	{
 		using (var game = new Game())

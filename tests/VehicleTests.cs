@@ -71,10 +71,11 @@ public class VehicleTests
 	[Fact]
 	public void TheShopOrdersItsCategoriesByTheirStringIdsInAnyLanguage()
 	{
+		// Opened again, then tapped once more while open: each category shows once.
 		using (var game = new Game())
 		{
 			string output = game.Run(Game.NewGuest.Concat(new[] { "tap LanguageToggle#2", "wait 3", "tap CollectButton", "wait 1",
-				"tap BarButton", Shop, "wait 1", "tap CloseButton", "wait 1", Shop, "wait 1", "screen" }).ToArray());
+				"tap BarButton", Shop, "wait 1", "tap CloseButton", "wait 1", Shop, "wait 1", Shop, "wait 1", "screen" }).ToArray());
 			var categories = Regex.Matches(Game.LastScreen(output), "CategoryName \"(.*)\"").Select(m => m.Groups[1].Value);
 			Assert.Equal(new[] { "Zweiräder", "Autos", "Luftfahrzeuge", "Schnee" }, categories);
 		}
