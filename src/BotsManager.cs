@@ -265,11 +265,13 @@ public class BotsManager : Singleton<BotsManager>
 		var config = false;
 		
 		// The continuation only sets fields and a flag. The loop below polls that flag once per
-		// frame, so everything after it runs inside the coroutine.
+		// frame, so everything after it runs inside the coroutine. A failed request (offline)
+		// raises the flag too and leaves the limits at zero.
 		ParseConfig.GetAsync().ContinueWith(t =>
 		{
-			if (t.IsFaulted)
+			if (t.IsFaulted || t.IsCanceled)
 			{
+				config = true;
 				return;
 			}
 			
@@ -821,7 +823,8 @@ public class BotsManager : Singleton<BotsManager>
 	/// <summary>
 	/// Rebuilds bots first, because both challenge lists look up their challenger and opponent
 	/// among Bots by ObjectId. An entry whose id is not the player's and is not in Bots makes First
-	/// throw.
+	/// throw; such an entry, or one with an unknown preset index or a date that does not parse, is
+	/// skipped.
 	/// </summary>
 	private void LoadBotChallenges()
 	{
@@ -863,7 +866,7 @@ public class BotsManager : Singleton<BotsManager>
 						Bots.Add(bot);
 						Debug.Log("NEW BOT IS LOADED: " + (string)bot[_jsonBotName]);
 					}
-					catch (UnityException e)
+					catch (Exception e)
 					{
 						Debug.Log(e.Message);
 					}
@@ -934,7 +937,7 @@ public class BotsManager : Singleton<BotsManager>
 						
 						ChallengesToBots.Add(challenge);
 					}
-					catch (UnityException e)
+					catch (Exception e)
 					{
 						Debug.Log(e.Message);
 					}
@@ -1009,7 +1012,7 @@ public class BotsManager : Singleton<BotsManager>
 						
 						ChallengesByBots.Add(challenge);
 					}
-					catch (UnityException e)
+					catch (Exception e)
 					{
 						Debug.Log(e.Message);
 					}

@@ -202,8 +202,9 @@ public class Challenge : ParseObject
 		{
 			var status     = ChallengeStatus.None;
 
-			// A stored string with no entry in the dictionary leaves the result at None.
-			ChallengeStatusDict.TryGetValue(GetProperty<string>("status"), out status);
+			// A stored string with no entry in the dictionary, or none stored yet, leaves the result
+			// at None.
+			ChallengeStatusDict.TryGetValue(GetProperty<string>("status") ?? "none", out status);
 
 			return status;
 		}
@@ -329,7 +330,8 @@ public class Challenge : ParseObject
 	public Challenge Duplicate()
 	{
 		// Copies only the fields listed here. Result, Delay, WasShown, RecentlyReleased and the
-		// marker get fresh defaults, and status is copied through its string mapping.
+		// marker get fresh defaults, and status is copied through its string mapping. friends and
+		// lastRequestDateTime are not copied either: the callers set them on the copy.
 		return new Challenge
 		{
 			ObjectId             = this.ObjectId,

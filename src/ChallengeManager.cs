@@ -343,10 +343,10 @@ public class ChallengeManager : MonoBehaviour
             }
             // The counter is changed on the task continuation thread and read by this coroutine,
             // and it waits for every opponent fetch to finish.
-            counter++;
+            System.Threading.Interlocked.Increment( ref counter );
             challenge.opponent.FetchAsync().ContinueWith( t =>
             {
-                counter--;
+                System.Threading.Interlocked.Decrement( ref counter );
             } );
         }
         while ( counter > 0 )
@@ -540,12 +540,14 @@ public class ChallengeManager : MonoBehaviour
         foreach ( var c in canceled )
         {
             // The scheduled push for a new challenge is looked up by a PlayerPrefs key built from
-            // the challenge id and cancelled. The coin price is then refunded.
+            // the challenge id and cancelled. The coin price is then refunded, once: the challenge
+            // is forgotten in _myChallenges, so a later poll does not release it again.
             pushId = PlayerPrefs.GetString( "NewChallenge_" + c.ObjectId, string.Empty );
             SendPushRequest.CancelPush( pushId );
             StoreController.GiveCoinsPending( c.coinsPrice, false );
             if(c.AssociatedChallengeMarker != null)Destroy(c.AssociatedChallengeMarker.gameObject);
             c.challengerNotified = true;
+            this._myChallenges.Remove( c.ObjectId );
         }
         ParseObject.SaveAllAsync( canceled );
     }
@@ -965,7 +967,7 @@ public class ChallengeManager : MonoBehaviour
 
         // Get the opponent map car for special handling.
         var standardCarForOpponent = Singleton<MapLocationManager>.Instance.GetCarLogicForLevel( gameplayLevel );
-        var mapCarForOpponent = Singleton<MapLocationManager>.Instance.GetCarLogicForUser(opponentData.ObjectId);
+        var mapCarForOpponent = Singleton<MapLocationManager>.Instance.GetCarLogicForUser(challengeToRelease.opponent.ObjectId);
         // The broken-car animation plays only for an opponent failure where the opponent's map car
         // is the standard car for that level and drives the same vehicle.
         isCarBroken = isWin;
@@ -1029,7 +1031,7 @@ public class ChallengeManager : MonoBehaviour
             // clears the flags that block further releases.
             Invoke( "FinishRelease", 1.0f );
             this.UpdatePendingOpponents();
-            if ( opponentData.ObjectId.Length > 3 )
+            if ( challengeToRelease.opponent.ObjectId.Length > 3 )
             {
                 challengeToRelease.SaveAsync();
             }

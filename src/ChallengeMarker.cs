@@ -232,7 +232,7 @@ public class ChallengeMarker : MonoBehaviour
 	    {
 	        // Runs once per marker, and only for a bot opponent, resolving the bot challenge when
 	        // its time is up.
-	        if (!_botChallengeEndedFlag && _challenge.opponent.ObjectId.Length<3)
+	        if (!_botChallengeEndedFlag && _challenge.opponent.ObjectId.Length<=3)
 	        {
 	            _botChallengeEndedFlag = true;
                 Status.text = "00:00";

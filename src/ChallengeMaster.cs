@@ -65,7 +65,8 @@ public class ChallengeMaster : MonoBehaviour
             var query = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereContainedIn("objectId", opponents).CountAsync();
             while (!query.IsCompleted) yield return null;
 
-            int playersCount = query.Result;
+            // A failed request (offline) finds no players: the bots are still challenged.
+            int playersCount = query.IsFaulted || query.IsCanceled ? 0 : query.Result;
 
             for (int i = 0; i < playersCount; i += 1000)
             {
@@ -73,6 +74,7 @@ public class ChallengeMaster : MonoBehaviour
                 int curPlayersCount = playersCount - i > 1000 ? 1000 : playersCount - i;
                 var newOpponentsTask = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereContainedIn("objectId", opponents).Skip(i).Limit(curPlayersCount).FindAsync();
                 while (!newOpponentsTask.IsCompleted) yield return null;
+                if (newOpponentsTask.IsFaulted || newOpponentsTask.IsCanceled) break;
 
                 var newOpponents = newOpponentsTask.Result;
 

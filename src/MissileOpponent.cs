@@ -270,7 +270,7 @@ public class MissileOpponent : ListPopup {
 			var fbId = invitableList[i].id;
 			var photo = invitableList[i].image;
 			var name = invitableList[i].firstName + " " + invitableList[i].lastName;
-			var item = AddItemToList(_friendsList, i, fbId, photo, name);
+			var item = AddItemToList(_friendsList, _friendsItems.Count, fbId, photo, name);
 			_friendsItems.Add(item);
 
 			if (AlterateItems)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -135,6 +136,50 @@ public class BotTests
 			Assert.Empty(Saved(game, "ChallengesToBots"));
 			var kept = Saved(game, "ChallengesByBots").Select(c => (string)c["chId"]).ToArray();
 			Assert.All(daily, c => Assert.Contains((string)c["chId"], kept));
+		}
+	}
+
+	[Fact]
+	public void BotsLoadWhenTheConfigCannotBeFetchedAndASavedChallengeNoLongerLoads()
+	{
+		using (var game = new Game())
+		{
+			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
+			game.Run(ChallengeTests.LoggedIn.Concat(ChallengeTests.Buy750Coins(game)).Concat(ChallengeTests.Missile(4)).Concat(ToBots(2, 3)).ToArray());
+			// The first challenge names a preset this version does not have.
+			game.Change("playerprefs.json", prefs =>
+			{
+				var toBots = Saved(game, "ChallengesToBots");
+				toBots[0]["chPresetId"] = 9;
+				prefs["strings"]["ChallengesToBots"] = toBots[0].ToJsonString() + ";" + toBots[1].ToJsonString();
+			});
+			string second = (string)Saved(game, "ChallengesToBots")[1]["chId"];
+
+			// Back, the network drops as the bots' limits are asked for: the bots come all the same.
+			string tab = Game.LastScreen(game.Run(new Dictionary<string, string> { ["GAME_SERVER_UNREACHABLE"] = "5" },
+				new[] { "wait 25" }.Concat(ChallengeTests.Missile(4)).Concat(new[] { "tap RandomTab", "screen" }).ToArray()));
+			Assert.NotEmpty(Bot(tab, 1).name);
+			Assert.Equal(second, (string)Assert.Single(Saved(game, "ChallengesToBots"))["chId"]);
+		}
+	}
+
+	[Fact]
+	public void AChallengeCanceledWhileAwayIsRefundedOnce()
+	{
+		using (var game = new Game())
+		{
+			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
+			// With 750 coins bought, Ann sends the Firecracker to Bob and to a bot, 300 coins.
+			game.Run(ChallengeTests.LoggedIn.Concat(ChallengeTests.Buy750Coins(game)).Concat(ChallengeTests.Missile(4))
+				.Append("tap OpponentItem(Clone)#2").Concat(ToBots(2)).ToArray());
+			// Her cancel of Bob's reached the server, but the game was closed before it noted the refund.
+			game.Change("server.json", store => store["classes"]["Challenge"][0]["status"] = "canceled");
+
+			// Back, the refund comes once, however often the challenges are asked for after it: Ann
+			// sends another missile to a bot.
+			string screen = Game.LastScreen(game.Run(new[] { "wait 20" }.Concat(ChallengeTests.Missile(4)).Concat(ToBots(3))
+				.Concat(new[] { "wait 15", "tap ProfileButton", "wait 2", "tap ProfilePopup(Clone)/Root/CloseButton", "wait 2", "screen" }).ToArray()));
+			Levels.AssertCounter(screen, "Coins", 185 + 750 - 300 + 150 - 150);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -206,6 +207,23 @@ public class ChallengeTests
 			Assert.True((bool)canceled["challengerNotified"]);
 			// The push to Bob, kept under the challenge's id, is called back.
 			Assert.DoesNotContain(Pushes(game), p => (string)p["PlayerIds"][0] == "push-plBob0000011");
+		}
+	}
+
+	[Fact]
+	public void AMissileSentAsTheNetworkDropsStillGoesToTheBotAndChargesItAlone()
+	{
+		using (var game = new Game())
+		{
+			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
+			game.Run(LoggedIn.Concat(Buy750Coins(game)).ToArray());
+			// Ann picks Bob and a bot; the server can't be reached from just before she confirms.
+			var screen = Game.LastScreen(game.Run(new Dictionary<string, string> { ["GAME_SERVER_UNREACHABLE"] = "35.5" }, new[] { "wait 20" }.Concat(Missile(4))
+				.Concat(new[] { "tap OpponentItem(Clone)#2", "tap RandomTab", "tap OpponentItem(Clone)#2", "tap MissileOpponent(Clone)/Root/ConfirmButton", "wait 5", "screen" }).ToArray()));
+			Assert.DoesNotContain("MissileOpponent(Clone)", screen);
+			Levels.AssertCounter(screen, "Coins", 935 - 150);
+			Assert.Empty(game.Rows("Challenge"));
+			Assert.Single(((string)game.Prefs()["strings"]["ChallengesToBots"]).Split(';', StringSplitOptions.RemoveEmptyEntries));
 		}
 	}
 }
