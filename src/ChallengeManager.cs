@@ -918,8 +918,9 @@ public class ChallengeManager : MonoBehaviour
         var vehicleId = string.Empty;
         var vehicleRecoveryTime = DateTime.MinValue;
 
-        // Find the used vehicle.
-        var opponentData = VehicleDatabase.instance.GetDataForUser( challengeToRelease.opponent.ObjectId );
+        // Find the used vehicle. An opponent whose row is in none of the database's lists (no longer
+        // found among the friends) is read from the challenge's own copy, which the load fetched.
+        var opponentData = VehicleDatabase.instance.GetDataForUser( challengeToRelease.opponent.ObjectId ) ?? challengeToRelease.opponent;
         // If the stored opponent is not the current user, this device is the challenger side.
         if ( !ParseManager.user.userData.HasSameId( opponentData ) )
         {
@@ -967,7 +968,7 @@ public class ChallengeManager : MonoBehaviour
 
         // Get the opponent map car for special handling.
         var standardCarForOpponent = Singleton<MapLocationManager>.Instance.GetCarLogicForLevel( gameplayLevel );
-        var mapCarForOpponent = Singleton<MapLocationManager>.Instance.GetCarLogicForUser(challengeToRelease.opponent.ObjectId);
+        var mapCarForOpponent = Singleton<MapLocationManager>.Instance.GetCarLogicForUser(opponentData.ObjectId);
         // The broken-car animation plays only for an opponent failure where the opponent's map car
         // is the standard car for that level and drives the same vehicle.
         isCarBroken = isWin;
@@ -1031,7 +1032,7 @@ public class ChallengeManager : MonoBehaviour
             // clears the flags that block further releases.
             Invoke( "FinishRelease", 1.0f );
             this.UpdatePendingOpponents();
-            if ( challengeToRelease.opponent.ObjectId.Length > 3 )
+            if ( opponentData.ObjectId.Length > 3 )
             {
                 challengeToRelease.SaveAsync();
             }

@@ -226,4 +226,22 @@ public class ChallengeTests
 			Assert.Single(((string)game.Prefs()["strings"]["ChallengesToBots"]).Split(';', StringSplitOptions.RemoveEmptyEntries));
 		}
 	}
+
+	[Fact]
+	public void AMissileThatHitAFriendWhoseRowNoLongerNamesHisFacebookAccountShowsItsResult()
+	{
+		using (var game = new Game())
+		{
+			game.Settings["GAME_CLOCK"] = "2027-03-01T10:00:00";
+			game.Run(LoggedIn.Concat(FirecrackerToBob).ToArray());
+			// Bob failed to reach his level, and his row went on without his Facebook account.
+			game.Change("server.json", store =>
+			{
+				store["classes"]["Challenge"][0]["status"] = "opponentFail";
+				store["classes"]["PlayerData"].AsArray().Single(r => (string)r["objectId"] == Bob)["playerFacebookId"] = "N/A";
+			});
+			string result = Popups(Game.LastScreen(game.Run("wait 30", "screen")));
+			Assert.Contains("Message \"Your missile hit Bob Sample!\"\n        CoinsReward\n          Caption \"Coins\"\n          Value \"200\"", result);
+		}
+	}
 }
