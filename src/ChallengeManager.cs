@@ -343,10 +343,10 @@ public class ChallengeManager : MonoBehaviour
             }
             // The counter is changed on the task continuation thread and read by this coroutine,
             // and it waits for every opponent fetch to finish.
-            counter++;
+            System.Threading.Interlocked.Increment( ref counter );
             challenge.opponent.FetchAsync().ContinueWith( t =>
             {
-                counter--;
+                System.Threading.Interlocked.Decrement( ref counter );
             } );
         }
         while ( counter > 0 )
@@ -540,12 +540,14 @@ public class ChallengeManager : MonoBehaviour
         foreach ( var c in canceled )
         {
             // The scheduled push for a new challenge is looked up by a PlayerPrefs key built from
-            // the challenge id and cancelled. The coin price is then refunded.
+            // the challenge id and cancelled. The coin price is then refunded, once: the challenge
+            // is forgotten in _myChallenges, so a later poll does not release it again.
             pushId = PlayerPrefs.GetString( "NewChallenge_" + c.ObjectId, string.Empty );
             SendPushRequest.CancelPush( pushId );
             StoreController.GiveCoinsPending( c.coinsPrice, false );
             if(c.AssociatedChallengeMarker != null)Destroy(c.AssociatedChallengeMarker.gameObject);
             c.challengerNotified = true;
+            this._myChallenges.Remove( c.ObjectId );
         }
         ParseObject.SaveAllAsync( canceled );
     }
@@ -916,8 +918,9 @@ public class ChallengeManager : MonoBehaviour
         var vehicleId = string.Empty;
         var vehicleRecoveryTime = DateTime.MinValue;
 
-        // Find the used vehicle.
-        var opponentData = VehicleDatabase.instance.GetDataForUser( challengeToRelease.opponent.ObjectId );
+        // Find the used vehicle. An opponent whose row is in none of the database's lists (no longer
+        // found among the friends) is read from the challenge's own copy, which the load fetched.
+        var opponentData = VehicleDatabase.instance.GetDataForUser( challengeToRelease.opponent.ObjectId ) ?? challengeToRelease.opponent;
         // If the stored opponent is not the current user, this device is the challenger side.
         if ( !ParseManager.user.userData.HasSameId( opponentData ) )
         {
