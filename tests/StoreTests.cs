@@ -32,7 +32,8 @@ public class StoreTests
 			string output = game.Run(OnTheMap.Concat(PassLevel).Concat(new[] { "screen",
 				"tap CoinShopButton", "tap BuyButton#1", "wait 2", "screen", "tap CloseButton",
 				"tap HintShopButton", "tap BuyButton#1", "wait 2", "screen", "tap CloseButton",
-				"tap DonutShopButton", "screen", "tap CloseButton", "tap LivesButton", "tap ConfirmButton", "wait 2", "tap CloseButton", "wait 2",
+				"tap DonutShopButton", "screen", "tap CloseButton", "tap LivesButton", "tap LivesShopButton", "tap BuyButton#1", "wait 2",
+				"tap LivesShopPopup(Clone)/Root/CloseButton", "tap LivesPopup(Clone)/Root/CloseButton", "wait 2",
 				"tap BarButton", "tap SettingsButton", "tap RestoreButton", "wait 2", "screen" }).ToArray());
 			var screens = Screens(output);
 			var player = Player(game);
