@@ -775,11 +775,8 @@ public class ChallengeManager : MonoBehaviour
             var message = "push_challenger_success_2";
             Singleton<ChallengeController>.Instance.SendPushToChallengeChallenger(ActiveChallenge, headline, message, 10);
         }
-        else
-        {
-            // A bot loss drops every queued bot challenge.
-            this._challengesQueue.RemoveAll( ch => ch.challenger.ObjectId.Length < 3 );
-        }
+        // Every loss drops the queued bot challenges, as the bots' challenges are made anew below.
+        this._challengesQueue.RemoveAll( ch => ch.challenger.ObjectId.Length < 3 );
         this._pendingChallenges.Add( this.ActiveChallenge );
         this.ActiveChallenge = null;
         Singleton<BotsManager>.Instance.ResetFromBotChallenges();
