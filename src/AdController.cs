@@ -338,15 +338,9 @@ public class AdController : MonoBehaviour
 		if(_isRewarded)
 		{
 			Debug.Log("ON REWARD AD CLOSED");
-
-			_rewardCallback(true);
-			_closeCallback();
 		}
-		else
-		{
-			_rewardCallback(false);
-			_closeCallback();
-		}
+		_rewardCallback(_isRewarded);
+		_closeCallback();
 
 		// Sound is restored and the next ad is reloaded 2 seconds after closing, unless a load is
 		// already underway.
