@@ -64,7 +64,7 @@ namespace QuestionFactory
 				return;
 			}
 
-			StartCoroutine(SaveQuestionCoroutine());
+			StartCoroutine(SaveReportCoroutine());
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace QuestionFactory
 			return true;
 		}
 
-		private IEnumerator SaveQuestionCoroutine()
+		private IEnumerator SaveReportCoroutine()
 		{
 			System.Threading.Tasks.Task task = _newReport.Save();
 			
