@@ -33,29 +33,29 @@ public class HintShopPopup : ListPopup
 
     protected override ListItem AddItemToList(GameObject item)
     {
-        ListItem i = base.AddItemToList(item);
-        i.image.sprite = images[img];
+        ListItem listItem = base.AddItemToList(item);
+        listItem.image.sprite = images[img];
         // Entries 0 to 5 use the single-title layout; from index 6 on, the description and action
         // go in the top and bottom titles.
         if (img < 6)
         {
-            i.caption.text = costs[img];
-            i.title.text = descriptions[img];
-            i.titleTop.text = string.Empty;
-            i.titleBottom.text = string.Empty;
+            listItem.caption.text = costs[img];
+            listItem.title.text = descriptions[img];
+            listItem.titleTop.text = string.Empty;
+            listItem.titleBottom.text = string.Empty;
         }
         else
         {
-            i.caption.text = costs[img];
-            i.title.text = string.Empty;
-            i.titleTop.text = descriptions[img];
-            i.titleBottom.text = actions[img];
+            listItem.caption.text = costs[img];
+            listItem.title.text = string.Empty;
+            listItem.titleTop.text = descriptions[img];
+            listItem.titleBottom.text = actions[img];
         }
 
         // Odd rows get a fully transparent background, which alternates the row shading.
         if (img % 2 == 1)
         {
-            i.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
+            listItem.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
         }
 
         img++;
@@ -65,7 +65,7 @@ public class HintShopPopup : ListPopup
             img = 0;
         }
 
-        return i;
+        return listItem;
     }
 
     protected override void OnShowComplete()

@@ -80,11 +80,11 @@ public class LivesCounter : MonoBehaviour
 
         if (shouldSendPush == true && SendPushRequest.SendingLivesPush == false)
         {
-            string pushNUM = PlayerPrefs.GetString("PushID", string.Empty);
+            string pushId = PlayerPrefs.GetString("PushID", string.Empty);
 
-            if (!string.IsNullOrEmpty(pushNUM))
+            if (!string.IsNullOrEmpty(pushId))
             {
-                SendPushRequest.CancelPush(pushNUM);
+                SendPushRequest.CancelPush(pushId);
                 PlayerPrefs.SetString("PushID", string.Empty);
             }
         }
@@ -540,11 +540,11 @@ public class LivesCounter : MonoBehaviour
 
         if (SendPushRequest.SendingLivesPush == false)
         {
-            string pushNUM = PlayerPrefs.GetString("PushID", string.Empty);
+            string pushId = PlayerPrefs.GetString("PushID", string.Empty);
 
-            if (!string.IsNullOrEmpty(pushNUM))
+            if (!string.IsNullOrEmpty(pushId))
             {
-                SendPushRequest.CancelPush(pushNUM);
+                SendPushRequest.CancelPush(pushId);
                 PlayerPrefs.SetString("PushID", string.Empty);
             }
         }
@@ -643,7 +643,7 @@ public class LivesCounter : MonoBehaviour
 
     void SetLivesAmountAnimated(int amount)
     {
-        int a = _currentLife;
+        int previousLives = _currentLife;
         int b = amount;
         _currentLife = amount;
 
@@ -654,7 +654,7 @@ public class LivesCounter : MonoBehaviour
                 {
                     UILives.SetLivesCount((int)x);
                 },
-                a, b, 0.5f
+                previousLives, b, 0.5f
                 )
                 .SetDelay(0.1f)
                 .SetEase(Ease.OutSine);
@@ -674,7 +674,7 @@ public class LivesCounter : MonoBehaviour
 
     public void SetMaxLives(int amount)
     {
-        int deltaLivesCahnge = amount - _maxLives;
+        int livesDelta = amount - _maxLives;
         _maxLives = amount;
         if (amount == 3)
         {
@@ -684,7 +684,7 @@ public class LivesCounter : MonoBehaviour
         {
             UILives.Layout = LivesBarController.LivesMode.ExtendedTo5;
         }
-        AddLives(deltaLivesCahnge, true);
+        AddLives(livesDelta, true);
 
         SaveData();
     }

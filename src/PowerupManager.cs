@@ -97,8 +97,8 @@ public class PowerupManager : MonoBehaviour {
         throw new ArgumentOutOfRangeException();
     }
 
-    public void SetButtonAvailability(PowerupType type, bool enabed) {
-        SetButtonAvailability(GetButtonForPower(type), enabed);
+    public void SetButtonAvailability(PowerupType type, bool enabled) {
+        SetButtonAvailability(GetButtonForPower(type), enabled);
     }
 
     /// <summary>
