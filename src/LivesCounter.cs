@@ -644,7 +644,6 @@ public class LivesCounter : MonoBehaviour
     void SetLivesAmountAnimated(int amount)
     {
         int previousLives = _currentLife;
-        int b = amount;
         _currentLife = amount;
 
         if (UILives != null)
@@ -654,7 +653,7 @@ public class LivesCounter : MonoBehaviour
                 {
                     UILives.SetLivesCount((int)x);
                 },
-                previousLives, b, 0.5f
+                previousLives, amount, 0.5f
                 )
                 .SetDelay(0.1f)
                 .SetEase(Ease.OutSine);

@@ -109,8 +109,7 @@ public class PowerupManager : MonoBehaviour {
     }
 
     public void SetButtonEnabled(PowerupType type, bool enabled) {
-        Button button = GetButtonForPower(type);
-        SetButtonEnabled(button, enabled);
+        SetButtonEnabled(GetButtonForPower(type), enabled);
     }
 
     /// <summary>
