@@ -63,7 +63,7 @@ public class CoinsShopPopup : ListPopup
             // One prefab per entry in images, each filled in item order by AddItemToList through
             // the img cursor.
             for (int i = 0; i < images.Length; ++i)
-                AddItemToList((GameObject)Instantiate(listItemPrefab));
+                AddItemToList(Instantiate(listItemPrefab));
 
             wasInitiated = true;
         } // END if
