@@ -70,8 +70,8 @@ public class QuestionImageController : MonoBehaviour {
         int questionToRemove = _currentQuestion - 2;
         if ( questionToRemove > 0 )
         {
-            Destroy( _questions[_currentQuestion - 2].gameObject );
-            _questions[_currentQuestion - 2] = null;
+            Destroy( _questions[questionToRemove].gameObject );
+            _questions[questionToRemove] = null;
         }
 
         if (instantly)
