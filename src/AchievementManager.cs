@@ -273,7 +273,7 @@ public class AchievementManager : Singleton<AchievementManager>
     {
         // Reference comparison: only the signed-in user's own ParseObject uses the in-memory
         // lists.
-        if ((object)userData == (object)ParseManager.user.userData)
+        if (userData == ParseManager.user.userData)
         {
             return GetOwnedAchievementsList();
         }

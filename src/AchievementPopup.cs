@@ -118,7 +118,7 @@ public class AchievementPopup : Popup {
 			DOTween.To((x)=>{ 
 				this.AchievementRewardUnlocked.text = ((int)x).ToString();
 				this.AchievementRewardLocked.text = ((int)x).ToString();
-			}, 0f, (float)_achievement.Reward, 1f).SetEase(Ease.OutSine).OnStart (()=>{
+			}, 0f, _achievement.Reward, 1f).SetEase(Ease.OutSine).OnStart (()=>{
 				SoundManager.PlaySound (SoundClip.CollectCoins);
 			});
 			AchievementPopup.AnimateReward = false;

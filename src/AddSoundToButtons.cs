@@ -19,13 +19,13 @@ public class AddSoundToButtons : MonoBehaviour
 	{
 		// FindObjectsOfType returns only active objects, so UI activated later needs the
 		// rootObject overload.
-		Button[] buttons = FindObjectsOfType<Button>() as Button[];
+		Button[] buttons = FindObjectsOfType<Button>();
 		
 		foreach (Button button in buttons)
 		{
 			AddSoundToButton(button);
 		}
-		Toggle[] toggles = FindObjectsOfType<Toggle>() as Toggle[];
+		Toggle[] toggles = FindObjectsOfType<Toggle>();
 		
 		foreach (Toggle t in toggles)
 		{

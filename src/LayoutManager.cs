@@ -80,8 +80,8 @@ public class LayoutManager : MonoBehaviour
         float aspect = 1.0f * Screen.height / Screen.width;
         var layout = GetLayoutForAspect(aspect);
 
-        currentLayout = (Instantiate(layout.layoutPrefab, transform.position, Quaternion.identity) as GameObject).GetComponent<GameplayLayout>();
-        ((RectTransform)currentLayout.transform).SetParent(transform);
+        currentLayout = Instantiate(layout.layoutPrefab, transform.position, Quaternion.identity).GetComponent<GameplayLayout>();
+        currentLayout.transform.SetParent(transform);
 
         currentLayout.GetComponent<Canvas>().worldCamera = mainCamera;
         currentLayout.GetComponent<Canvas>().sortingOrder = 40;

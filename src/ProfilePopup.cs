@@ -233,11 +233,11 @@ public class ProfilePopup : Popup
 
         // The percentage is truncated, not rounded: 0.756 shows "75%".
         DOTween.To(x => { PerformanceCorrect1.text = (int)(x * 100.0f) + "%"; }, 0.0f, percentCorrectQuestions, ValuesAnimationDuration).SetDelay(0.5f);
-        DOTween.To(x => { PerformanceCorrect2.text = "(" + ((int)x) + ")"; }, 0.0f, (float)numcorrectquestions, ValuesAnimationDuration).SetDelay(0.5f);
+        DOTween.To(x => { PerformanceCorrect2.text = "(" + ((int)x) + ")"; }, 0.0f, numcorrectquestions, ValuesAnimationDuration).SetDelay(0.5f);
         DOTween.To(x => { PerformanceCorrectDiagram.fillAmount = x; }, 0.0f, percentCorrectQuestions, ValuesAnimationDuration).SetDelay(0.5f);
 
         DOTween.To(x => { PerformanceWrong1.text = (int)(x * 100.0f) + "%"; }, 0.0f, percentWrongQuestions, ValuesAnimationDuration).SetDelay(0.5f);
-        DOTween.To(x => { PerformanceWrong2.text = "(" + ((int)x) + ")"; }, 0.0f, (float)numwrongquestions, ValuesAnimationDuration).SetDelay(0.5f);
+        DOTween.To(x => { PerformanceWrong2.text = "(" + ((int)x) + ")"; }, 0.0f, numwrongquestions, ValuesAnimationDuration).SetDelay(0.5f);
         DOTween.To(x => { PerformanceWrongDiagram.fillAmount = x; }, 0.0f, percentWrongQuestions, ValuesAnimationDuration).SetDelay(0.5f);
 
         DOTween.To(x => { PerformanceTime1.text = x.ToString("F1"); }, 0.0f, averagetime, ValuesAnimationDuration).SetDelay(0.5f);
