@@ -67,11 +67,10 @@ public class AchievementManager : Singleton<AchievementManager>
         {
             foreach (var stat in UnprocessedStatUpdates)
             {
-                var statField = stat;
                 // Only achievements watching this stat are re-checked; a rule result of 1 or more
                 // counts as earned.
                 var all_stats_changed =
-                    Achievements.Where(a => a.StatsOfInterest.Contains(statField))
+                    Achievements.Where(a => a.StatsOfInterest.Contains(stat))
                         .ToList();
                 all_stats_changed.ForEach(a =>
                 {

@@ -494,7 +494,7 @@ public class ProfilePopup : Popup
                     achievement.Unlocked = false;
                 }
 
-                var item = InitAchievementItem(achievement);
+                InitAchievementItem(achievement);
 
 			    yield return null;
 			}
@@ -517,7 +517,7 @@ public class ProfilePopup : Popup
 					achievement.Unlocked = false;
 				}
 
-			    var item = InitAchievementItem(achievement);
+			    InitAchievementItem(achievement);
 
                 yield return null;
 			}
@@ -609,9 +609,7 @@ public class ProfilePopup : Popup
         var json = new JSON();
         json.serialized = p;
 
-        var array = json.ToArray<string>("vehicles");
-
-        return array;
+        return json.ToArray<string>("vehicles");
     }
 
 	public void OnFacebookPressed()
