@@ -69,10 +69,10 @@ public class AchievementManager : Singleton<AchievementManager>
             {
                 // Only achievements watching this stat are re-checked; a rule result of 1 or more
                 // counts as earned.
-                var all_stats_changed =
+                var watchingAchievements =
                     Achievements.Where(a => a.StatsOfInterest.Contains(stat))
                         .ToList();
-                all_stats_changed.ForEach(a =>
+                watchingAchievements.ForEach(a =>
                 {
                     if (a.CheckRule.Invoke(a) >= 1)
                     {
@@ -160,13 +160,13 @@ public class AchievementManager : Singleton<AchievementManager>
         {
             string data_online = ParseManager.user.GetData<string>("AchievementsUnlocked");
 
-            var data_nline_unlocked = JsonUtility.FromJson<AchievementsUnlocked>(data_online);
-            if (data_nline_unlocked != null)
+            var onlineUnlocked = JsonUtility.FromJson<AchievementsUnlocked>(data_online);
+            if (onlineUnlocked != null)
             {
-                var online_date = data_nline_unlocked.UpdateTime;
+                var online_date = onlineUnlocked.UpdateTime;
                 if (achievementsUnlocked == null)
                 {   //no local
-                    latest = data_nline_unlocked;
+                    latest = onlineUnlocked;
                 }
                 else
                 {
@@ -175,7 +175,7 @@ public class AchievementManager : Singleton<AchievementManager>
                     // strictly later.
                     if (local_date <= online_date)
                     {
-                        latest = data_nline_unlocked;
+                        latest = onlineUnlocked;
                     }
                 }
             }

@@ -182,24 +182,24 @@ public class AchievementPopup : Popup {
 		RenderTexture previous = RenderTexture.active;
 		RenderTexture.active = tmp;
 
-		Texture2D newText = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height, TextureFormat.ARGB32, false);
-		var pixelsCount = newText.width * newText.height;
+		Texture2D newTexture = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height, TextureFormat.ARGB32, false);
+		var pixelsCount = newTexture.width * newTexture.height;
 		// Prefill with opaque white so any area the sprite does not cover reads as white.
 		var pixels = Enumerable.Repeat(new Color32(255, 255, 255, 255), pixelsCount).ToArray();
 
-		newText.SetPixels32(0, 0, newText.width, newText.height, pixels);
+		newTexture.SetPixels32(0, 0, newTexture.width, newTexture.height, pixels);
 		Rect textureRect = sprite.textureRect;
 		// On Metal the texture y axis is flipped, so the sprite's rect is mirrored vertically
 		// before reading.
 		if (SystemInfo.graphicsDeviceType == UnityEngine.Rendering.GraphicsDeviceType.Metal) {
 			textureRect.y = sprite.texture.height - textureRect.y - textureRect.height;
 		}
-		newText.ReadPixels(textureRect, (int)sprite.textureRectOffset.x, (int)sprite.textureRectOffset.y);
-		newText.Apply();
+		newTexture.ReadPixels(textureRect, (int)sprite.textureRectOffset.x, (int)sprite.textureRectOffset.y);
+		newTexture.Apply();
 
 		RenderTexture.active = previous;
 		RenderTexture.ReleaseTemporary(tmp);
 
-		FacebookController.ShareMedia ("Achievement Unlocked!", "I just unlocked a new achievement on Springfield Mania! #springfieldmania", newText);
+		FacebookController.ShareMedia ("Achievement Unlocked!", "I just unlocked a new achievement on Springfield Mania! #springfieldmania", newTexture);
 	}
 }

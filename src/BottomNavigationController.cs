@@ -36,11 +36,11 @@ public class BottomNavigationController : MonoBehaviour
 
 	void Start()
 	{
-		var clickCather = GetComponent<ClickCatcher>();
+		var clickCatcher = GetComponent<ClickCatcher>();
 
-		if (clickCather != null)
+		if (clickCatcher != null)
 		{
-			clickCather.OnClickOutside = HideBar;
+			clickCatcher.OnClickOutside = HideBar;
 		}
 
 		// _barState starts true, so this really closes the bar and moves the counts into the

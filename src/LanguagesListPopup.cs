@@ -49,15 +49,15 @@ public class LanguagesListPopup : ListPopup
         }
         _listItems.Clear();
 
-        List<LocalizationLanguage> _languagesList = LocalizationManager.Instance.LanguagesList;
+        List<LocalizationLanguage> languagesList = LocalizationManager.Instance.LanguagesList;
 
-        for (int i = 0, ilen = _languagesList.Count; i < ilen; i++)
+        for (int i = 0, ilen = languagesList.Count; i < ilen; i++)
         {
-            languageTitle = _languagesList[i].Title;
+            languageTitle = languagesList[i].Title;
             // Flag codes are upper-cased before the lookup; a null sprite hides the flag later.
-            languageFlag = FlagsManager.Instance.GetFlagForCountry(_languagesList[i].FlagCode.ToUpper());
+            languageFlag = FlagsManager.Instance.GetFlagForCountry(languagesList[i].FlagCode.ToUpper());
 
-            languageLocale = _languagesList[i].Code;
+            languageLocale = languagesList[i].Code;
 
             ListItem item = AddItemToList(ListComponent, i, languageTitle, languageLocale, languageFlag);
             _listItems.Add(item);

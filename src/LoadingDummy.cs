@@ -3,10 +3,10 @@ using UnityEngine;
 public class LoadingDummy : MonoBehaviour {
 
 	void Start () {
-        SplashSelector temp = FindObjectOfType<SplashSelector>();
+        SplashSelector splashSelector = FindObjectOfType<SplashSelector>();
         // Runs the startup sequence only when no SplashSelector is in the scene; the calls rely on
         // each target object being present.
-        if (temp == null)
+        if (splashSelector == null)
         {
             ParseManager.Init();
             StoreController.Init();

@@ -46,20 +46,20 @@ public class TextMeshFitter : MonoBehaviour
     /// </summary>
     private void Fit()
     {
-        string[] _words = _textMeshComponent.text.Split(' ');
+        string[] words = _textMeshComponent.text.Split(' ');
         StringBuilder stringBuilder = new StringBuilder();
-        int _currentCharacters = 0;
-        foreach (string _word in _words)
+        int currentCharacters = 0;
+        foreach (string word in words)
         {
-            int _length = _word.Length;
-            if (_currentCharacters + _length > this.MaxCharactersInLine)
+            int length = word.Length;
+            if (currentCharacters + length > this.MaxCharactersInLine)
             {
                 stringBuilder.Append("\n");
-                _currentCharacters = 0;
+                currentCharacters = 0;
             }
-            stringBuilder.Append(_word);
+            stringBuilder.Append(word);
             stringBuilder.Append(" ");
-            _currentCharacters += _length;
+            currentCharacters += length;
         }
         _textMeshComponent.text = stringBuilder.ToString();
     }
