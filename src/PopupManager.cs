@@ -441,7 +441,7 @@ public class PopupManager : MonoBehaviour
 
 	public void ShowRateUsPopup(int level)
 	{
-		if (Singleton<GameplayStatistics>.Instance.GetBoolValue("SA_GameRated", "isGameRated"))
+		if (Singleton<GameplayStatistics>.Instance.GetBoolValue(GameplayStatistics.SA_GameRatedId, "isGameRated"))
 		{
 			return;
 		}
