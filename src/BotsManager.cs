@@ -262,7 +262,7 @@ public class BotsManager : Singleton<BotsManager>
 	/// </summary>
 	private IEnumerator OnGetBots()
 	{
-		var config = false;
+		var configLoaded = false;
 		
 		// The continuation only sets fields and a flag. The loop below polls that flag once per
 		// frame, so everything after it runs inside the coroutine. A failed request (offline)
@@ -271,21 +271,21 @@ public class BotsManager : Singleton<BotsManager>
 		{
 			if (t.IsFaulted || t.IsCanceled)
 			{
-				config = true;
+				configLoaded = true;
 				return;
 			}
 			
-			var config1 = t.Result;
+			var config = t.Result;
 			
-			_minFromBotChCount  = config1.Get<int>(_configMinBotChCountKey);
-			_maxFromBotChCount  = config1.Get<int>(_configMaxBotChCountKey);
-			_minFromBotChMin    = config1.Get<int>(_configMinBotChMinKey);
-			_maxFromBotChMin    = config1.Get<int>(_configMaxBotChMinKey);
+			_minFromBotChCount  = config.Get<int>(_configMinBotChCountKey);
+			_maxFromBotChCount  = config.Get<int>(_configMaxBotChCountKey);
+			_minFromBotChMin    = config.Get<int>(_configMinBotChMinKey);
+			_maxFromBotChMin    = config.Get<int>(_configMaxBotChMinKey);
 			
-			config = true;
+			configLoaded = true;
 		});
 		
-		while (!config)
+		while (!configLoaded)
 		{
 			yield return null;
 		}
@@ -741,7 +741,7 @@ public class BotsManager : Singleton<BotsManager>
 	/// </summary>
 	private void CheckBotChallengeDelays()
 	{
-		var way = 0f;
+		var secondsLeft = 0f;
 		var dif = new TimeSpan();
 		var activated = false;
 		
@@ -754,9 +754,9 @@ public class BotsManager : Singleton<BotsManager>
 			
 			dif = ChallengesToBots[i].Delay - DateTime.Now;
 			
-			way = (float)dif.TotalSeconds;
+			secondsLeft = (float)dif.TotalSeconds;
 			
-			if (way <= 0)
+			if (secondsLeft <= 0)
 			{
 				ChallengesToBots[i].status = Challenge.ChallengeStatus.Active;
 				// The recorded activation time is the scheduled moment, not now, so activations
@@ -779,7 +779,7 @@ public class BotsManager : Singleton<BotsManager>
 	/// </summary>
 	private void CheckBotRevengeDelays()
 	{
-		var way = 0f;
+		var secondsLeft = 0f;
 		var dif = new TimeSpan();
 		var activated = false;
 		
@@ -797,9 +797,9 @@ public class BotsManager : Singleton<BotsManager>
 			
 			dif = ChallengesByBots[i].Delay - DateTime.Now;
 			
-			way = (float)dif.TotalSeconds;
+			secondsLeft = (float)dif.TotalSeconds;
 			
-			if (way <= 0)
+			if (secondsLeft <= 0)
 			{
 				Debug.Log("ACTIVATE REVENGE CHALLENGE");
 				ChallengesByBots[i].status = Challenge.ChallengeStatus.StandBy;

@@ -496,10 +496,10 @@ public class ChallengeController : Singleton<ChallengeController>
         {
             isFriend = true;
         }
-        string opId = Singleton<VehicleDatabase>.Instance.GetNameForUser(opponentData, !isFriend);
-        string chId = Singleton<VehicleDatabase>.Instance.GetNameForUser(challengerData, !isFriend);
+        string opponentName = Singleton<VehicleDatabase>.Instance.GetNameForUser(opponentData, !isFriend);
+        string challengerName = Singleton<VehicleDatabase>.Instance.GetNameForUser(challengerData, !isFriend);
 
-        SendPushRequest.SendPushToUserBackend(opponentData, title, message, opId, chId, seconds, prefsKey);
+        SendPushRequest.SendPushToUserBackend(opponentData, title, message, opponentName, challengerName, seconds, prefsKey);
     }
 
     /// <summary>
@@ -534,10 +534,10 @@ public class ChallengeController : Singleton<ChallengeController>
         {
             isFriend = true;
         }
-        string opId = Singleton<VehicleDatabase>.Instance.GetNameForUser(opponentData, !isFriend);
-        string chId = Singleton<VehicleDatabase>.Instance.GetNameForUser(challengerData, !isFriend);
+        string opponentName = Singleton<VehicleDatabase>.Instance.GetNameForUser(opponentData, !isFriend);
+        string challengerName = Singleton<VehicleDatabase>.Instance.GetNameForUser(challengerData, !isFriend);
 
-        SendPushRequest.SendPushToUserBackend(challengerData, title, message, opId, chId, seconds, prefsKey);
+        SendPushRequest.SendPushToUserBackend(challengerData, title, message, opponentName, challengerName, seconds, prefsKey);
     }
 
     /// <summary>

@@ -89,9 +89,9 @@ public class ChallengeMaster : MonoBehaviour
         {
 			foreach (var curId in botOpponents)
 			{
-				var query = Singleton<BotsManager>.Instance.LoadBot(curId);
-				yield return query;
-				parseBotOpponents.Add(query.Current as Parse.ParseObject);
+				var loadBot = Singleton<BotsManager>.Instance.LoadBot(curId);
+				yield return loadBot;
+				parseBotOpponents.Add(loadBot.Current as Parse.ParseObject);
 			}
         }
         // Each opponent gets the new challenge, stored (friend) or kept on the device (bot), and the

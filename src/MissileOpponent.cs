@@ -327,19 +327,19 @@ public class MissileOpponent : ListPopup {
 		_randomItems.Clear();
 
 		// Challenge random
-		var allFriends = Singleton<BotsManager>.Instance.Bots.Where(
+		var allBots = Singleton<BotsManager>.Instance.Bots.Where(
 			d =>
 				!ParseManager.user.IsBrokenVehicle(d) &&
 				ParseManager.user.GetData<int>(d, "gameplayLevel") <
 				Singleton<ChallengeController>.Instance.Map.maxLevel - 1 - _challenge.LevelsToBeat)
 			.ToList();
-		allFriends.Sort(
+		allBots.Sort(
 			(a, b) => ParseManager.user.GetData<int>(b, "gameplayLevel").
 		          CompareTo(ParseManager.user.GetData<int>(a, "gameplayLevel")));
 
-		for(int i = 0, count = allFriends.Count; i < count; i++)
+		for(int i = 0, count = allBots.Count; i < count; i++)
 		{
-			var fbId = allFriends[i].Get<string>("playerFacebookId");
+			var fbId = allBots[i].Get<string>("playerFacebookId");
 			// Skipped only for a logged-in player whose own id matches a bot record.
 			if(Facebook.Unity.FB.IsLoggedIn && fbId == facebookID) continue;
 
@@ -347,14 +347,14 @@ public class MissileOpponent : ListPopup {
 
 			// Records without a Facebook id look up the picture by their Parse object id instead.
 			if (string.IsNullOrEmpty(fbId) || fbId == "N/A") {
-				photo = FacebookController.GetImageForId(allFriends[i].ObjectId);
+				photo = FacebookController.GetImageForId(allBots[i].ObjectId);
 			} else {
 				photo = FacebookController.GetImageForId (fbId);
 			}
 
 			var name = Singleton<VehicleDatabase>.Instance.
-				GetNameForUser(allFriends[i], true);
-			var item = AddItemToList(allFriends[i], _randomsList, i, fbId, photo, name);
+				GetNameForUser(allBots[i], true);
+			var item = AddItemToList(allBots[i], _randomsList, i, fbId, photo, name);
 			_randomItems.Add(item);
 
 			if (AlterateItems)
@@ -641,15 +641,15 @@ public class MissileOpponent : ListPopup {
 			HideClearButton();
 		}
 
-		string id;
+		string shownName;
 		// The input is escaped, so symbols match literally; this works as a case-insensitive
 		// "contains" on the shown name.
 		string matching = ".*" + Regex.Escape(input) + ".*";
 		Regex rx = new Regex(matching, RegexOptions.IgnoreCase);
 		foreach (var item in _friendsItems) {
 			// Matches the truncated displayed name, so text beyond NameMaxChars cannot be found.
-			id = item.title.text;
-			if (rx.IsMatch(id))
+			shownName = item.title.text;
+			if (rx.IsMatch(shownName))
 			{
 				item.gameObject.SetActive(true);
 			}
