@@ -1321,7 +1321,7 @@ public class BotsManager : Singleton<BotsManager>
 				CurChallengeByBotsId++;
 				
 				// The push delay is given in seconds, so 115 minutes becomes 6900.
-				unlockTime = (int)(time * 60);
+				unlockTime = time * 60;
 
                 // The push is keyed by the challenge's ObjectId, which is the key
                 // ResetFromBotChallenges uses to cancel it.
