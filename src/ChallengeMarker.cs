@@ -239,7 +239,7 @@ public class ChallengeMarker : MonoBehaviour
                 int challengeIdx = Singleton<BotsManager>.Instance.ChallengesToBots.FindIndex(c => c.ObjectId == _challenge.ObjectId);
 	            // The result was decided when the challenge was created: "win" means the bot
 	            // failed.
-	            Singleton<BotsManager>.Instance.ChallengesToBots[challengeIdx].status = Singleton<BotsManager>.Instance.ChallengesToBots[challengeIdx].Result == "win" ? Challenge.ChallengeStatus.OpponentFail : Challenge.ChallengeStatus.Timeout;
+	            Singleton<BotsManager>.Instance.ChallengesToBots[challengeIdx].status = Singleton<BotsManager>.Instance.ChallengesToBots[challengeIdx].Result == BotsManager.ResultWin ? Challenge.ChallengeStatus.OpponentFail : Challenge.ChallengeStatus.Timeout;
 	            int botIdx = Singleton<BotsManager>.Instance.Bots.FindIndex(b => b.ObjectId == _challenge.opponent.ObjectId);
 	            if (Singleton<BotsManager>.Instance.ChallengesToBots[challengeIdx].status == Challenge.ChallengeStatus.OpponentFail)
 	            {

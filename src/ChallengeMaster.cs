@@ -167,7 +167,7 @@ public class ChallengeMaster : MonoBehaviour
 
         // The outcome is fixed now; the marker applies it when the timer runs out.
         bool result = Singleton<BotsManager>.Instance.GetBotChallengeResult();
-		_newChallenge.Result = result ? "win" : "lose";
+		_newChallenge.Result = result ? BotsManager.ResultWin : BotsManager.ResultLose;
 
         Singleton<BotsManager>.Instance.ChallengesToBots.Add(_newChallenge);
         Singleton<BotsManager>.Instance.CurChallengeToBotsId++;
@@ -179,13 +179,13 @@ public class ChallengeMaster : MonoBehaviour
 			// A win is the bot's failure (the marker makes it so): the missile hit.
 			if (!result)
 			{
-				title = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString("push_challenger_fail");
-				message = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString("push_challenger_fail_2");
+				title = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString(BotsManager.PushFailTitle);
+				message = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString(BotsManager.PushFailMessage);
 			}
 			else
 			{
-				title = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString("push_challenger_success");
-				message = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString("push_challenger_success_2");
+				title = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString(BotsManager.PushSuccessTitle);
+				message = Singleton<Localization.LocalizationManager>.Instance.GetLocalizedString(BotsManager.PushSuccessMessage);
 			}
 			message = message.Replace("{o}", (string)_newChallenge.opponent["playerName"]);
            
