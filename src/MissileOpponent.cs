@@ -123,7 +123,7 @@ public class MissileOpponent : ListPopup {
 	public Text ChallengePrice;
 
 	/// <summary>
-	/// Nothing in the code shown here reads or writes this flag.
+	/// Nothing reads or writes this flag.
 	/// </summary>
 	private bool _isChallengingBots;
 
