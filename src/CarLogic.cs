@@ -277,7 +277,7 @@ public partial class CarLogic : MonoBehaviour
 		// Sprites, flip and marker side are set last, over the positions set above.
 		if (finishCell != null)
 		{
-			ChangeCarSpite(finishCell.carDirection);
+			ChangeCarSprite(finishCell.carDirection);
 		}
 	}
 
@@ -538,7 +538,7 @@ public partial class CarLogic : MonoBehaviour
 		shadowImage.rectTransform.DOKill(false);
 
 		CarImage.rectTransform.anchoredPosition = new Vector2(CarImage.rectTransform.anchoredPosition.x, e.carOffset.y * carOffsetMulti * _scale);
-		// The marker keeps its x, whose sign ChangeCarSpite sets for the direction.
+		// The marker keeps its x, whose sign ChangeCarSprite sets for the direction.
 		markerPosition.localPosition = new Vector3(markerPosition.localPosition.x, CarImage.rectTransform.anchoredPosition.y + e.markerOffset.y * _scale, 0f);
 		shadowImage.rectTransform.localScale = new Vector3(e.shadowScale, e.shadowScale, 1f);
 
@@ -703,7 +703,7 @@ public partial class CarLogic : MonoBehaviour
 		if(imageUpAnimation == null) imageUpAnimation = new Sprite[0];
 		if(shadowUpAnimation == null) shadowUpAnimation = new Sprite[0];
 
-		// Down-frames decide whether this vehicle is animated at all; when it is, ChangeCarSpite
+		// Down-frames decide whether this vehicle is animated at all; when it is, ChangeCarSprite
 		// leaves sprites to the coroutine.
 		if (imageDownAnimation != null && imageDownAnimation.Length > 0)
 		{
@@ -731,7 +731,7 @@ public partial class CarLogic : MonoBehaviour
 		}
 	}
 
-	public void ChangeCarSpite(CarDirection carDirection)
+	public void ChangeCarSprite(CarDirection carDirection)
 	{
 		if(oppositeDirection)
 		{
@@ -943,12 +943,12 @@ public partial class CarLogic : MonoBehaviour
 		}
 
 		shadowImage.transform.localPosition = new Vector3(0, -cellOffset.y, 0);
-		ChangeCarSpite(cell.carDirection);
+		ChangeCarSprite(cell.carDirection);
 	}
 
 	private void Finish(MapAdapter.CarControlDelegate StartLevelDelegate)
 	{
-		ChangeCarSpite(finishCell.carDirection);
+		ChangeCarSprite(finishCell.carDirection);
 
 		CheckForOverlap();
 

@@ -10,14 +10,14 @@ public class CloudSpy : MonoBehaviour {
 
     public UnityEngine.UI.Text caption;
     
-    RectTransform mainRectTransorm;
+    RectTransform mainRectTransform;
     RectTransform thisRectTransform;
     
     public MapScaler mapScaler;
 
 	void Start () {
         thisRectTransform = GetComponent<RectTransform>();
-        mainRectTransorm = mainCloud.GetComponent<RectTransform>();
+        mainRectTransform = mainCloud.GetComponent<RectTransform>();
     }
 
     /// <summary>
@@ -25,6 +25,6 @@ public class CloudSpy : MonoBehaviour {
     /// </summary>
     void LateUpdate()
     {
-        thisRectTransform.transform.position = mainRectTransorm.position;
+        thisRectTransform.transform.position = mainRectTransform.position;
     }
 }

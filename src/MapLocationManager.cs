@@ -670,11 +670,11 @@ public class MapLocationManager : Singleton<MapLocationManager>
 	{
 		for (int level = 0; level <= map.maxLevel; level++)
 		{
-			UpdatechallengeMarkerPosition(level);
+			UpdateChallengeMarkerPosition(level);
 		}
 	}
 
-	public void UpdatechallengeMarkerPosition(int level)
+	public void UpdateChallengeMarkerPosition(int level)
 	{
 		ChallengeMarker marker = ChallengeController.Instance.GetMarkerForLevel(level);
 		if (marker == null)

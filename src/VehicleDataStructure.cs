@@ -230,7 +230,7 @@ public class VehicleEntry {
 
 	public void SetRawImage(byte[] toBeSet, int ofType) {
 		// Types 0 and 1 go to the base set, decoded on first image read; all others wait for
-		// ProcessAdditonalTextures.
+		// ProcessAdditionalTextures.
 		var target = (ofType > 1) ? addRawTextures : baseRawTextures;
 
 		if (target.ContainsKey (ofType)) {
@@ -283,7 +283,7 @@ public class VehicleEntry {
 		}
 	}
 
-	public void ProcessAdditonalTextures() {
+	public void ProcessAdditionalTextures() {
 		if (baseRawTextures.Count > 0) {
 			ProcessRawTextures (baseRawTextures);
 		}
