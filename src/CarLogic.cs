@@ -792,12 +792,12 @@ public partial class CarLogic : MonoBehaviour
 
 		dir = carDirection;
 
-		CarCollideCitizen[] cCarCollideCitizen = car.GetComponentsInChildren<CarCollideCitizen>();
-		if (cCarCollideCitizen != null)
+		CarCollideCitizen[] carCollideCitizens = car.GetComponentsInChildren<CarCollideCitizen>();
+		if (carCollideCitizens != null)
 		{
-			foreach (CarCollideCitizen cR in cCarCollideCitizen )
+			foreach (CarCollideCitizen carCollideCitizen in carCollideCitizens )
 			{
-				cR.SwitchCarDirection(dir);
+				carCollideCitizen.SwitchCarDirection(dir);
 			}
 		}
 
@@ -1063,7 +1063,7 @@ public partial class CarLogic : MonoBehaviour
 				{
 					ProfilePopup.ShowForUser(UserFbId);
 				}
-				else if (!avatar.IsFolded)
+				else if (!avatar.IsUnfolded)
 				{
 					avatar.Expand();
 				}

@@ -15,15 +15,15 @@ public class Cell : MonoBehaviour {
     private Image image;
     private Sprite open;
     private Text textComp;
-    private int tempSize = 30;
+    private int labelFontSize = 30;
     void Start()
     {
         textComp = GetComponentInChildren<Text>();
         textComp.rectTransform.sizeDelta = new Vector2(34f, 34f);
         textComp.resizeTextForBestFit = false;
         textComp.alignment = TextAnchor.MiddleCenter;
-        textComp.fontSize = tempSize;
-        textComp.resizeTextMaxSize = tempSize;
+        textComp.fontSize = labelFontSize;
+        textComp.resizeTextMaxSize = labelFontSize;
         textComp.transform.localPosition = new Vector2(textComp.transform.localPosition.x, 6.7f);
 
         image = GetComponent<Image>();

@@ -24,10 +24,10 @@ public class MapLocationAvatar : MonoBehaviour
 
     public TextDuplicator Timer;
 
-	protected bool isFolded = false;
-	public bool IsFolded
+	protected bool isUnfolded = false;
+	public bool IsUnfolded
 	{
-		get { return isFolded; }
+		get { return isUnfolded; }
 	}
 
 	protected bool isAnimating = false;
@@ -229,10 +229,10 @@ public class MapLocationAvatar : MonoBehaviour
 		markerLayout.UnfoldedSpacing = maxSpacing;
 		markerLayout.FoldedSpacing = minSpacing;
 		markerLayout.Duration = 1.0f;
-		// The layout starts fully folded, matching isFolded = false below.
+		// The layout starts fully folded, matching isUnfolded = false below.
 		markerLayout.StateNormalized = 0.0f;
 
-		isFolded = false;
+		isUnfolded = false;
 	}
 
 	protected void OnAnimationComplete()
@@ -255,7 +255,7 @@ public class MapLocationAvatar : MonoBehaviour
                 ProfilePopup.ShowForUser(UserFbId);
             }
 		}
-		else if (!isFolded)
+		else if (!isUnfolded)
 		{
 			// Expand extra avatars
 			Expand();
@@ -282,11 +282,11 @@ public class MapLocationAvatar : MonoBehaviour
 		}
 
 		// Update the state
-		isFolded = !isFolded;
+		isUnfolded = !isUnfolded;
 		isAnimating = true;
 
 		// Unfold
-		if (isFolded)
+		if (isUnfolded)
 		{
 			Open();
 
@@ -304,9 +304,9 @@ public class MapLocationAvatar : MonoBehaviour
 
 	public void Open()
 	{
-		// isFolded is set here too because the Invoke path reaches Open and Close without passing
+		// isUnfolded is set here too because the Invoke path reaches Open and Close without passing
 		// through Expand.
-		isFolded = true;
+		isUnfolded = true;
 
 		// Extra buttons are clickable only while spread out, so taps on collapsed, overlapping
 		// avatars are ignored.
@@ -318,7 +318,7 @@ public class MapLocationAvatar : MonoBehaviour
 
 	public void Close()
 	{
-		isFolded = false;
+		isUnfolded = false;
 
 		// The timed Close leaves isAnimating as it is. Until the fold callback fires, Expand will
 		// ignore taps.

@@ -167,13 +167,13 @@ public class VehiclePopup : Popup
         RenderTexture previous = RenderTexture.active;
         RenderTexture.active = tmp;
 
-        Texture2D newText = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height, TextureFormat.ARGB32, false);
+        Texture2D newTexture = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height, TextureFormat.ARGB32, false);
 
-        int pixelsCount = newText.width * newText.height;
+        int pixelsCount = newTexture.width * newTexture.height;
         // The texture is filled with opaque white first, so areas outside the sprite's trimmed
         // rect come out white instead of undefined.
         Color32[] pixels = Enumerable.Repeat(new Color32(255, 255, 255, 255), pixelsCount).ToArray();
-        newText.SetPixels32(0, 0, newText.width, newText.height, pixels);
+        newTexture.SetPixels32(0, 0, newTexture.width, newTexture.height, pixels);
 
         Rect textureRect = sprite.textureRect;
 
@@ -184,15 +184,15 @@ public class VehiclePopup : Popup
             textureRect.y = sprite.texture.height - textureRect.y - textureRect.height;
         }
 
-        newText.ReadPixels(textureRect, (int)sprite.textureRectOffset.x, (int)sprite.textureRectOffset.y);
-        newText.Apply();
+        newTexture.ReadPixels(textureRect, (int)sprite.textureRectOffset.x, (int)sprite.textureRectOffset.y);
+        newTexture.Apply();
 
         // The previous active target is restored before release so that later rendering is not
         // left pointing at a freed texture.
         RenderTexture.active = previous;
         RenderTexture.ReleaseTemporary(tmp);
 
-        FacebookController.ShareMedia("Vehicle Unlocked!", "I just unlocked a new vehicle on Springfield Mania! #springfieldmania", newText);
+        FacebookController.ShareMedia("Vehicle Unlocked!", "I just unlocked a new vehicle on Springfield Mania! #springfieldmania", newTexture);
 
     }
 
