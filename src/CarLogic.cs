@@ -622,7 +622,7 @@ public partial class CarLogic : MonoBehaviour
 		// Distances are normalised against a 4:3 screen; on 16:9 landscape the factor is
 		// (9/16)/(4/3) = 0.42, so a world gap up to about 3.1 still counts as overlapping.
 		float ratio = 4f / 3f;
-		float rs = (float)Screen.height / (float)Screen.width;
+		float rs = (float)Screen.height / Screen.width;
 		float cf = rs / ratio;
 
 		// Fading in and out is keyed off the _overlapping flag, so the tween and table update run
@@ -635,7 +635,7 @@ public partial class CarLogic : MonoBehaviour
 
 				// The material is cloned before fading because the shared material would fade
 				// every vehicle that uses it; fading back later restores CarImage's material.
-				FlyImage.material =  Instantiate(FlyImage.material) as Material;
+				FlyImage.material =  Instantiate(FlyImage.material);
 			
 				DOTween.To(()=> FlyImage.material.GetFloat("_Transparency"), x=> FlyImage.material.SetFloat("_Transparency", x), 0.5f, 0.5f);
 

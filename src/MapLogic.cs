@@ -346,7 +346,7 @@ using System.Text;
 			
 			// Rough first scroll position from the level ratio; SetCarOnCurrentLevel later sets it
 			// again from cell positions.
-			scrollbarVertical.value = (float)currentLevel / (float)maxLevel;
+			scrollbarVertical.value = (float)currentLevel / maxLevel;
 			
 			scrollbarHorizontal.value = 0;
 			

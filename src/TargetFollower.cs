@@ -30,7 +30,7 @@ public class TargetFollower : MonoBehaviour
 
         if (target != null)
         {
-            (FollowerTransform as RectTransform).position = target.position + (Vector3)offset;
+            (FollowerTransform as RectTransform).position = target.position + offset;
 
             // Zeroing local z after the world placement keeps the follower on its canvas plane,
             // even if the target or offset carries depth.

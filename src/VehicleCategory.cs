@@ -68,7 +68,7 @@ public class VehicleCategory : MonoBehaviour {
 
     public void AddItem(VehicleEntry entry) {
 
-        GameObject go = (GameObject)Instantiate(itemPrefab);
+        GameObject go = Instantiate(itemPrefab);
 
         VehicleItem vehicleItem = go.GetComponent<VehicleItem>();
 

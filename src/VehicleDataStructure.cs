@@ -127,7 +127,7 @@ public class VehicleEntry {
     public int livesDamage = -1;
 
 	/// <summary>
-	/// Orientation casts to int are used as image-type keys, so the enum values must match the
+	/// Orientation values are used as image-type keys, so they must match the
 	/// still types 0 to 5.
 	/// </summary>
 	public Sprite imageDown {
@@ -191,9 +191,9 @@ public class VehicleEntry {
 
 	public bool isShadowAvailable {
 		get {
-			return this.vehicleImages.ContainsKey ((int)VehicleOrientation.ShadowDown) && this.vehicleImages.ContainsKey ((int)VehicleOrientation.ShadowUp) &&
-				this.vehicleImages [(int)VehicleOrientation.ShadowDown] != null && 
-				this.vehicleImages [(int)VehicleOrientation.ShadowUp] != null;
+			return this.vehicleImages.ContainsKey (VehicleOrientation.ShadowDown) && this.vehicleImages.ContainsKey (VehicleOrientation.ShadowUp) &&
+				this.vehicleImages [VehicleOrientation.ShadowDown] != null && 
+				this.vehicleImages [VehicleOrientation.ShadowUp] != null;
 		}
 	}
 
@@ -299,8 +299,8 @@ public class VehicleEntry {
 
 	public bool isReadyToDisplay {
 		get	{
-			return (vehicleImages.ContainsKey ((int)VehicleOrientation.Down) && 
-					vehicleImages.ContainsKey ((int)VehicleOrientation.Up));
+			return (vehicleImages.ContainsKey (VehicleOrientation.Down) && 
+					vehicleImages.ContainsKey (VehicleOrientation.Up));
 		}
 	}
 
