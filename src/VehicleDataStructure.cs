@@ -65,30 +65,30 @@ public class VehicleImageParams {
 	static public string ImgTypeToString (int typeAsInt) {
 		var typeString = string.Empty;
 		if (typeAsInt < 10) {
-			if (typeAsInt == 0) {
+			if (typeAsInt == VehicleOrientation.Down) {
 				typeString = "down";
-			} else if (typeAsInt == 1) {
+			} else if (typeAsInt == VehicleOrientation.Up) {
 				typeString = "up";
-			} else if(typeAsInt == 2) {
+			} else if(typeAsInt == VehicleOrientation.SnowDown) {
 				typeString = "snowDown";
-			} else if(typeAsInt == 3) {
+			} else if(typeAsInt == VehicleOrientation.SnowUp) {
 				typeString = "snowUp";
-			} else if(typeAsInt == 4) {
+			} else if(typeAsInt == VehicleOrientation.ShadowDown) {
 				typeString = "shadowDown";
-			} else if(typeAsInt == 5) {
+			} else if(typeAsInt == VehicleOrientation.ShadowUp) {
 				typeString = "shadowUp";
 			}
 		} else {
 			var baseTypeIndex = typeAsInt / 10;
 			typeAsInt = typeAsInt % 10;
 
-			if (typeAsInt == 0) {
+			if (typeAsInt == VehicleOrientation.Down) {
 				typeString = "animDown";
-			} else if (typeAsInt == 1) {
+			} else if (typeAsInt == VehicleOrientation.Up) {
 				typeString =  "animUp";
-			} else if(typeAsInt == 4) {
+			} else if(typeAsInt == VehicleOrientation.ShadowDown) {
 				typeString = "animShadowDown";
-			} else if(typeAsInt == 5) {
+			} else if(typeAsInt == VehicleOrientation.ShadowUp) {
 				typeString = "animShadowUp";
 			}
 

@@ -1177,23 +1177,23 @@ public class VehicleDatabase : Singleton<VehicleDatabase> {
         }
 
         string imageUrl = string.Empty;
-        AddPendingDownload(withIndex, entry.id, 0, imageUrl);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.Down, imageUrl);
 
         string shadowUrl = string.Empty;
-        AddPendingDownload(withIndex, entry.id, 1, shadowUrl);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.Up, shadowUrl);
 
         // The two snow image types, 2 and 3, are queued only for vehicles whose row has
         // ImageSnowDown.
         if (pObj.ContainsKey("ImageSnowDown")) {
-            AddPendingDownload(withIndex, entry.id, 2, string.Empty);
+            AddPendingDownload(withIndex, entry.id, VehicleOrientation.SnowDown, string.Empty);
 
-            AddPendingDownload(withIndex, entry.id, 3, string.Empty);
+            AddPendingDownload(withIndex, entry.id, VehicleOrientation.SnowUp, string.Empty);
         }
 
         if (pObj.ContainsKey("ImageShadowDown")){
-        AddPendingDownload(withIndex, entry.id, 4, string.Empty);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.ShadowDown, string.Empty);
 
-        AddPendingDownload(withIndex, entry.id, 5, string.Empty);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.ShadowUp, string.Empty);
         }
 
         return entry;
@@ -1245,21 +1245,21 @@ public class VehicleDatabase : Singleton<VehicleDatabase> {
                     // Frames with Index 0 keep the types 0 and 1, so AddToQueue puts them in the
                     // basic queue. Any higher Index gives a type of 10 or more, which goes to the
                     // additional queue.
-                    int imgType = 0 + 10 * parsedAnimation.Get<int>("Index");
+                    int imgType = VehicleOrientation.Down + 10 * parsedAnimation.Get<int>("Index");
                     AddPendingDownload(withIndex, forVehicle.id, imgType, path );
 
                     path = (parsedAnimation.Get<ParseFile>("VehicleUpImage")).Url.AbsoluteUri;
-                    imgType = 1 + 10 * parsedAnimation.Get<int>("Index");
+                    imgType = VehicleOrientation.Up + 10 * parsedAnimation.Get<int>("Index");
                     AddPendingDownload(withIndex, forVehicle.id, imgType, path );
                 }
 
                 if(parsedAnimation.ContainsKey("ShadowDownImage")) {
                     string path = (parsedAnimation.Get<ParseFile>("ShadowDownImage")).Url.AbsoluteUri;
-                    int imgType = 4 + 10 * parsedAnimation.Get<int>("Index");
+                    int imgType = VehicleOrientation.ShadowDown + 10 * parsedAnimation.Get<int>("Index");
                     AddPendingDownload(withIndex, forVehicle.id, imgType, path );
 
                     path = (parsedAnimation.Get<ParseFile>("ShadowUpImage")).Url.AbsoluteUri;
-                    imgType = 5 + 10 * parsedAnimation.Get<int>("Index");
+                    imgType = VehicleOrientation.ShadowUp + 10 * parsedAnimation.Get<int>("Index");
                     AddPendingDownload(withIndex, forVehicle.id, imgType, path );
                 }
             } // @end foreach anim
