@@ -28,10 +28,9 @@ public class Cell : MonoBehaviour {
 
         image = GetComponent<Image>();
         open = image.sprite;
-        int temp = int.MaxValue;
         // Only cells named with an integer show a translucent background and their name as the
         // label; any other name gets a fully transparent colour and empty text.
-        if (int.TryParse(transform.name, out temp))
+        if (int.TryParse(transform.name, out _))
         {
             image.color = new Color(1, 1, 1, 0.7f);
             textComp.text = transform.name;

@@ -25,6 +25,6 @@ public class CloudSpy : MonoBehaviour {
     /// </summary>
     void LateUpdate()
     {
-        thisRectTransform.transform.position = mainRectTransform.position;
+        thisRectTransform.position = mainRectTransform.position;
     }
 }

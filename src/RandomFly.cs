@@ -60,7 +60,7 @@ public class RandomFly : Singleton<RandomFly>
         var map = FindObjectOfType<MapScaler>();
         // Matches the map's scale so the vehicle is drawn at the same size as the map.
         transform.localScale = map.scaleObject.localScale;
-        SoundEnabled = PlayerPrefs.GetInt("effectSettings", 1) > 0 ? true : false;
+        SoundEnabled = PlayerPrefs.GetInt("effectSettings", 1) > 0;
         StartCoroutine(WaitForVehiclesLoad());
     }
 

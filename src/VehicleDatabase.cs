@@ -1176,11 +1176,9 @@ public class VehicleDatabase : Singleton<VehicleDatabase> {
             }
         }
 
-        string imageUrl = string.Empty;
-        AddPendingDownload(withIndex, entry.id, VehicleOrientation.Down, imageUrl);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.Down, string.Empty);
 
-        string shadowUrl = string.Empty;
-        AddPendingDownload(withIndex, entry.id, VehicleOrientation.Up, shadowUrl);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.Up, string.Empty);
 
         // The two snow image types, 2 and 3, are queued only for vehicles whose row has
         // ImageSnowDown.

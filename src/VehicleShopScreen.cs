@@ -42,13 +42,13 @@ public class VehicleShopScreen : Popup
         // The list grows so it can fit one more row plus extra spacing. For example, with 2
         // existing rows, a cell height of 100 and spacing of 10, it needs 3*100 + 6*10 = 360.
         float contentSizeNeeded = (categories.Count + 1) * list.cellSize.y + (categories.Count + 4) * list.spacing.y;
-        if (list.transform.transform.rectTransform().rect.height < contentSizeNeeded)
+        if (list.transform.rectTransform().rect.height < contentSizeNeeded)
         {
-            list.transform.transform.rectTransform().sizeDelta = new Vector2(list.transform.transform.rectTransform().sizeDelta.x, contentSizeNeeded);
+            list.transform.rectTransform().sizeDelta = new Vector2(list.transform.rectTransform().sizeDelta.x, contentSizeNeeded);
         }
 
-        category.transform.transform.rectTransform().SetParent(list.transform);
-        category.transform.transform.rectTransform().SetAsLastSibling();
+        category.transform.rectTransform().SetParent(list.transform);
+        category.transform.rectTransform().SetAsLastSibling();
         category.transform.localScale = Vector3.one;
         categoryScript.popup = this;
         categoryScript.group = group;
@@ -146,7 +146,7 @@ public class VehicleShopScreen : Popup
     {
         while (true)
         {
-            list.transform.transform.rectTransform().anchoredPosition = new Vector2(list.transform.transform.rectTransform().anchoredPosition.x, 0.0f);
+            list.transform.rectTransform().anchoredPosition = new Vector2(list.transform.rectTransform().anchoredPosition.x, 0.0f);
             yield return new WaitForEndOfFrame();
         }
     }
