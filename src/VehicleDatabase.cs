@@ -1019,9 +1019,9 @@ public class VehicleDatabase : Singleton<VehicleDatabase> {
     }
 
     private void AddToQueue(VehicleImageParams imgData) {
-        // Types 0 and 1 are the main image and the shadow, and they go to the basic queue. Every
-        // other type, including the snow images, the shadow extras and the animation frames of
-        // type 10 or more, goes to the additional queue.
+        // Types 0 and 1 are the down and up images, and they go to the basic queue. Every other
+        // type, including the snow images, the shadow images and the animation frames of type 10
+        // or more, goes to the additional queue.
         if (imgData.type <= 1) {
             queueBasic.Add(imgData);
         } else {
