@@ -277,7 +277,7 @@ public partial class CarLogic : MonoBehaviour
 		// Sprites, flip and marker side are set last, over the positions set above.
 		if (finishCell != null)
 		{
-			ChangeCarSpite(finishCell.carDirection);
+			ChangeCarSprite(finishCell.carDirection);
 		}
 	}
 
@@ -538,7 +538,7 @@ public partial class CarLogic : MonoBehaviour
 		shadowImage.rectTransform.DOKill(false);
 
 		CarImage.rectTransform.anchoredPosition = new Vector2(CarImage.rectTransform.anchoredPosition.x, e.carOffset.y * carOffsetMulti * _scale);
-		// The marker keeps its x, whose sign ChangeCarSpite sets for the direction.
+		// The marker keeps its x, whose sign ChangeCarSprite sets for the direction.
 		markerPosition.localPosition = new Vector3(markerPosition.localPosition.x, CarImage.rectTransform.anchoredPosition.y + e.markerOffset.y * _scale, 0f);
 		shadowImage.rectTransform.localScale = new Vector3(e.shadowScale, e.shadowScale, 1f);
 
@@ -622,7 +622,7 @@ public partial class CarLogic : MonoBehaviour
 		// Distances are normalised against a 4:3 screen; on 16:9 landscape the factor is
 		// (9/16)/(4/3) = 0.42, so a world gap up to about 3.1 still counts as overlapping.
 		float ratio = 4f / 3f;
-		float rs = (float)Screen.height / (float)Screen.width;
+		float rs = (float)Screen.height / Screen.width;
 		float cf = rs / ratio;
 
 		// Fading in and out is keyed off the _overlapping flag, so the tween and table update run
@@ -635,7 +635,7 @@ public partial class CarLogic : MonoBehaviour
 
 				// The material is cloned before fading because the shared material would fade
 				// every vehicle that uses it; fading back later restores CarImage's material.
-				FlyImage.material =  Instantiate(FlyImage.material) as Material;
+				FlyImage.material =  Instantiate(FlyImage.material);
 			
 				DOTween.To(()=> FlyImage.material.GetFloat("_Transparency"), x=> FlyImage.material.SetFloat("_Transparency", x), 0.5f, 0.5f);
 
@@ -703,7 +703,7 @@ public partial class CarLogic : MonoBehaviour
 		if(imageUpAnimation == null) imageUpAnimation = new Sprite[0];
 		if(shadowUpAnimation == null) shadowUpAnimation = new Sprite[0];
 
-		// Down-frames decide whether this vehicle is animated at all; when it is, ChangeCarSpite
+		// Down-frames decide whether this vehicle is animated at all; when it is, ChangeCarSprite
 		// leaves sprites to the coroutine.
 		if (imageDownAnimation != null && imageDownAnimation.Length > 0)
 		{
@@ -731,7 +731,7 @@ public partial class CarLogic : MonoBehaviour
 		}
 	}
 
-	public void ChangeCarSpite(CarDirection carDirection)
+	public void ChangeCarSprite(CarDirection carDirection)
 	{
 		if(oppositeDirection)
 		{
@@ -792,12 +792,12 @@ public partial class CarLogic : MonoBehaviour
 
 		dir = carDirection;
 
-		CarCollideCitizen[] cCarCollideCitizen = car.GetComponentsInChildren<CarCollideCitizen>();
-		if (cCarCollideCitizen != null)
+		CarCollideCitizen[] carCollideCitizens = car.GetComponentsInChildren<CarCollideCitizen>();
+		if (carCollideCitizens != null)
 		{
-			foreach (CarCollideCitizen cR in cCarCollideCitizen )
+			foreach (CarCollideCitizen carCollideCitizen in carCollideCitizens )
 			{
-				cR.SwitchCarDirection(dir);
+				carCollideCitizen.SwitchCarDirection(dir);
 			}
 		}
 
@@ -943,12 +943,12 @@ public partial class CarLogic : MonoBehaviour
 		}
 
 		shadowImage.transform.localPosition = new Vector3(0, -cellOffset.y, 0);
-		ChangeCarSpite(cell.carDirection);
+		ChangeCarSprite(cell.carDirection);
 	}
 
 	private void Finish(MapAdapter.CarControlDelegate StartLevelDelegate)
 	{
-		ChangeCarSpite(finishCell.carDirection);
+		ChangeCarSprite(finishCell.carDirection);
 
 		CheckForOverlap();
 
@@ -1063,7 +1063,7 @@ public partial class CarLogic : MonoBehaviour
 				{
 					ProfilePopup.ShowForUser(UserFbId);
 				}
-				else if (!avatar.IsFolded)
+				else if (!avatar.IsUnfolded)
 				{
 					avatar.Expand();
 				}

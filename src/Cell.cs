@@ -15,23 +15,22 @@ public class Cell : MonoBehaviour {
     private Image image;
     private Sprite open;
     private Text textComp;
-    private int tempSize = 30;
+    private int labelFontSize = 30;
     void Start()
     {
         textComp = GetComponentInChildren<Text>();
         textComp.rectTransform.sizeDelta = new Vector2(34f, 34f);
         textComp.resizeTextForBestFit = false;
         textComp.alignment = TextAnchor.MiddleCenter;
-        textComp.fontSize = tempSize;
-        textComp.resizeTextMaxSize = tempSize;
+        textComp.fontSize = labelFontSize;
+        textComp.resizeTextMaxSize = labelFontSize;
         textComp.transform.localPosition = new Vector2(textComp.transform.localPosition.x, 6.7f);
 
         image = GetComponent<Image>();
         open = image.sprite;
-        int temp = int.MaxValue;
         // Only cells named with an integer show a translucent background and their name as the
         // label; any other name gets a fully transparent colour and empty text.
-        if (int.TryParse(transform.name, out temp))
+        if (int.TryParse(transform.name, out _))
         {
             image.color = new Color(1, 1, 1, 0.7f);
             textComp.text = transform.name;

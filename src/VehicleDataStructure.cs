@@ -65,30 +65,30 @@ public class VehicleImageParams {
 	static public string ImgTypeToString (int typeAsInt) {
 		var typeString = string.Empty;
 		if (typeAsInt < 10) {
-			if (typeAsInt == 0) {
+			if (typeAsInt == VehicleOrientation.Down) {
 				typeString = "down";
-			} else if (typeAsInt == 1) {
+			} else if (typeAsInt == VehicleOrientation.Up) {
 				typeString = "up";
-			} else if(typeAsInt == 2) {
+			} else if(typeAsInt == VehicleOrientation.SnowDown) {
 				typeString = "snowDown";
-			} else if(typeAsInt == 3) {
+			} else if(typeAsInt == VehicleOrientation.SnowUp) {
 				typeString = "snowUp";
-			} else if(typeAsInt == 4) {
+			} else if(typeAsInt == VehicleOrientation.ShadowDown) {
 				typeString = "shadowDown";
-			} else if(typeAsInt == 5) {
+			} else if(typeAsInt == VehicleOrientation.ShadowUp) {
 				typeString = "shadowUp";
 			}
 		} else {
 			var baseTypeIndex = typeAsInt / 10;
 			typeAsInt = typeAsInt % 10;
 
-			if (typeAsInt == 0) {
+			if (typeAsInt == VehicleOrientation.Down) {
 				typeString = "animDown";
-			} else if (typeAsInt == 1) {
+			} else if (typeAsInt == VehicleOrientation.Up) {
 				typeString =  "animUp";
-			} else if(typeAsInt == 4) {
+			} else if(typeAsInt == VehicleOrientation.ShadowDown) {
 				typeString = "animShadowDown";
-			} else if(typeAsInt == 5) {
+			} else if(typeAsInt == VehicleOrientation.ShadowUp) {
 				typeString = "animShadowUp";
 			}
 
@@ -127,7 +127,7 @@ public class VehicleEntry {
     public int livesDamage = -1;
 
 	/// <summary>
-	/// Orientation casts to int are used as image-type keys, so the enum values must match the
+	/// Orientation values are used as image-type keys, so they must match the
 	/// still types 0 to 5.
 	/// </summary>
 	public Sprite imageDown {
@@ -191,9 +191,9 @@ public class VehicleEntry {
 
 	public bool isShadowAvailable {
 		get {
-			return this.vehicleImages.ContainsKey ((int)VehicleOrientation.ShadowDown) && this.vehicleImages.ContainsKey ((int)VehicleOrientation.ShadowUp) &&
-				this.vehicleImages [(int)VehicleOrientation.ShadowDown] != null && 
-				this.vehicleImages [(int)VehicleOrientation.ShadowUp] != null;
+			return this.vehicleImages.ContainsKey (VehicleOrientation.ShadowDown) && this.vehicleImages.ContainsKey (VehicleOrientation.ShadowUp) &&
+				this.vehicleImages [VehicleOrientation.ShadowDown] != null && 
+				this.vehicleImages [VehicleOrientation.ShadowUp] != null;
 		}
 	}
 
@@ -230,7 +230,7 @@ public class VehicleEntry {
 
 	public void SetRawImage(byte[] toBeSet, int ofType) {
 		// Types 0 and 1 go to the base set, decoded on first image read; all others wait for
-		// ProcessAdditonalTextures.
+		// ProcessAdditionalTextures.
 		var target = (ofType > 1) ? addRawTextures : baseRawTextures;
 
 		if (target.ContainsKey (ofType)) {
@@ -283,7 +283,7 @@ public class VehicleEntry {
 		}
 	}
 
-	public void ProcessAdditonalTextures() {
+	public void ProcessAdditionalTextures() {
 		if (baseRawTextures.Count > 0) {
 			ProcessRawTextures (baseRawTextures);
 		}
@@ -299,8 +299,8 @@ public class VehicleEntry {
 
 	public bool isReadyToDisplay {
 		get	{
-			return (vehicleImages.ContainsKey ((int)VehicleOrientation.Down) && 
-					vehicleImages.ContainsKey ((int)VehicleOrientation.Up));
+			return (vehicleImages.ContainsKey (VehicleOrientation.Down) && 
+					vehicleImages.ContainsKey (VehicleOrientation.Up));
 		}
 	}
 

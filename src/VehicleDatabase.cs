@@ -1019,9 +1019,9 @@ public class VehicleDatabase : Singleton<VehicleDatabase> {
     }
 
     private void AddToQueue(VehicleImageParams imgData) {
-        // Types 0 and 1 are the main image and the shadow, and they go to the basic queue. Every
-        // other type, including the snow images, the shadow extras and the animation frames of
-        // type 10 or more, goes to the additional queue.
+        // Types 0 and 1 are the down and up images, and they go to the basic queue. Every other
+        // type, including the snow images, the shadow images and the animation frames of type 10
+        // or more, goes to the additional queue.
         if (imgData.type <= 1) {
             queueBasic.Add(imgData);
         } else {
@@ -1176,24 +1176,22 @@ public class VehicleDatabase : Singleton<VehicleDatabase> {
             }
         }
 
-        string imageUrl = string.Empty;
-        AddPendingDownload(withIndex, entry.id, 0, imageUrl);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.Down, string.Empty);
 
-        string shadowUrl = string.Empty;
-        AddPendingDownload(withIndex, entry.id, 1, shadowUrl);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.Up, string.Empty);
 
         // The two snow image types, 2 and 3, are queued only for vehicles whose row has
         // ImageSnowDown.
         if (pObj.ContainsKey("ImageSnowDown")) {
-            AddPendingDownload(withIndex, entry.id, 2, string.Empty);
+            AddPendingDownload(withIndex, entry.id, VehicleOrientation.SnowDown, string.Empty);
 
-            AddPendingDownload(withIndex, entry.id, 3, string.Empty);
+            AddPendingDownload(withIndex, entry.id, VehicleOrientation.SnowUp, string.Empty);
         }
 
         if (pObj.ContainsKey("ImageShadowDown")){
-        AddPendingDownload(withIndex, entry.id, 4, string.Empty);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.ShadowDown, string.Empty);
 
-        AddPendingDownload(withIndex, entry.id, 5, string.Empty);
+        AddPendingDownload(withIndex, entry.id, VehicleOrientation.ShadowUp, string.Empty);
         }
 
         return entry;
@@ -1245,21 +1243,21 @@ public class VehicleDatabase : Singleton<VehicleDatabase> {
                     // Frames with Index 0 keep the types 0 and 1, so AddToQueue puts them in the
                     // basic queue. Any higher Index gives a type of 10 or more, which goes to the
                     // additional queue.
-                    int imgType = 0 + 10 * parsedAnimation.Get<int>("Index");
+                    int imgType = VehicleOrientation.Down + 10 * parsedAnimation.Get<int>("Index");
                     AddPendingDownload(withIndex, forVehicle.id, imgType, path );
 
                     path = (parsedAnimation.Get<ParseFile>("VehicleUpImage")).Url.AbsoluteUri;
-                    imgType = 1 + 10 * parsedAnimation.Get<int>("Index");
+                    imgType = VehicleOrientation.Up + 10 * parsedAnimation.Get<int>("Index");
                     AddPendingDownload(withIndex, forVehicle.id, imgType, path );
                 }
 
                 if(parsedAnimation.ContainsKey("ShadowDownImage")) {
                     string path = (parsedAnimation.Get<ParseFile>("ShadowDownImage")).Url.AbsoluteUri;
-                    int imgType = 4 + 10 * parsedAnimation.Get<int>("Index");
+                    int imgType = VehicleOrientation.ShadowDown + 10 * parsedAnimation.Get<int>("Index");
                     AddPendingDownload(withIndex, forVehicle.id, imgType, path );
 
                     path = (parsedAnimation.Get<ParseFile>("ShadowUpImage")).Url.AbsoluteUri;
-                    imgType = 5 + 10 * parsedAnimation.Get<int>("Index");
+                    imgType = VehicleOrientation.ShadowUp + 10 * parsedAnimation.Get<int>("Index");
                     AddPendingDownload(withIndex, forVehicle.id, imgType, path );
                 }
             } // @end foreach anim
