@@ -194,20 +194,20 @@ public class AdController : MonoBehaviour
 
 			if (model.Contains("iPad"))
 			{
-				string[] tMod = model.Split(',');
+				string[] modelParts = model.Split(',');
 				// Assumes the model string has a comma followed by an integer; any other format
 				// throws here.
-				int minor = int.Parse(tMod[1]);
+				int minor = int.Parse(modelParts[1]);
 
-				if (tMod[0] == "iPad2" && minor >= 5 && minor <= 7)
+				if (modelParts[0] == "iPad2" && minor >= 5 && minor <= 7)
 				{
 					dpi = 160.0f;
 				}
-				else if (tMod[0] == "iPad4" && minor >= 4 && minor <= 9)
+				else if (modelParts[0] == "iPad4" && minor >= 4 && minor <= 9)
 				{
 					dpi = 160.0f;
 				}
-				else if (tMod[0] == "iPad5" && minor >= 1  && minor <= 2)
+				else if (modelParts[0] == "iPad5" && minor >= 1  && minor <= 2)
 				{
 					dpi = 160.0f;
 				}
@@ -218,18 +218,18 @@ public class AdController : MonoBehaviour
 			}
 			else if (model.Contains("iPhone"))
 			{
-				string[] tMod = model.Split(',');
-				int minor = int.Parse(tMod[1]);
+				string[] modelParts = model.Split(',');
+				int minor = int.Parse(modelParts[1]);
 
-				if (tMod[0] == "iPhone7" && minor == 1)
+				if (modelParts[0] == "iPhone7" && minor == 1)
 				{
 					dpi = 200.0f;
 				}
-				else if (tMod[0] == "iPhone8" && minor == 2)
+				else if (modelParts[0] == "iPhone8" && minor == 2)
 				{
 					dpi = 200.0f;
 				}
-				else if (tMod[0] == "iPhone9")
+				else if (modelParts[0] == "iPhone9")
 				{
 					if (minor == 2 || minor == 4)
 					{

@@ -524,10 +524,10 @@ public class FacebookController : MonoBehaviour
         {
             yield return null;
         }
-        MapLocationManager mapThing = FindObjectOfType<MapLocationManager>();
-        if (mapThing != null)
+        MapLocationManager locationManager = FindObjectOfType<MapLocationManager>();
+        if (locationManager != null)
         {
-            mapThing.UpdateLocations();
+            locationManager.UpdateLocations();
         }
     }
 
@@ -567,7 +567,7 @@ public class FacebookController : MonoBehaviour
         instance.friends[id].level = level;
     }
 
-    protected IEnumerator GetFriendPicture(Friend fr, string url)
+    protected IEnumerator GetFriendPicture(Friend friend, string url)
     {
         WWW www = new WWW(url);
         yield return www;
@@ -576,14 +576,14 @@ public class FacebookController : MonoBehaviour
         {
             Texture2D t = new Texture2D(1, 1, TextureFormat.RGB24, false);
             www.LoadImageIntoTexture(t);
-            fr.image = Sprite.Create(t, new Rect(0, 0, t.width, t.height), (Vector2.one * 0.5f));
+            friend.image = Sprite.Create(t, new Rect(0, 0, t.width, t.height), (Vector2.one * 0.5f));
             www.Dispose();
             www = null;
         }
         else
         {
             // On a download error the same URL is retried at once, with no limit and no delay.
-            StartCoroutine(GetFriendPicture(fr, url));
+            StartCoroutine(GetFriendPicture(friend, url));
         }
     }
 

@@ -23,12 +23,12 @@ public class FacebookMessage
     /// </summary>
     public FacebookMessage(string dataString, string sender, string senderId, string id)
     {
-        WyrmTale.JSON jsDig = new WyrmTale.JSON();
-        jsDig.serialized = dataString;
+        WyrmTale.JSON json = new WyrmTale.JSON();
+        json.serialized = dataString;
 
-        this.type = (RequestType)jsDig.ToInt("type");
-        this.item = (RequestItem)jsDig.ToInt("item");
-        this.amount = jsDig.ToInt("amount");
+        this.type = (RequestType)json.ToInt("type");
+        this.item = (RequestItem)json.ToInt("item");
+        this.amount = json.ToInt("amount");
 
         this.sender = sender;
         this.senderId = senderId;

@@ -429,11 +429,11 @@ public class GameController : MonoBehaviour
         }
 
         DateTime birthDateTime;
-        bool isBithday = ParseManager.user.IsBirthdayToday(currentDateOnServer, out birthDateTime);
+        bool isBirthday = ParseManager.user.IsBirthdayToday(currentDateOnServer, out birthDateTime);
 
         // On the birthday, a local fake message worth 300 coins is queued.
         // didShowMessagesAtStartup is reset so the messages popup can appear again.
-        if (isBithday)
+        if (isBirthday)
         {
             didShowMessagesAtStartup = false;
             FacebookController.SendFakeMessage("Example Games",

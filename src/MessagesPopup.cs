@@ -94,9 +94,8 @@ public partial class MessagesPopup : ListPopup
                 // ClearMessages calls the base RemoveItem so no server deletion happens.
                 ClearMessages();
 
-                // This local shadows the field and counts only the rows actually added, to drive
-                // alternate shading.
-                int img = 0;
+                // Counts only the rows actually added, to drive alternate shading.
+                int index = 0;
                 foreach (var msg in messages)
                 {
                     string titleText = string.Empty;
@@ -168,9 +167,9 @@ public partial class MessagesPopup : ListPopup
 
                         if (AlterateItems)
                         {
-                            AlterateItem(img, i);
+                            AlterateItem(index, i);
                         }
-                        img++;
+                        index++;
                     }
                 }
             }

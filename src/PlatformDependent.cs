@@ -14,13 +14,13 @@ public class PlatformDependent : MonoBehaviour
     void OnEnable()
     {
         // True means no match yet; it is cleared when a match is found.
-        var isDependentObjectFound = true;
+        var noDependentObjectFound = true;
         foreach (var dependency in Dependencies)
         {
             if (Singleton<MapScaler>.Instance.Resolution == dependency.Platform)
             {
                 dependency.DependentObject.SetActive(true);
-                isDependentObjectFound = false;
+                noDependentObjectFound = false;
                 Debug.Log(Singleton<MapScaler>.Instance.Resolution + " " + dependency.Platform + " " + dependency.DependentObject.activeSelf);
                 // Compared by object, so entries that share the matching object stay on.
                 var dependenciesToDisable = Dependencies.Where(dd => dd.DependentObject != dependency.DependentObject).
@@ -31,7 +31,7 @@ public class PlatformDependent : MonoBehaviour
                     Default.SetActive(false);
             }
         }
-        if (isDependentObjectFound && Default != null)
+        if (noDependentObjectFound && Default != null)
         {
             Default.SetActive(true);
             Dependencies.ForEach(dd => dd.DependentObject.SetActive(false));

@@ -144,13 +144,13 @@ public class Ranks : Singleton<Ranks>
         // The player's own entry is added after the friends. Both sorts use List.Sort, which is
         // unstable, so entries that tie on count and time can come out in either order.
         List<RankItemData> selfData = ParseDataToRankData(new []{ ParseManager.user.userData });
-        List<RankItemData> testData = ParseDataToRankData(friendsData);
-        testData.AddRange(selfData);
+        List<RankItemData> ranksData = ParseDataToRankData(friendsData);
+        ranksData.AddRange(selfData);
         // The bots come last; they share the "N/A" Facebook id of guests, so their rows go by ObjectId.
         List<ParseObject> bots = BotsManager.Instance.Bots ?? new List<ParseObject>();
-        testData.AddRange(ParseDataToRankData(bots.ToArray()).Select((item, i) => { item.Id = bots[i].ObjectId; return item; }));
-        BuildWeeklyRanks(testData);
-        BuildAllTimeRanks(testData);
+        ranksData.AddRange(ParseDataToRankData(bots.ToArray()).Select((item, i) => { item.Id = bots[i].ObjectId; return item; }));
+        BuildWeeklyRanks(ranksData);
+        BuildAllTimeRanks(ranksData);
         CheckAllTimeRanks();
         // The week-end check runs after ranks are built, so CheckWeeklyRanks reports the place
         // from the week that just ended. The data is then re-read because the WeeklyRankBuilt

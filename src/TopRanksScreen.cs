@@ -122,7 +122,7 @@ public class TopRanksScreen : ListPopup {
 
     public override void Show(bool showBlackout) {
 
-        var cachedPlayer = ParseManager.user.GetData<string>("playerFacebookId");
+        var playerFacebookId = ParseManager.user.GetData<string>("playerFacebookId");
 
 
 
@@ -152,7 +152,7 @@ public class TopRanksScreen : ListPopup {
 
             }
 
-            if (ranks[i].Id == cachedPlayer) {
+            if (ranks[i].Id == playerFacebookId) {
 
                 SetPlayerItem(item);
 
@@ -190,7 +190,7 @@ public class TopRanksScreen : ListPopup {
 
             }
 
-            if (weekly[i].Id == cachedPlayer) {
+            if (weekly[i].Id == playerFacebookId) {
 
                 SetPlayerItem(item);
 

@@ -150,11 +150,11 @@ public class WeeklyRankingPopup : Popup
         RenderTexture previous = RenderTexture.active;
         RenderTexture.active = tmp;
 
-        Texture2D newText = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height, TextureFormat.ARGB32, false);
+        Texture2D texture = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height, TextureFormat.ARGB32, false);
 
-        int pixelsCount = newText.width * newText.height;
+        int pixelsCount = texture.width * texture.height;
         Color32[] pixels = Enumerable.Repeat(new Color32(255, 255, 255, 255), pixelsCount).ToArray();
-        newText.SetPixels32(0, 0, newText.width, newText.height, pixels);
+        texture.SetPixels32(0, 0, texture.width, texture.height, pixels);
 
         Rect textureRect = sprite.textureRect;
 
@@ -164,13 +164,13 @@ public class WeeklyRankingPopup : Popup
             textureRect.y = sprite.texture.height - textureRect.y - textureRect.height;
         }
 
-        newText.ReadPixels(textureRect, (int)sprite.textureRectOffset.x, (int)sprite.textureRectOffset.y);
-        newText.Apply();
+        texture.ReadPixels(textureRect, (int)sprite.textureRectOffset.x, (int)sprite.textureRectOffset.y);
+        texture.Apply();
 
         RenderTexture.active = previous;
         RenderTexture.ReleaseTemporary(tmp);
         
-        SPShareUtility.ShareMedia("Achievement Unlocked!", "I just unlocked a new achievement on Springfield Mania! #springfieldmania share.example/app", newText);
+        SPShareUtility.ShareMedia("Achievement Unlocked!", "I just unlocked a new achievement on Springfield Mania! #springfieldmania share.example/app", texture);
 
     }
 }
