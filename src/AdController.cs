@@ -139,9 +139,7 @@ public class AdController : MonoBehaviour
 	{
 		get
 		{
-			var adUnitId = "YOUR_BANNER_AD_UNIT_ID";
-
-			return adUnitId;
+			return "YOUR_BANNER_AD_UNIT_ID";
 		}
 	}
 
@@ -441,9 +439,7 @@ public class AdController : MonoBehaviour
 	{
 		get
 		{
-			var adUnitId = "YOUR_INTERSTITIAL_AD_UNIT_ID";
-
-			return adUnitId;
+			return "YOUR_INTERSTITIAL_AD_UNIT_ID";
 		}
 	}
 	

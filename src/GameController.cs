@@ -375,8 +375,7 @@ public class GameController : MonoBehaviour
     /// </summary>
     void GetCurrentDayOnServer()
     {
-        var dictionary = new Dictionary<string, object>();
-        ParseCloud.CallFunctionAsync<string>("hello", dictionary).ContinueWith(t =>
+        ParseCloud.CallFunctionAsync<string>("hello", new Dictionary<string, object>()).ContinueWith(t =>
         {
             DateTime receivedDateTime;
             if (t.IsFaulted || !DateTime.TryParse(t.Result, out receivedDateTime))
@@ -1134,7 +1133,7 @@ public class GameController : MonoBehaviour
                                           FacebookController.GetMyEmail(),
                           FacebookController.GetMyBirthday(),
                           FacebookController.GetMyName(),
-                                          SystemInfo.deviceModel.ToString(),
+                                          SystemInfo.deviceModel,
                                           SystemInfo.deviceName,
                                           FacebookController.GetMyGender());
 

@@ -257,8 +257,7 @@ public partial class MessagesPopupFB : GridPopup
             }
         }
 
-        MapLogic mapLogic = FindObjectOfType<MapLogic>();
-        mapLogic.ShowMessagesCount(left);
+        FindObjectOfType<MapLogic>().ShowMessagesCount(left);
         // With nothing left the pop-up closes; the list is still resized afterwards.
         if (left <= 0)
         {

@@ -364,7 +364,7 @@ public class ParseUserData : MonoBehaviour
 	{
 		userData = new ParseObject("PlayerData");
 		userData[deviceId] = SystemInfo.deviceUniqueIdentifier;
-		userData[deviceTypeId] = SystemInfo.deviceModel.ToString();
+		userData[deviceTypeId] = SystemInfo.deviceModel;
 		userData[deviceNameId] = SystemInfo.deviceName;
 		userData[pushUserId] = nonGivenId;
 		userData[fbId] = nonGivenId;

@@ -188,8 +188,7 @@ public class Ranks : Singleton<Ranks>
         RankItemData userData = list.FirstOrDefault(u => u.Id == ParseManager.user.GetData<string>("playerFacebookId"));
         if (!userData.Equals(default(RankItemData)))
         {
-            int pos = list.IndexOf(userData);
-            return pos;
+            return list.IndexOf(userData);
         }
         return -1;
     }

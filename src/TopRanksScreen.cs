@@ -337,7 +337,7 @@ public class TopRanksScreen : ListPopup {
 
     public void AlterateGridItem(int index, ListItem item, ScrollRect list) {
 
-        int y = (int)index / 2;
+        int y = index / 2;
 
         if ((index + y) % 2 == 1) {
 

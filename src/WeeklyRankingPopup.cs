@@ -72,11 +72,10 @@ public class WeeklyRankingPopup : Popup
         
         base.OnShowComplete();
 
-        int total = Reward;
         // The coin counter animates from 0 to Reward over 2 seconds. The float is truncated, so
         // the label shows whole coins.
         DOTween.
-            To(x => { RewardSign.text = ((int)x).ToString(); }, 0, total, 2f).
+            To(x => { RewardSign.text = ((int)x).ToString(); }, 0, Reward, 2f).
             SetEase(Ease.OutSine).
             OnStart(() =>
             {

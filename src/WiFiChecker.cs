@@ -98,7 +98,7 @@ public class WiFiChecker : MonoBehaviour
     {
         image = GetComponent<Image>();
         image.sprite = wifiCheck;
-        oldPosition = (Vector3)(transform as RectTransform).anchoredPosition;
+        oldPosition = (transform as RectTransform).anchoredPosition;
         //Logout Popup gets asked in Nav menu Initialize
         popups = FindObjectOfType<PopupManager>();
     }

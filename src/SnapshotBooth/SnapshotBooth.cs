@@ -46,7 +46,7 @@ namespace SnapshotBooth
             Texture2D snapshotTexture = new Texture2D(width, height, TextureFormat.ARGB32, false);
 
             BoothCamera.targetTexture = renderTexture;
-            BoothCamera.aspect = ((float) width / (float) height);
+            BoothCamera.aspect = ((float) width / height);
             // Orthographic size is half the view height in world units; for a 400 px tall card at
             // 100 pixels per unit it is 2, so the card exactly fills the frame.
             BoothCamera.orthographicSize = height / (2f * PixelsPerUnit);
