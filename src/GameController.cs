@@ -179,7 +179,7 @@ public class GameController : MonoBehaviour
 
     public void OnProfileButtonPressed()
     {
-        UnityEngine.Object.FindObjectOfType<PopupManager>().PopupDisplay(27);
+        UnityEngine.Object.FindObjectOfType<PopupManager>().PopupDisplay((int)PopupType.Profile);
     }
 
     public void LoginFacebook()

@@ -815,11 +815,11 @@ public class ParseUserData : MonoBehaviour
 	}
 	public static int DoubleToInt(double d)
 	{
-		if (d < -2147483648)
+		if (d < int.MinValue)
 		{
 			return int.MinValue;
 		}
-		else if (d > 2147483647)
+		else if (d > int.MaxValue)
 		{
 			return int.MaxValue;
 		}
