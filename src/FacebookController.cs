@@ -661,7 +661,7 @@ public class FacebookController : MonoBehaviour
 
         if (id == ParseManager.user.userData.ObjectId)
         {
-            return VehicleDatabase.instance.GetAvatarForId(ParseManager.user.GetData<int>("guestAvatar"));
+            return VehicleDatabase.instance.GetAvatarForId(ParseManager.user.GetData<int>(ParseUserData.guestAvatarId));
         }
 
         return GetFriendImage(id);

@@ -488,7 +488,7 @@ public class GameController : MonoBehaviour
         }
 
         DateTime lastUpdateTime = updateTime;
-        int dayStreak = ParseManager.user.GetData<int>("consecutiveDaysLogin");
+        int dayStreak = ParseManager.user.GetData<int>(ParseUserData.daysId);
 
         // diff is the whole number of days between server today and the day of the last update. 0
         // means the same day, 1 the next day, more than 1 means days were missed, and a negative
@@ -570,7 +570,7 @@ public class GameController : MonoBehaviour
     /// </summary>
     public void CheckNewFriends()
     {
-        string pendingInvitesData = ParseManager.user.GetData<string>("PendingFbFriendsID");
+        string pendingInvitesData = ParseManager.user.GetData<string>(ParseUserData.pendingId);
         if (pendingInvitesData == null || pendingInvitesData == string.Empty || pendingInvitesData == "N/A")
         {
             pendingInvitesData = "{}";
@@ -622,7 +622,7 @@ public class GameController : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
-        string parseData = ParseManager.user.GetData<string>("PendingFbFriendsID");
+        string parseData = ParseManager.user.GetData<string>(ParseUserData.pendingId);
         if (parseData == string.Empty || parseData == null || parseData == "N/A")
         {
             parseData = "{}";
@@ -732,7 +732,7 @@ public class GameController : MonoBehaviour
             return false;
         }
 
-        string parseData = ParseManager.user.GetData<string>("InvitedFbFriendsID");
+        string parseData = ParseManager.user.GetData<string>(ParseUserData.invitedId);
         if (parseData == string.Empty || parseData == null || parseData == "N/A")
         {
             parseData = "{}";
@@ -785,7 +785,7 @@ public class GameController : MonoBehaviour
 
         StoreController.GiveCoinsPending(60, false);
 
-        string parseData = ParseManager.user.GetData<string>("InvitedFbFriendsID");
+        string parseData = ParseManager.user.GetData<string>(ParseUserData.invitedId);
 
         if (parseData == string.Empty || parseData == null || parseData == "N/A")
         {
@@ -1071,10 +1071,10 @@ public class GameController : MonoBehaviour
             updateTime = ParseManager.user.lastUpdate;
         }
 
-        map.currentLevel = ParseManager.user.GetData<int>("gameplayLevel");
+        map.currentLevel = ParseManager.user.GetData<int>(ParseUserData.levelId);
         map.SetCarOnCurrentLevel();
 
-        string parseData = ParseManager.user.GetData<string>("purchasedVehicles");
+        string parseData = ParseManager.user.GetData<string>(ParseUserData.vehiclesID);
         if (parseData == null || parseData == string.Empty || parseData == "N/A")
         {
             parseData = "{}";
@@ -1083,7 +1083,7 @@ public class GameController : MonoBehaviour
         WyrmTale.JSON jsVehicles = new WyrmTale.JSON();
         jsVehicles.serialized = parseData;
 
-        string selected = ParseManager.user.GetData<string>("selectedVehicle");
+        string selected = ParseManager.user.GetData<string>(ParseUserData.selectedVehicleId);
         if (selected == null || selected == string.Empty || selected == "N/A")
         {
             selected = VehicleDatabase.DefaultVehicleId;
@@ -1094,13 +1094,13 @@ public class GameController : MonoBehaviour
 
         StartCoroutine(SetLoadedCoinsHints());
 
-        int ansCorrectByImg = Singleton<GameplayStatistics>.Instance.GetIntValue("Q_AnsweredCorrectImage");
-        int ansCorrectByTxt = Singleton<GameplayStatistics>.Instance.GetIntValue("Q_AnsweredCorrectText");
-        int ansCorrect = Singleton<GameplayStatistics>.Instance.GetIntValue("Q_AnsweredCorrect");
+        int ansCorrectByImg = Singleton<GameplayStatistics>.Instance.GetIntValue(GameplayStatistics.Q_AnsweredCorrectImage);
+        int ansCorrectByTxt = Singleton<GameplayStatistics>.Instance.GetIntValue(GameplayStatistics.Q_AnsweredCorrectText);
+        int ansCorrect = Singleton<GameplayStatistics>.Instance.GetIntValue(GameplayStatistics.Q_AnsweredCorrect);
         // When no split counts exist yet, the total of correct answers is credited to image
         // answers.
         if(ansCorrectByImg == 0 && ansCorrectByTxt == 0 && ansCorrect > 0)
-            Singleton<GameplayStatistics>.Instance.SetIntValue("Q_AnsweredCorrectImage", ansCorrect);
+            Singleton<GameplayStatistics>.Instance.SetIntValue(GameplayStatistics.Q_AnsweredCorrectImage, ansCorrect);
 
         ImageQuestionUseTracker.VerifyWithPrefs();
     }
@@ -1115,9 +1115,9 @@ public class GameController : MonoBehaviour
         {
             yield return new WaitForEndOfFrame();
         }
-        StoreController.SetCoins(ParseManager.user.GetData<int>("gameplayCoins"));
-        StoreController.SetHints(ParseManager.user.GetData<int>("gameplayHints"));
-        StoreController.SetDonuts(ParseManager.user.GetData<int>("gameplayDonuts"));
+        StoreController.SetCoins(ParseManager.user.GetData<int>(ParseUserData.coinsId));
+        StoreController.SetHints(ParseManager.user.GetData<int>(ParseUserData.hintsId));
+        StoreController.SetDonuts(ParseManager.user.GetData<int>(ParseUserData.donutsId));
     }
 
     protected IEnumerator SetParsePersonalData()
@@ -1151,12 +1151,12 @@ public class GameController : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
-        string oldBirthday = ParseManager.user.GetData<string>("playerBirthdate");
+        string oldBirthday = ParseManager.user.GetData<string>(ParseUserData.birthdayId);
         if (oldBirthday == null || oldBirthday == string.Empty || oldBirthday == "N/A")
         {
             //Launching inits new date of birthday
             Debug.LogWarning("New birthday added " + FacebookController.GetMyBirthday());
-            ParseManager.user.SetData<string>("playerBirthdate", FacebookController.GetMyBirthday());
+            ParseManager.user.SetData<string>(ParseUserData.birthdayId, FacebookController.GetMyBirthday());
             ParseManager.user.SaveUserData(true, null);
         }
     }

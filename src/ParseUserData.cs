@@ -329,10 +329,10 @@ public class ParseUserData : MonoBehaviour
 		data[hintsId] = 0;
 		data[livesId] = 3;
 		data[skippedQuestionsId] = string.Empty;
-		data["Q_AnsweredTotal"] = totalQuestionsCount;
-		data["Q_AnsweredCorrect"] = answeredQuestionsCount;
-		data["Q_AnsweredWrong"] = failedQuestionsCount;
-		data["Q_AverageTime"] = qAverageTime;
+		data[GameplayStatistics.Q_AnsweredTotal] = totalQuestionsCount;
+		data[GameplayStatistics.Q_AnsweredCorrect] = answeredQuestionsCount;
+		data[GameplayStatistics.Q_AnsweredWrong] = failedQuestionsCount;
+		data[GameplayStatistics.Q_AverageTime] = qAverageTime;
 		data[didLoginId] = false;
 		data[didLikeId] = false;
 		data[didFeedId] = false;
@@ -354,7 +354,7 @@ public class ParseUserData : MonoBehaviour
 		data[unlimitedLivesId] = DateTime.MinValue;
 		data[maxLivesId] = 3;
 		data[livesResoreStartId] = DateTime.MinValue;
-		data["Q_AllTimeRankPosition"] = -1;
+		data[GameplayStatistics.Q_AllTimeRankPosition] = -1;
 		data[guestAvatarId] = gAvatarId;
 		data[nameId] = name;
 		data[genderId] = gender;
@@ -362,7 +362,7 @@ public class ParseUserData : MonoBehaviour
 	}
 	protected void CreateData()
 	{
-		userData = new ParseObject("PlayerData");
+		userData = new ParseObject(ParseManager.USERS_CLASS_NAME);
 		userData[deviceId] = SystemInfo.deviceUniqueIdentifier;
 		userData[deviceTypeId] = SystemInfo.deviceModel;
 		userData[deviceNameId] = SystemInfo.deviceName;
@@ -399,7 +399,7 @@ public class ParseUserData : MonoBehaviour
 		userData[unlimitedLivesId] = DateTime.MinValue;
 		userData[maxLivesId] = 3;
 		userData[livesResoreStartId] = DateTime.MinValue;
-		userData["Q_AllTimeRankPosition"] = -1;
+		userData[GameplayStatistics.Q_AllTimeRankPosition] = -1;
 		userData[guestAvatarId] = ChosenAvatarId;
 		userData[nameId] = string.IsNullOrEmpty(ChosenNickname) ? "Guest" + UnityEngine.Random.Range(0, 65535)
 																: ChosenNickname; 
@@ -439,7 +439,7 @@ public class ParseUserData : MonoBehaviour
 
 	protected IEnumerator LoadUserDataCoroutine(string id)
 	{
-		var query = ParseObject.GetQuery("PlayerData").WhereMatches(deviceId, id);
+		var query = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereMatches(deviceId, id);
 		var queryComplete = query.FindAsync();
 		while (!queryComplete.IsCompleted)
 		{
@@ -519,7 +519,7 @@ public class ParseUserData : MonoBehaviour
 		}
 		if (facebookid != nonGivenId)
 		{
-			var query = ParseObject.GetQuery("PlayerData").WhereEqualTo(fbId, facebookid);
+			var query = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereEqualTo(fbId, facebookid);
 			var queryComplete = query.FindAsync();
 			while (!queryComplete.IsCompleted)
 			{

@@ -44,7 +44,7 @@ public class Ranks : Singleton<Ranks>
     }
     public ParseObject GetFriendData(string fbId)
     {
-        return LastFriendsData.FirstOrDefault(d => ParseManager.user.GetData<string>(d, "playerFacebookId") == fbId);
+        return LastFriendsData.FirstOrDefault(d => ParseManager.user.GetData<string>(d, ParseUserData.fbId) == fbId);
     }
 
     DateTime _scheduledWeeklyRanking = DateTime.MinValue;
@@ -185,7 +185,7 @@ public class Ranks : Singleton<Ranks>
             return -1;
         }
         // The player is matched by Facebook id. A default struct means no match was found.
-        RankItemData userData = list.FirstOrDefault(u => u.Id == ParseManager.user.GetData<string>("playerFacebookId"));
+        RankItemData userData = list.FirstOrDefault(u => u.Id == ParseManager.user.GetData<string>(ParseUserData.fbId));
         if (!userData.Equals(default(RankItemData)))
         {
             return list.IndexOf(userData);
@@ -250,9 +250,9 @@ public class Ranks : Singleton<Ranks>
         {
             ParseObject obj = data[i];
             RankItemData item = new RankItemData();
-            item.Id = ParseManager.user.GetData<string>(obj, "playerFacebookId");
-            item.Name = ParseManager.user.GetData<string>(obj, "playerName");
-            item.Level = ParseManager.user.GetData<int>(obj, "gameplayLevel");
+            item.Id = ParseManager.user.GetData<string>(obj, ParseUserData.fbId);
+            item.Name = ParseManager.user.GetData<string>(obj, ParseUserData.nameId);
+            item.Level = ParseManager.user.GetData<int>(obj, ParseUserData.levelId);
             item.QuestionsAnswered = ParseManager.user.GetData<int>(obj, GameplayStatistics.Q_AnsweredCorrect);
             // This reads an int even though AverageTime is a float field, so any fractional part
             // is lost.

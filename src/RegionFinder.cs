@@ -149,7 +149,7 @@ public class RegionFinder : Singleton<RegionFinder>
         // save country to parse
         if (ParseManager.user.isDataLoaded)
         {
-            ParseManager.user.SetData("country", countryCode);
+            ParseManager.user.SetData(ParseUserData.countryId, countryCode);
             ParseManager.user.SaveUserData(true);
         }
     }

@@ -566,7 +566,7 @@ public partial class SplashSelector : MonoBehaviour
 	IEnumerator OnGuestPressedCoroutine()
 	{
 		_onGuestCoroutineStarted = true;
-		var query = ParseObject.GetQuery("PlayerData").WhereMatches("deviceId", SystemInfo.deviceUniqueIdentifier, null);
+		var query = ParseObject.GetQuery(ParseManager.USERS_CLASS_NAME).WhereMatches(ParseUserData.deviceId, SystemInfo.deviceUniqueIdentifier, null);
 
 		var task = query.CountAsync();
 		while (!task.IsCompleted)

@@ -122,7 +122,7 @@ public class TopRanksScreen : ListPopup {
 
     public override void Show(bool showBlackout) {
 
-        var playerFacebookId = ParseManager.user.GetData<string>("playerFacebookId");
+        var playerFacebookId = ParseManager.user.GetData<string>(ParseUserData.fbId);
 
 
 
