@@ -180,12 +180,12 @@ public class FacebookController : MonoBehaviour
         }
     }
 
-    void OnSoomlaFacebookLoginFinished(UserProfile userProfileJson, string payload)
+    void OnSoomlaFacebookLoginFinished(UserProfile userProfile, string payload)
     {
         // Only logins started by Login with the "facebook" payload are handled here.
         if (payload == "facebook")
         {
-            soomlaUserData = userProfileJson;
+            soomlaUserData = userProfile;
             OnLoginSuccess();
         }
     }

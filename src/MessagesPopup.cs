@@ -159,15 +159,15 @@ public partial class MessagesPopup : ListPopup
 
                     if (itemAdded)
                     {
-                        ListItem i = AddItemToList(Instantiate(listItemPrefab));
-                        i.title.text = titleText;
-                        i.caption.text = descriptionText;
-                        i.parameter = parameter;
-                        i.image.sprite = FacebookController.GetFriendImage(msg.senderId);
+                        ListItem listItem = AddItemToList(Instantiate(listItemPrefab));
+                        listItem.title.text = titleText;
+                        listItem.caption.text = descriptionText;
+                        listItem.parameter = parameter;
+                        listItem.image.sprite = FacebookController.GetFriendImage(msg.senderId);
 
                         if (AlterateItems)
                         {
-                            AlterateItem(index, i);
+                            AlterateItem(index, listItem);
                         }
                         index++;
                     }

@@ -90,7 +90,7 @@ public class TwitterController : MonoBehaviour {
         SoomlaProfile.Login(Provider.TWITTER, "twitter");
     }
 
-    protected void OnTwitterLoginComplete(UserProfile userProfileJson, string payload) {
+    protected void OnTwitterLoginComplete(UserProfile userProfile, string payload) {
         // Only the payload "twitter", the one passed to Login, marks this controller's login.
         if (payload == "twitter") {
             Debug.Log("Twitter login finished");
