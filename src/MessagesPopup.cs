@@ -94,9 +94,8 @@ public partial class MessagesPopup : ListPopup
                 // ClearMessages calls the base RemoveItem so no server deletion happens.
                 ClearMessages();
 
-                // This local shadows the field and counts only the rows actually added, to drive
-                // alternate shading.
-                int img = 0;
+                // Counts only the rows actually added, to drive alternate shading.
+                int index = 0;
                 foreach (var msg in messages)
                 {
                     string titleText = string.Empty;
@@ -160,17 +159,17 @@ public partial class MessagesPopup : ListPopup
 
                     if (itemAdded)
                     {
-                        ListItem i = AddItemToList(Instantiate(listItemPrefab));
-                        i.title.text = titleText;
-                        i.caption.text = descriptionText;
-                        i.parameter = parameter;
-                        i.image.sprite = FacebookController.GetFriendImage(msg.senderId);
+                        ListItem listItem = AddItemToList(Instantiate(listItemPrefab));
+                        listItem.title.text = titleText;
+                        listItem.caption.text = descriptionText;
+                        listItem.parameter = parameter;
+                        listItem.image.sprite = FacebookController.GetFriendImage(msg.senderId);
 
                         if (AlterateItems)
                         {
-                            AlterateItem(img, i);
+                            AlterateItem(index, listItem);
                         }
-                        img++;
+                        index++;
                     }
                 }
             }

@@ -44,7 +44,7 @@ public class Ranks : Singleton<Ranks>
     }
     public ParseObject GetFriendData(string fbId)
     {
-        return LastFriendsData.FirstOrDefault(d => ParseManager.user.GetData<string>(d, "playerFacebookId") == fbId);
+        return LastFriendsData.FirstOrDefault(d => ParseManager.user.GetData<string>(d, ParseUserData.fbId) == fbId);
     }
 
     DateTime _scheduledWeeklyRanking = DateTime.MinValue;
@@ -144,13 +144,13 @@ public class Ranks : Singleton<Ranks>
         // The player's own entry is added after the friends. Both sorts use List.Sort, which is
         // unstable, so entries that tie on count and time can come out in either order.
         List<RankItemData> selfData = ParseDataToRankData(new []{ ParseManager.user.userData });
-        List<RankItemData> testData = ParseDataToRankData(friendsData);
-        testData.AddRange(selfData);
+        List<RankItemData> ranksData = ParseDataToRankData(friendsData);
+        ranksData.AddRange(selfData);
         // The bots come last; they share the "N/A" Facebook id of guests, so their rows go by ObjectId.
         List<ParseObject> bots = BotsManager.Instance.Bots ?? new List<ParseObject>();
-        testData.AddRange(ParseDataToRankData(bots.ToArray()).Select((item, i) => { item.Id = bots[i].ObjectId; return item; }));
-        BuildWeeklyRanks(testData);
-        BuildAllTimeRanks(testData);
+        ranksData.AddRange(ParseDataToRankData(bots.ToArray()).Select((item, i) => { item.Id = bots[i].ObjectId; return item; }));
+        BuildWeeklyRanks(ranksData);
+        BuildAllTimeRanks(ranksData);
         CheckAllTimeRanks();
         // The week-end check runs after ranks are built, so CheckWeeklyRanks reports the place
         // from the week that just ended. The data is then re-read because the WeeklyRankBuilt
@@ -185,11 +185,10 @@ public class Ranks : Singleton<Ranks>
             return -1;
         }
         // The player is matched by Facebook id. A default struct means no match was found.
-        RankItemData userData = list.FirstOrDefault(u => u.Id == ParseManager.user.GetData<string>("playerFacebookId"));
+        RankItemData userData = list.FirstOrDefault(u => u.Id == ParseManager.user.GetData<string>(ParseUserData.fbId));
         if (!userData.Equals(default(RankItemData)))
         {
-            int pos = list.IndexOf(userData);
-            return pos;
+            return list.IndexOf(userData);
         }
         return -1;
     }
@@ -251,9 +250,9 @@ public class Ranks : Singleton<Ranks>
         {
             ParseObject obj = data[i];
             RankItemData item = new RankItemData();
-            item.Id = ParseManager.user.GetData<string>(obj, "playerFacebookId");
-            item.Name = ParseManager.user.GetData<string>(obj, "playerName");
-            item.Level = ParseManager.user.GetData<int>(obj, "gameplayLevel");
+            item.Id = ParseManager.user.GetData<string>(obj, ParseUserData.fbId);
+            item.Name = ParseManager.user.GetData<string>(obj, ParseUserData.nameId);
+            item.Level = ParseManager.user.GetData<int>(obj, ParseUserData.levelId);
             item.QuestionsAnswered = ParseManager.user.GetData<int>(obj, GameplayStatistics.Q_AnsweredCorrect);
             // This reads an int even though AverageTime is a float field, so any fractional part
             // is lost.
