@@ -1074,7 +1074,7 @@ public class GameController : MonoBehaviour
         map.currentLevel = ParseManager.user.GetData<int>(ParseUserData.levelId);
         map.SetCarOnCurrentLevel();
 
-        string parseData = ParseManager.user.GetData<string>(ParseUserData.vehiclesID);
+        string parseData = ParseManager.user.GetData<string>("purchasedVehicles");
         if (parseData == null || parseData == string.Empty || parseData == "N/A")
         {
             parseData = "{}";
